@@ -1,0 +1,15 @@
+namespace VelveVik.PhotoEditor.UI.Panels
+{
+    public enum MaskMode
+    {
+        /// <summary>
+        /// Initial mask content: fully revealed, fully hidden, from the selection, or from
+        /// transparency.
+        /// </summary>
+        RevealAll,
+        HideAll,
+        RevealSelection,
+        HideSelection,
+        FromTransparency
+    }
+}

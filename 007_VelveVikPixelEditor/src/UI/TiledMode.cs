@@ -1,0 +1,11 @@
+using VelveVik.PixelEditor.Core;
+
+namespace VelveVik.PixelEditor.UI;
+
+public enum TiledMode
+{
+    None,
+    Horizontal,
+    Vertical,
+    Both
+}
