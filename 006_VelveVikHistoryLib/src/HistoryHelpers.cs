@@ -1,7 +1,4 @@
-using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Threading;
 using VelveVik.HelpersLib;
-using SkiaSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -81,7 +81,7 @@ namespace VelveVik.HistoryLib
 
                     // Runs after the writer and stream are disposed, so the appended records are
                     // already flushed.
-                    Backup(FilePath);
+                    Backup(filePath);
                 }
 
                 return true;
