@@ -35,12 +35,13 @@ namespace VelveVik.HistoryLib
                     "CREATE INDEX IX_History_FilePath ON History (FilePath);");
 
                 // An old JSON history beside the database (History.json for History.db) is taken
-                // in once: in the transaction that creates the table, which never runs again.
+                // in once: in the transaction that creates the table, which never runs again. A
+                // read error names the JSON file and leaves the table uncreated.
                 string jsonFilePath = Path.ChangeExtension(filePath, ".json");
 
                 if (File.Exists(jsonFilePath))
                 {
-                    Insert(connection, new HistoryManagerJSON(jsonFilePath).Load(jsonFilePath));
+                    Insert(connection, new HistoryManagerJSON(jsonFilePath).GetHistoryItems());
                 }
             }
 
