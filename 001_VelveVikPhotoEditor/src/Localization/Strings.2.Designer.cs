@@ -769,6 +769,12 @@ namespace VelveVik.PhotoEditor.Localization {
             }
         }
         
+        public static string EditorCommands_ChangeTextAntiAliasing {
+            get {
+                return ResourceManager.GetString("EditorCommands_ChangeTextAntiAliasing", resourceCulture);
+            }
+        }
+        
         public static string EditorCommands_ChangeTextOrientation {
             get {
                 return ResourceManager.GetString("EditorCommands_ChangeTextOrientation", resourceCulture);

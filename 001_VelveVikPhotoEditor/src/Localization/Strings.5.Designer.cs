@@ -990,6 +990,12 @@ namespace VelveVik.PhotoEditor.Localization {
             }
         }
         
+        public static string LayerNames_LayerSet1 {
+            get {
+                return ResourceManager.GetString("LayerNames_LayerSet1", resourceCulture);
+            }
+        }
+        
         public static string LayerNames_NewTypeLayer {
             get {
                 return ResourceManager.GetString("LayerNames_NewTypeLayer", resourceCulture);
