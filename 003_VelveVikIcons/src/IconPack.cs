@@ -4,8 +4,10 @@ namespace VelveVik.Icons;
 public enum IconPack
 {
     /// <summary>
-    /// The order of the packs gives their underlying values, Modern 0 and Legacy 1.
+    /// The order of the packs gives their underlying values, Modern 0, Legacy 1 and Common 2.
     /// </summary>
     Modern,
-    Legacy
+    Legacy,
+    /// <summary>The icons the editors share; drawn from the same SVG set as Modern.</summary>
+    Common
 }
