@@ -1,3 +1,9 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
+using VelveVik.AvaloniaUI.Integration;
+
 namespace VelveVik;
 
 /// <summary>
@@ -23,7 +29,34 @@ internal static class Program
             return args.Length == 0 ? 0 : 1;
         }
 
-        return verb.Run(args[1..]);
+        AvaloniaBootstrapper.EnsureInitialized();
+        int result = verb.Run(args[1..]);
+        WaitForWindowsToClose();
+        return result;
+    }
+
+    /// <summary>For a verb that opens a tool window: creates and shows it on the UI thread.</summary>
+    private static int ShowWindow(Func<Window> create)
+    {
+        Dispatcher.UIThread.Invoke(() => create().Show());
+        return 0;
+    }
+
+    /// <summary>
+    /// Blocks until the last window is closed. Entry points post their window to the UI thread, so the
+    /// queue is drained first (at a lower priority than the posted work) before the open windows are counted.
+    /// </summary>
+    private static void WaitForWindowsToClose()
+    {
+        while (Dispatcher.UIThread.Invoke(HasOpenWindows, DispatcherPriority.Background))
+        {
+            Thread.Sleep(200);
+        }
+    }
+
+    private static bool HasOpenWindows()
+    {
+        return Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime { Windows.Count: > 0 };
     }
 
     private static void PrintVerbs()

@@ -1,0 +1,81 @@
+using System.Diagnostics;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using VelveVik.AvaloniaUI.Integration;
+using Xunit;
+
+namespace VelveVik.Tests.AvaloniaUI;
+
+public class AvaloniaBootstrapperTests
+{
+    private const string ChildVariable = "VELVEVIK_BOOTSTRAP_CHILD";
+
+    public static bool IsChild => Environment.GetEnvironmentVariable(ChildVariable) == "1";
+
+    [AvaloniaFact]
+    public void EnsureInitialized_InsideARunningApp_DoesNothing()
+    {
+        Application app = Application.Current!;
+
+        // A second setup in this process would throw; the bootstrapper must see the running app and return.
+        Thread caller = new(AvaloniaBootstrapper.EnsureInitialized);
+        caller.Start();
+        caller.Join();
+
+        Assert.Same(app, Application.Current);
+        Assert.True(Dispatcher.UIThread.CheckAccess());
+    }
+
+    /// <summary>
+    /// The real start needs a process without the headless app and a display: the test below runs in a child
+    /// of this test process, under a virtual X server.
+    /// </summary>
+    [Fact]
+    public void EnsureInitialized_FromAPlainThread_StartsOneUIThreadOfItsOwn()
+    {
+        Assert.SkipUnless(File.Exists("/usr/bin/xvfb-run"), "xvfb-run is not installed");
+        ProcessStartInfo start = new("xvfb-run", ["-a", "dotnet", typeof(AvaloniaBootstrapperTests).Assembly.Location,
+            "-method", $"{typeof(AvaloniaBootstrapperTests).FullName}.{nameof(Child_StartsAvaloniaOnItsOwnThreadOnce)}"])
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            Environment = { [ChildVariable] = "1" },
+        };
+
+        using Process child = Process.Start(start)!;
+        Task<string> output = child.StandardOutput.ReadToEndAsync();
+        Assert.True(child.WaitForExit(TimeSpan.FromMinutes(2)), "The child did not finish.");
+        string text = output.Result + child.StandardError.ReadToEnd();
+
+        Assert.True(child.ExitCode == 0, text);
+        Assert.Contains("Total: 1, Errors: 0, Failed: 0, Skipped: 0", text);
+    }
+
+    [Fact(Skip = "Runs only in the child process of the test above", SkipUnless = nameof(IsChild))]
+    public void Child_StartsAvaloniaOnItsOwnThreadOnce()
+    {
+        int caller = Environment.CurrentManagedThreadId;
+
+        AvaloniaBootstrapper.EnsureInitialized();
+        Application app = Application.Current!;
+        int ui = Dispatcher.UIThread.Invoke(() => Environment.CurrentManagedThreadId);
+        Thread second = new(AvaloniaBootstrapper.EnsureInitialized);
+        second.Start();
+        second.Join();
+        // Closing the only window must leave the app and its UI thread running.
+        Dispatcher.UIThread.Invoke(() =>
+        {
+            Window window = new();
+            window.Show();
+            window.Close();
+        });
+
+        Assert.NotEqual(caller, ui);
+        Assert.Same(app, Application.Current);
+        Task<int> after = Dispatcher.UIThread.InvokeAsync(() => Environment.CurrentManagedThreadId).GetTask();
+        Assert.True(after.Wait(TimeSpan.FromSeconds(5)));
+        Assert.Equal(ui, after.Result);
+    }
+}
