@@ -24,7 +24,7 @@ public static class MessageBox
     /// <summary>Shows the text until the user presses OK or closes the window.</summary>
     public static Task Show(Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
     {
-        Button ok = new() { Content = "OK", MinWidth = 80, IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right };
+        Button ok = new() { Content = "OK", MinWidth = 80, IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, HorizontalContentAlignment = HorizontalAlignment.Center };
         ok.Classes.Add("primary");
         TextBlock message = new() { Text = text, TextWrapping = TextWrapping.Wrap, VerticalAlignment = VerticalAlignment.Center };
         Grid body = new() { ColumnDefinitions = new ColumnDefinitions("Auto,*"), ColumnSpacing = 12 };
