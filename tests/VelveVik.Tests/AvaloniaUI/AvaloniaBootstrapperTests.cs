@@ -33,7 +33,7 @@ public class AvaloniaBootstrapperTests
     /// of this test process, under a virtual X server.
     /// </summary>
     [Fact]
-    public void EnsureInitialized_FromAPlainThread_StartsOneUIThreadOfItsOwn()
+    public async Task EnsureInitialized_FromAPlainThread_StartsOneUIThreadOfItsOwn()
     {
         Assert.SkipUnless(File.Exists("/usr/bin/xvfb-run"), "xvfb-run is not installed");
         ProcessStartInfo start = new("xvfb-run", ["-a", "dotnet", typeof(AvaloniaBootstrapperTests).Assembly.Location,
@@ -44,17 +44,19 @@ public class AvaloniaBootstrapperTests
             Environment = { [ChildVariable] = "1" },
         };
 
+        using CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(TestContext.Current.CancellationToken);
+        timeout.CancelAfter(TimeSpan.FromMinutes(2));
         using Process child = Process.Start(start)!;
-        Task<string> output = child.StandardOutput.ReadToEndAsync();
-        Assert.True(child.WaitForExit(TimeSpan.FromMinutes(2)), "The child did not finish.");
-        string text = output.Result + child.StandardError.ReadToEnd();
+        Task<string> error = child.StandardError.ReadToEndAsync(timeout.Token);
+        string text = await child.StandardOutput.ReadToEndAsync(timeout.Token) + await error;
+        await child.WaitForExitAsync(timeout.Token);
 
         Assert.True(child.ExitCode == 0, text);
         Assert.Contains("Total: 1, Errors: 0, Failed: 0, Skipped: 0", text);
     }
 
     [Fact(Skip = "Runs only in the child process of the test above", SkipUnless = nameof(IsChild))]
-    public void Child_StartsAvaloniaOnItsOwnThreadOnce()
+    public async Task Child_StartsAvaloniaOnItsOwnThreadOnce()
     {
         int caller = Environment.CurrentManagedThreadId;
 
@@ -74,8 +76,7 @@ public class AvaloniaBootstrapperTests
 
         Assert.NotEqual(caller, ui);
         Assert.Same(app, Application.Current);
-        Task<int> after = Dispatcher.UIThread.InvokeAsync(() => Environment.CurrentManagedThreadId).GetTask();
-        Assert.True(after.Wait(TimeSpan.FromSeconds(5)));
-        Assert.Equal(ui, after.Result);
+        Assert.Equal(ui, await Dispatcher.UIThread.InvokeAsync(() => Environment.CurrentManagedThreadId).GetTask()
+            .WaitAsync(TimeSpan.FromSeconds(5), TestContext.Current.CancellationToken));
     }
 }
