@@ -57,7 +57,9 @@ namespace VelveVik.HelpersLib
                 return null;
             }
 
-            using Bitmap? bitmap = Wait(clipboard.TryGetBitmapAsync());
+            // Not disposed: while this program owns the clipboard, the platform can hand back the
+            // very bitmap CopyImage put there.
+            Bitmap? bitmap = Wait(clipboard.TryGetBitmapAsync());
 
             if (bitmap == null)
             {
