@@ -28,7 +28,7 @@ namespace VelveVik.PixelEditor.Core
         public static uint WithAlpha(uint c, int a) => c & 0x00FFFFFF | (uint)(Math.Clamp(a, 0, 255) << 24);
         public static uint Opaque(uint c) => c | Black;
 
-        public static uint FromSK(SKColor c) => c;
+        public static uint FromSK(SKColor c) => (uint)c;
         public static SKColor ToSK(uint c) => new(c);
         public static Color ToAvalonia(uint c) => Color.FromArgb((byte)A(c), (byte)R(c), (byte)G(c), (byte)B(c));
         public static uint FromAvalonia(Color c) => Make(c.A, c.R, c.G, c.B);

@@ -424,7 +424,7 @@ public sealed class Painter(PixelBuffer target, PixelBuffer original)
 
                 Color = dither switch
                 {
-                    DitherMode.Off => Argb.Lerp(from, to, t),
+                    DitherMode.None => Argb.Lerp(from, to, t),
                     _ => t > Raster.BayerThreshold(px, y, dither == DitherMode.Bayer8) ? to : from
                 };
                 if (Color >> 24 != 0)

@@ -1,4 +1,3 @@
-using VelveVik.PhotoEditor.Core;
 using SkiaSharp;
 
 namespace VelveVik.PixelEditor.Core

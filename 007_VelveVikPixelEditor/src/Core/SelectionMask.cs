@@ -1,4 +1,3 @@
-using VelveVik.PhotoEditor.UI.Selection;
 using SkiaSharp;
 
 namespace VelveVik.PixelEditor.Core;

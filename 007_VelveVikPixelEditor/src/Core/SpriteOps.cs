@@ -186,7 +186,7 @@ public static class SpriteOps
 
             Cel? lowerCel = lower.Cels[frame];
             if (lowerCel is not null)
-                Compositor.BlendBuffer(merged, lowerCel.Buffer, merged.Bounds, lowerCel.Opacity);
+                Compositor.BlendBuffer(merged, lowerCel.Buffer, merged.Bounds, lowerCel.Opacity, BlendMode.Normal);
 
             ComposeLayer(sprite, upper, frame, merged);
 
