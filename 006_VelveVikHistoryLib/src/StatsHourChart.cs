@@ -80,7 +80,7 @@ namespace VelveVik.HistoryLib
 
             HistoryStatsFilter filter = Filter;
             // Any filter other than Recordings is coloured as images.
-            HistoryStatsKind kind = filter == HistoryStatsFilter.Recordings ? HistoryStatsKind.Record : HistoryStatsKind.Image;
+            HistoryStatsKind kind = filter == HistoryStatsFilter.Recordings ? HistoryStatsKind.Recording : HistoryStatsKind.Image;
             IBrush muted = MutedTextBrush;
             IBrush emphasis = TextBrush;
             Pen gridPen = new Pen(SeparatorBrush);
@@ -166,7 +166,7 @@ namespace VelveVik.HistoryLib
             }
         }
 
-        protected override (object Key, string Tip)? HitTest(Point point)
+        protected override (object Key, string Text)? HitTest(Point point)
         {
             HistoryStats? statsValue = Stats;
             if (statsValue == null)
