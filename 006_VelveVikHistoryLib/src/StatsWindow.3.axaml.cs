@@ -13,16 +13,11 @@ namespace VelveVik.HistoryLib
 {
     public partial class StatsWindow : Window
     {
-        private async void RefreshButton_Click(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
-        {
-            await UpdateStatsAsync();
-        }
-
         /// <summary>
         /// Loads the history, computes the figures off the UI thread and shows them; a failure
         /// replaces the content with the error message.
         /// </summary>
-        private async System.Threading.Tasks.Task UpdateStatsAsync()
+        private async System.Threading.Tasks.Task RefreshAsync()
         {
             // Re-entry guard: a second click while a load is running returns at once instead of
             // starting an overlapping calculation.

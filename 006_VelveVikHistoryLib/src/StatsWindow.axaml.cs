@@ -29,6 +29,17 @@ namespace VelveVik.HistoryLib
         private bool _isLoading;
         private bool _suppressSpanChange;
 
+        public StatsWindow()
+        {
+            InitializeComponent();
+
+            // The rows need a real template: the empty one in Window.DataTemplates draws nothing.
+            foreach (ItemsControl list in new ItemsControl[] { WeekdaysList, AppsList, DestinationsList, FileTypesList })
+            {
+                list.ItemTemplate = CreateStatsRowTemplate();
+            }
+        }
+
         public StatsWindow(HistoryManagerSQLite historyManager, Action<SKBitmap>? shareImage)
             : this()
         {
