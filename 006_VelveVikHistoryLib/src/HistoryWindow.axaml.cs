@@ -54,7 +54,7 @@ namespace VelveVik.HistoryLib
             MainGrid.ColumnDefinitions[0].Width = new GridLength(settings.HistoryListWidth);
 
             CreateHeader();
-            HistoryList.ItemTemplate = new FuncDataTemplate<HistoryItem>((item, _) => CreateRow(item));
+            HistoryList.ItemTemplate = new FuncDataTemplate<HistoryItem?>((item, _) => item == null ? null : CreateRow(item));
             _menu = new HistoryItemMenu(this, historyManager, services, () => HistoryList.SelectedItems!.OfType<HistoryItem>().ToArray(),
                 () => _shown, () => _ = LoadAsync(), false);
             HistoryList.ContextMenu = _menu.Menu;

@@ -50,7 +50,7 @@ namespace VelveVik.HistoryLib
             FavoritesToggle.IsChecked = settings.Favorites;
 
             ImageList.ItemsSource = _shown;
-            ImageList.ItemTemplate = new FuncDataTemplate<HistoryItem>((item, _) => CreateTile(item));
+            ImageList.ItemTemplate = new FuncDataTemplate<HistoryItem?>((item, _) => item == null ? null : CreateTile(item));
             _menu = new HistoryItemMenu(this, historyManager, services, () => ImageList.SelectedItems!.OfType<HistoryItem>().ToArray(),
                 () => _filtered, () => _ = LoadAsync(), true);
             ImageList.ContextMenu = _menu.Menu;
