@@ -101,9 +101,11 @@ namespace VelveVik.HistoryLib
                 }
             };
 
-            Menu.Opening += (_, _) =>
+            Menu.Opening += (_, e) =>
             {
                 Selected = _getSelected();
+                // Every entry needs a selection, so an empty menu is not shown at all.
+                e.Cancel = Selected.Length == 0;
                 HistoryContextMenuHelpers.UpdateVisibility(Menu, Selected, _services);
                 _favoriteMenu.Header = _imageWindow ? Strings.HistoryWindows_Toggle_favorite
                     : Selected.Length > 0 && Selected.All(x => x.Favorite) ? Strings.HistoryWindow_Unfavorite : Strings.HistoryWindows_Favorite;

@@ -55,18 +55,22 @@ public class HistoryWindowTests
     }
 
     [AvaloniaFact]
-    public void StatsWindow_ShowsTheFiguresOfTheDatabase()
+    public void StatsWindow_ShowsTheFiguresOfTheDatabase_AndSharesThemAsAnImage()
     {
         HistoryManagerSQLite manager = new(DbPath);
         manager.AppendHistoryItems(HistoryStatsTests.SeedItems());
-        StatsWindow window = new(manager, null);
+        SKBitmap? shared = null;
+        StatsWindow window = new(manager, bitmap => shared = bitmap);
         window.Show();
 
         WaitFor(() => window.FindControl<StackPanel>("ContentPanel")!.IsVisible);
 
         Assert.Equal(StatsFormat.Number(11), window.FindControl<TextBlock>("TotalText")!.Text);
         Assert.Equal(7, window.FindControl<ItemsControl>("WeekdaysList")!.ItemCount);
-        Assert.False(window.FindControl<Button>("ShareButton")!.IsVisible);
+
+        // Share hands the host a picture of the figures.
+        window.FindControl<Button>("ShareButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.True(shared is { Width: > 100, Height: > 100 });
         window.Close();
     }
 
