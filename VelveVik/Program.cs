@@ -2,7 +2,10 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
+using Newtonsoft.Json;
 using VelveVik.AvaloniaUI.Integration;
+using VelveVik.HelpersLib;
+using VelveVik.HistoryLib;
 
 namespace VelveVik;
 
@@ -14,6 +17,15 @@ internal static class Program
     /// <summary>Each verb with its arguments' usage and what it opens; every part that is brought in adds its own.</summary>
     private static readonly SortedDictionary<string, (string Usage, Func<string[], int> Run)> Verbs = new(StringComparer.Ordinal)
     {
+        ["history"] = ("[DB]", args => ShowWithSettings<HistorySettings>("HistorySettings.json",
+            settings => HistoryIntegration.ShowHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
+        ["image-history"] = ("[DB]", args => ShowWithSettings<ImageHistorySettings>("ImageHistorySettings.json",
+            settings => HistoryIntegration.ShowImageHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
+        ["stats"] = ("[DB]", args =>
+        {
+            HistoryIntegration.ShowStatsWindow(OpenHistory(args), ClipboardHelpers.CopyImage);
+            return 0;
+        }),
     };
 
     private static int Main(string[] args)
@@ -40,6 +52,42 @@ internal static class Program
     {
         Dispatcher.UIThread.Invoke(() => create().Show());
         return 0;
+    }
+
+    /// <summary>The history database named on the command line, else History.db in the data folder.</summary>
+    private static HistoryManagerSQLite OpenHistory(string[] args)
+    {
+        return new HistoryManagerSQLite(args.Length > 0 ? args[0] : Path.Combine(AppEnvironment.DataFolderPath, "History.db"));
+    }
+
+    private static HistoryWindowServices CreateHistoryServices()
+    {
+        return new HistoryWindowServices
+        {
+            ShowImage = path => ImageViewerWindowIntegration.ShowImage(File.ReadAllBytes(path), Path.GetFileName(path), null)
+        };
+    }
+
+    /// <summary>Settings come from a JSON file in the data folder; the windows write them back into the object when they close.</summary>
+    private static int ShowWithSettings<T>(string fileName, Action<T> show) where T : new()
+    {
+        T settings = LoadSettings<T>(fileName);
+        show(settings);
+        WaitForWindowsToClose();
+        SaveSettings(fileName, settings);
+        return 0;
+    }
+
+    private static T LoadSettings<T>(string fileName) where T : new()
+    {
+        string path = Path.Combine(AppEnvironment.DataFolderPath, fileName);
+        return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) ?? new T() : new T();
+    }
+
+    private static void SaveSettings<T>(string fileName, T settings)
+    {
+        Directory.CreateDirectory(AppEnvironment.DataFolderPath);
+        File.WriteAllText(Path.Combine(AppEnvironment.DataFolderPath, fileName), JsonConvert.SerializeObject(settings, Formatting.Indented));
     }
 
     /// <summary>
