@@ -63,12 +63,17 @@ namespace VelveVik.PhotoEditor.Core
 
         /// <summary>
         /// Returns a new document-sized bitmap the caller must dispose; with applyMask false the
-        /// layer mask is skipped.
+        /// layer mask is skipped, with applyOpacity the layer opacity is baked into the alpha.
         /// </summary>
-        public static SKBitmap RenderLayer(PhotoDocument document, Layer layer, bool applyMask = true)
+        public static SKBitmap RenderLayer(PhotoDocument document, Layer layer, bool applyMask = true, bool applyOpacity = false)
         {
             RenderContext context = new(document.Width, document.Height) { Area = document.Bounds };
-            return RenderLayerContent(layer, context, applyMask);
+            SKBitmap content = RenderLayerContent(layer, context, applyMask);
+            if (applyOpacity && layer.Opacity < 1f)
+            {
+                ScaleAlpha(content, (_, _) => layer.Opacity);
+            }
+            return content;
         }
 
         private static void RenderChildren(IReadOnlyList<Layer> children, SKBitmap accumulator, RenderContext context)
@@ -204,7 +209,7 @@ namespace VelveVik.PhotoEditor.Core
                 {
                     canvas.DrawBitmap(alphaSource, 0, 0, paint);
                 }
-                BlendModes.BlendBitmaps(baseContent, content, layer.BlendMode, layer.Opacity, new SKRectI(0, 0, baseContent.Width, baseContent.Height), useAlpha: true);
+                BlendModes.BlendBitmaps(baseContent, content, layer.BlendMode, layer.Opacity, new SKRectI(0, 0, baseContent.Width, baseContent.Height), preserveAlpha: true);
             }
         }
 
@@ -279,7 +284,7 @@ namespace VelveVik.PhotoEditor.Core
                 ScaleAlpha(modified, weight);
             }
 
-            BlendModes.BlendBitmaps(target, modified, layer.BlendMode, 1f, new SKRectI(0, 0, target.Width, target.Height), useAlpha: true);
+            BlendModes.BlendBitmaps(target, modified, layer.BlendMode, 1f, new SKRectI(0, 0, target.Width, target.Height), preserveAlpha: true);
         }
 
         private static unsafe void ScaleAlpha(SKBitmap bitmap, System.Func<int, int, float> weight)

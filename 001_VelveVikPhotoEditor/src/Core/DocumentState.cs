@@ -75,7 +75,7 @@ public sealed class DocumentState
         if (_composite == null)
         {
             PhotoDocument document = new PhotoDocument(Width, Height, Resolution);
-            document.RestoreState(this, deepCopy: true);
+            document.RestoreState(this, copySurfaces: true);
             _composite = Compositor.Flatten(document);
         }
         return _composite;

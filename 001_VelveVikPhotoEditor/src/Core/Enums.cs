@@ -92,4 +92,59 @@ namespace VelveVik.PhotoEditor.Core
         Green,
         Blue,
     }
+
+    /// <summary>
+    /// Layer and paint blend modes, in the order of BlendModes.GetName; projects store them by
+    /// name, so the numbers are free.
+    /// </summary>
+    public enum LayerBlendMode
+    {
+        Normal,
+        Dissolve,
+        Darken,
+        Multiply,
+        ColorBurn,
+        LinearBurn,
+        DarkerColor,
+        Lighten,
+        Screen,
+        ColorDodge,
+        LinearDodge,
+        LighterColor,
+        Overlay,
+        SoftLight,
+        HardLight,
+        VividLight,
+        LinearLight,
+        PinLight,
+        HardMix,
+        Difference,
+        Exclusion,
+        Subtract,
+        Divide,
+        Hue,
+        Saturation,
+        Color,
+        Luminosity,
+        PassThrough,
+        Behind,
+        Clear,
+    }
+
+    /// <summary>
+    /// Where the old canvas sits in a resized one; row-major, so (int)anchor % 3 is the column
+    /// and / 3 the row.
+    /// </summary>
+    public enum CanvasAnchor
+    {
+        TopLeft,
+        Top,
+        TopRight,
+        Left,
+        Center,
+        Right,
+        BottomLeft,
+        Bottom,
+        BottomRight,
+    }
 }

@@ -82,6 +82,25 @@ public abstract class Layer
     }
 
     /// <summary>
+    /// Copy that keeps the ids of this layer and its children but owns all of its surfaces, so it
+    /// can be edited on another thread while the original stays as it was.
+    /// </summary>
+    internal Layer CloneDetached()
+    {
+        var copy = CloneShared();
+        if (copy is GroupLayer group)
+        {
+            // DetachSurfaces would give the children new ids through Duplicate.
+            if (group.Mask != null) group.Mask = group.Mask.Clone();
+            var children = group.Children.ToList();
+            group.Children.Clear();
+            foreach (var child in children) group.Add(child.CloneDetached());
+        }
+        else copy.DetachSurfaces();
+        return copy;
+    }
+
+    /// <summary>
     /// Overrides must clone every surface they own as well as call this, or the duplicate and the
     /// original will share pixels.
     /// </summary>

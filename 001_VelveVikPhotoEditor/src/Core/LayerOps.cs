@@ -9,7 +9,7 @@ public static class LayerOps
     /// <summary>Composites a (possibly procedural) source into a raster layer restricted to an
     /// optional coverage mask; returns the touched area for dirty invalidation.</summary>
     public static unsafe SKRectI CompositeMasked(PhotoDocument doc, RasterLayer layer,
-        Func<int, int, uint> source, PixelSurface coverage, float opacity, LayerBlendMode mode,
+        Func<int, int, uint> source, PixelSurface coverage, float opacity = 1f, LayerBlendMode mode = LayerBlendMode.Normal,
         SKRectI? limit = null)
     {
         layer.EnsureCovers(doc.Bounds);
@@ -56,7 +56,7 @@ public static class LayerOps
 
     /// <summary>Erases pixels everywhere the (coverage ∩ selection) mask allows.</summary>
     public static unsafe SKRectI EraseMasked(PhotoDocument doc, RasterLayer layer, PixelSurface coverage,
-        float opacity)
+        float opacity = 1f)
     {
         layer.EnsureCovers(doc.Bounds);
         PixelSurface surface = layer.GetWritableSurface();

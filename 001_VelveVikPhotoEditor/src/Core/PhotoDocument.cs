@@ -5,11 +5,15 @@ namespace VelveVik.PhotoEditor.Core;
 public sealed class PhotoDocument : IDisposable
 {
     static int _untitledCounter;
-    public PhotoDocument(int width, int height)
+    /// <summary>
+    /// Starts with no layer unless addBackgroundLayer: then an opaque background colour gives a
+    /// locked "Background" layer, a transparent one an ordinary empty layer.
+    /// </summary>
+    public PhotoDocument(int width, int height, float resolution = 300, bool addBackgroundLayer = false, SKColor? background = null)
     {
         Width = width;
         Height = height;
-        Resolution = 300;
+        Resolution = resolution;
         Root = new GroupLayer(Strings.LayerNames_LayerSet1);
         Channels = new List<AlphaChannel>();
         Guides = new List<Guide>();
@@ -18,6 +22,19 @@ public sealed class PhotoDocument : IDisposable
         CountGroups = new List<CountGroup>();
         History = new History(this);
         SelectedLayerIds = new HashSet<int>();
+        if (addBackgroundLayer)
+        {
+            SKColor fill = background ?? SKColors.White;
+            bool opaque = fill.Alpha == 255;
+            var layer = new RasterLayer(opaque ? Strings.LayerNames_Background : Strings.LayerNames_Layer0, PixelSurface.CreateColor(width, height, fill))
+            {
+                IsBackground = opaque,
+                LockPosition = opaque,
+                LockTransparency = opaque
+            };
+            Root.Add(layer);
+            ActiveLayer = layer;
+        }
     }
 
     public int Width { get; private set; }
@@ -196,8 +213,15 @@ public sealed class PhotoDocument : IDisposable
         };
     }
 
-    public void RestoreState(DocumentState state, bool keepHistory = true)
+    /// <summary>
+    /// With copySurfaces every surface, mask, selection and channel is copied, so the document
+    /// shares nothing writable with the state (a worker copy, a duplicate, a revert). Otherwise,
+    /// as for history navigation, the state's frozen surfaces are shared and cloned on write.
+    /// </summary>
+    public void RestoreState(DocumentState state, bool copySurfaces = false, bool isHistoryNavigation = false)
     {
+        // A history step must keep sharing the stored state's surfaces, never copy them.
+        copySurfaces &= !isHistoryNavigation;
         string activePathName = ActivePath?.Name;
         // The work path is cloned on restore, so the active path is matched by reference before
         // the restore and by name afterwards.
@@ -206,14 +230,14 @@ public sealed class PhotoDocument : IDisposable
         Height = state.Height;
         Resolution = state.Resolution;
         // Cloned again so that editing the live tree never changes the stored snapshot tree.
-        Root = (GroupLayer)state.Root.CloneShared();
+        Root = (GroupLayer)(copySurfaces ? state.Root.CloneDetached() : state.Root.CloneShared());
         ActiveLayer = FindLayer(state.ActiveLayerId) ?? Root.Children.LastOrDefault();
         SelectedLayerIds.Clear();
         if (ActiveLayer != null) SelectedLayerIds.Add(ActiveLayer.Id);
         // Mask editing is kept only when the restored active layer still has a mask.
         EditingMask = state.EditingMask && ActiveLayer?.Mask != null;
-        Selection = state.Selection;
-        Channels = state.Channels.Select(c => c.Clone()).ToList();
+        Selection = copySurfaces ? state.Selection?.Clone() : state.Selection;
+        Channels = state.Channels.Select(c => copySurfaces ? new AlphaChannel(c.Name, c.Mask.Clone()) { Visible = c.Visible } : c.Clone()).ToList();
         ActiveChannel = null;
         Guides = state.Guides.ToList();
         Notes = state.Notes.Select(n => n.Clone()).ToList();

@@ -480,7 +480,7 @@ public static class ProjectSerializer
         PixelSurface LoadMask(string name)
         {
             using SKBitmap bitmap = LoadPng(name);
-            return ImageOps.ToMask(bitmap);
+            return ImageOps.ToMask(bitmap, useAlpha: false);
         }
 
         Layer Read(LayerDto d)

@@ -526,7 +526,7 @@ namespace VelveVik.PhotoEditor.Imaging
             return h;
         }
 
-        public static AdjustmentSettings AutoLevels(SKBitmap bitmap, bool perChannel, float clip = 0.001f)
+        public static AdjustmentSettings AutoLevels(SKBitmap bitmap, bool perChannel = true, float clip = 0.001f)
         {
             var s = new AdjustmentSettings(AdjustmentKind.Levels);
             var h = Histogram(bitmap);

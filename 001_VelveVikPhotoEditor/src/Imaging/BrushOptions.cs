@@ -1,5 +1,3 @@
-using VelveVik.PhotoEditor.UI;
-
 namespace VelveVik.PhotoEditor.Imaging
 {
     /// <summary>

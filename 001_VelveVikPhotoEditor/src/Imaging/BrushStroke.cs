@@ -24,9 +24,9 @@ public sealed class BrushStroke : IDisposable
         Tip = tip;
         Mode = mode;
         int count = target.Width * target.Height;
-        if (mode == StrokeMode.Local)
+        if (mode == StrokeMode.Accumulate)
         {
-            // Only Local strokes keep coverage and a pre-stroke snapshot. In Direct mode these
+            // Only Accumulate strokes keep coverage and a pre-stroke snapshot. In Direct mode these
             // stay null, and the coverage, base and restore members fall back to empty results or
             // do nothing.
             _coverage = new ushort[count];

@@ -79,7 +79,7 @@ public static class DabProcessors
                     for (int dy = -1; dy <= 1; dy++)
                         for (int dx = -1; dx <= 1; dx++)
                         {
-                            ColorMath.Unpack(px[Math.Clamp(y + dy, 0, h - 1) * stride + Math.Clamp(x + dx, 0, w - 1)], out float pr, out float pg, out float pb, out _);
+                            ColorMath.Unpack(px[Math.Clamp(y + dy, 0, h - 1) * stride + Math.Clamp(x + dx, 0, w - 1)], out float pr, out float pg, out float pb, out float _);
                             sr += pr; sg += pg; sb += pb;
                         }
                     ColorMath.Unpack(p, out float r, out float g, out float b, out float a);
@@ -131,8 +131,8 @@ public static class DabProcessors
                     // the pixel before this dab.
                     if (protectTones)
                     {
-                        ColorMath.RgbToHsl(r, g, b, out float hue, out _, out float lightness);
-                        ColorMath.RgbToHsl(ColorMath.Unpack3(p).Item1, ColorMath.Unpack3(p).Item2, ColorMath.Unpack3(p).Item3, out _, out float s, out _);
+                        ColorMath.RgbToHsl(r, g, b, out float hue, out float _, out float lightness);
+                        ColorMath.RgbToHsl(ColorMath.Unpack3(p).Item1, ColorMath.Unpack3(p).Item2, ColorMath.Unpack3(p).Item3, out float _, out float s, out float _);
                         ColorMath.HslToRgb(hue, s, lightness, out r, out g, out b);
                     }
                     px[y * stride + x] = ColorMath.PackUnpremul(r, g, b, a);
@@ -247,6 +247,39 @@ public static class DabProcessors
 
         public ColorReplace(SKColor color, ReplaceMode mode, int tolerance, bool sampleContinuous)
         { _color = color; _mode = mode; _tolerance = tolerance; _sampleContinuous = sampleContinuous; }
+
+        public unsafe void Process(BrushStroke stroke, SKRectI rect, float[] alpha, SKPoint center)
+        {
+            uint* px = Pixels(stroke, out int stride);
+            int cx = Math.Clamp((int)center.X, 0, stroke.Target.Width - 1);
+            int cy = Math.Clamp((int)center.Y, 0, stroke.Target.Height - 1);
+            // The colour under the first dab is kept for the stroke, or retaken under every dab
+            // when sampling is continuous.
+            if (_sample is null || _sampleContinuous) _sample = px[cy * stride + cx];
+            uint sample = _sample.Value;
+            if (sample >> 24 == 0) return;
+            ColorMath.RgbToHsl(_color.Red / 255f, _color.Green / 255f, _color.Blue / 255f, out float ch, out float cs, out float cl);
+            for (int y = rect.Top; y < rect.Bottom; y++)
+                for (int x = rect.Left; x < rect.Right; x++)
+                {
+                    float t = alpha[(y - rect.Top) * rect.Width + x - rect.Left] * stroke.Opacity;
+                    uint p = px[y * stride + x];
+                    if (t <= 0f || p >> 24 == 0 || ColorMath.Distance(p, sample) > _tolerance) continue;
+                    ColorMath.Unpack(p, out float r, out float g, out float b, out float a);
+                    ColorMath.RgbToHsl(r, g, b, out float h, out float s, out float l);
+                    // Each mode takes only its own components from the paint colour and keeps the
+                    // rest of the pixel, so shading survives a change of hue.
+                    switch (_mode)
+                    {
+                        case ReplaceMode.Hue: h = ch; break;
+                        case ReplaceMode.Saturation: s = cs; break;
+                        case ReplaceMode.Color: h = ch; s = cs; break;
+                        default: l = cl; break;
+                    }
+                    ColorMath.HslToRgb(h, s, l, out float nr, out float ng, out float nb);
+                    px[y * stride + x] = ColorMath.PackUnpremul(r + (nr - r) * t, g + (ng - g) * t, b + (nb - b) * t, a);
+                }
+        }
     }
 
     // Tolerance-gated alpha erase, optionally limited to the region connected to the dab center.
@@ -336,7 +369,7 @@ public static class DabProcessors
         private float _reservoir;
         private readonly bool _sampleAllLayers;
 
-        public Mixer(SKColor load, float wet, float loadAmount, float mix, bool sampleAll)
+        public Mixer(SKColor load, float wet, float loadAmount, float mix, bool sampleAll = false)
         {
             _r = load.Red / 255f; _g = load.Green / 255f; _b = load.Blue / 255f;
             _wet = wet; _load = loadAmount; _mix = mix; _reservoir = 1f; _sampleAllLayers = sampleAll;

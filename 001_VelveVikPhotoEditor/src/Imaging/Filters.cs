@@ -1,4 +1,4 @@
-using VelveVik.PhotoEditor.Adjustments;
+using static VelveVik.PhotoEditor.Imaging.Adjustments;
 using VelveVik.PhotoEditor.Localization;
 using SkiaSharp;
 using System;

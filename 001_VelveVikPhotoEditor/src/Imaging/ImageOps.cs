@@ -425,7 +425,10 @@ public static class ImageOps
         }
     }
 
-    public static unsafe PixelSurface ToMask(SKBitmap source, bool useAlpha)
+    /// <summary>
+    /// With threshold, coverage from half up becomes full and the rest none (a hard selection).
+    /// </summary>
+    public static unsafe PixelSurface ToMask(SKBitmap source, bool useAlpha = true, bool threshold = false)
     {
         PixelSurface mask = PixelSurface.CreateMask(source.Width, source.Height, 0);
         byte* maskPixels = (byte*)mask.Bitmap.GetPixels();
@@ -447,6 +450,10 @@ public static class ImageOps
                 {
                     ColorMath.Unpack(pixel, out float r, out float g, out float b, out float a);
                     maskPixels[y * mask.RowBytes + x] = (byte)Math.Clamp(ColorMath.Luminance(r, g, b) * a * 255f, 0f, 255f);
+                }
+                if (threshold)
+                {
+                    maskPixels[y * mask.RowBytes + x] = maskPixels[y * mask.RowBytes + x] >= 128 ? (byte)255 : (byte)0;
                 }
             }
         }

@@ -209,7 +209,7 @@ public sealed class ArtboardTool : ToolBase
                 SKMatrix.CreateTranslation(-Math.Min(0, content.Left), -Math.Min(0, content.Top)),
                 Math.Max(Doc.Width, content.Right) - Math.Min(0, content.Left),
                 Math.Max(Doc.Height, content.Bottom) - Math.Min(0, content.Top),
-                ResampleMethod.NearestNeighbor, Host.Background, adjustTransparency: true);
+                ResampleMethod.NearestNeighbor, Host.Background, keepRasterOffsets: true);
         PushHistory(Strings.ArtboardTool_NewArtboard);
         Host.InvalidateCanvas();
     }

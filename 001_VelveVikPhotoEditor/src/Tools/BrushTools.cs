@@ -1,6 +1,6 @@
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
-using VelveVik.PhotoEditor.Imaging.DabProcessors;
+using static VelveVik.PhotoEditor.Imaging.DabProcessors;
 using VelveVik.PhotoEditor.Localization;
 using VelveVik.PhotoEditor.UI;
 using SkiaSharp;

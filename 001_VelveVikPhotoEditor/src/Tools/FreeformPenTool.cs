@@ -1,6 +1,7 @@
 namespace VelveVik.PhotoEditor.Tools;
 
 using VelveVik.PhotoEditor.Core;
+using SkiaSharp;
 using VelveVik.PhotoEditor.Imaging;
 
 /// <summary>Freeform pen / magnetic pen: dragging creates a path following the cursor.</summary>

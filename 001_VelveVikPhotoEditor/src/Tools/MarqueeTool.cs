@@ -5,6 +5,7 @@ using VelveVik.PhotoEditor.Localization;
 using VelveVik.PhotoEditor.UI;
 using SkiaSharp;
 using static VelveVik.PhotoEditor.UI.Commands.EditorCommands;
+using SelectionMode = VelveVik.PhotoEditor.Imaging.SelectionMode;
 
 namespace VelveVik.PhotoEditor.Tools;
 

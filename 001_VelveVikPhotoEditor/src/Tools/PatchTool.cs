@@ -1,6 +1,7 @@
 namespace VelveVik.PhotoEditor.Tools;
 
 using VelveVik.PhotoEditor.Core;
+using SkiaSharp;
 using VelveVik.PhotoEditor.Imaging;
 
 /// <summary>Patch tool: select a region, drag it to a source patch or to reveal a destination, blending the surroundings.</summary>

@@ -1,6 +1,7 @@
 namespace VelveVik.PhotoEditor.Tools;
 
 using VelveVik.PhotoEditor.Core;
+using SkiaSharp;
 
 /// <summary>Pen / pen vector masks / paths: click anchors, drag to create smooth curves, ctrl to move, alt to toggle corner.</summary>
 public sealed class PenTool : PathToolBase

@@ -48,7 +48,7 @@ public sealed class QuickSelectionTool : SelectionToolBase
         // Alt always subtracts. With no selection yet the first stroke starts a new one, and a New
         // mode setting is treated as Add so each later stroke extends the selection instead of
         // replacing it.
-        _mode = input.Alt ? SelectionMode.Subtract : (Doc.Selection == null ? SelectionMode.New : (Mode == SelectionMode.New ? SelectionMode.Add : Mode));
+        _mode = input.Alt ? SelectionMode.Subtract : (Doc.Selection == null ? SelectionMode.Replace : (Mode == SelectionMode.Replace ? SelectionMode.Add : Mode));
         _sample = Host.GetSampleImage(SampleAllLayers);
         _edges = new LiveWire(_sample);
         // The selection at mouse-down is kept so each Grow recombines from it, rather than

@@ -1,6 +1,7 @@
 namespace VelveVik.PhotoEditor.Tools;
 
 using VelveVik.PhotoEditor.Core;
+using SkiaSharp;
 using VelveVik.PhotoEditor.Imaging;
 
 /// <summary>Base for content moving / replacing tools: drag the current selection contents and commit on mouse up.</summary>
@@ -72,7 +73,7 @@ public abstract class SelectionDragToolBase : ToolBase
             {
                 using SKPath lasso = new();
                 lasso.AddPoly(_lasso.ToArray(), close: true);
-                PixelSurface mask = MaskOps.FromPath(lasso, Doc.Width, Doc.Height, antialias: true);
+                PixelSurface mask = MaskOps.FromPath(lasso, Doc.Width, Doc.Height, antiAlias: true);
                 SelectionMode mode = input.Shift ? SelectionMode.Add : (input.Alt ? SelectionMode.Subtract : SelectionMode.Replace);
                 Doc.SetSelection(MaskOps.Combine(Doc.Selection, mask, mode));
                 PushHistory(Localization.Strings.AutoSelectionTools_Lasso);

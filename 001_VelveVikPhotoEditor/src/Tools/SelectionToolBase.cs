@@ -60,7 +60,7 @@ public abstract class SelectionToolBase : ToolBase
         var delta = input.Doc - _moveStart;
         var moved = MaskOps.Transform(_moveOriginal,
             SKMatrix.CreateTranslation(float.Round(delta.X), float.Round(delta.Y)),
-            Doc.Width, Doc.Height, bilinear: false);
+            Doc.Width, Doc.Height, antiAlias: false);
         Doc.SetSelection(moved);
         Host.InvalidateOverlay();
     }

@@ -153,7 +153,7 @@ public sealed class TransformTool : ToolBase
             CurrentMatrix,
             document.Width,
             document.Height,
-            final ? (ResampleMethod)Interpolation : ResampleMethod.Nearest,
+            final ? (ResampleMethod)Interpolation : ResampleMethod.NearestNeighbor,
             _original is RasterLayer ? SKRectI.Round(_source) : null);
         var parent = _current.Parent ?? document.Root;
         var index = parent.Children.IndexOf(_current);

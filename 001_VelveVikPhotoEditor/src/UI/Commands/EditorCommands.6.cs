@@ -333,7 +333,7 @@ namespace VelveVik.PhotoEditor.UI.Commands
             if (layer is not RasterLayer raster || layer.Mask == null) return;
             // The layer is grown to cover the whole document first, so masked-out areas inside the
             // canvas become real pixels before the mask is baked in.
-            layer.EnsureCovers(doc.Bounds);
+            raster.EnsureCovers(doc.Bounds);
             var surface = raster.GetWritableSurface();
             uint* px = (uint*)surface.Bitmap.GetPixels();
             int stride = surface.RowBytes / 4;

@@ -10,6 +10,7 @@ using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Filters;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Tools;
+using SelectionMode = VelveVik.PhotoEditor.Imaging.SelectionMode;
 using VelveVik.PhotoEditor.UI.Dialogs;
 using SkiaSharp;
 
