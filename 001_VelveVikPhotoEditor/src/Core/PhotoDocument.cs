@@ -26,7 +26,8 @@ public sealed class PhotoDocument : IDisposable
         {
             SKColor fill = background ?? SKColors.White;
             bool opaque = fill.Alpha == 255;
-            var layer = new RasterLayer(opaque ? Strings.LayerNames_Background : Strings.LayerNames_Layer0, PixelSurface.CreateColor(width, height, fill))
+            // A transparent start gets the name the next new layer would get, "Layer 1".
+            var layer = new RasterLayer(opaque ? Strings.LayerNames_Background : string.Format(Strings.EditorCommands_LayerNumber, 1), PixelSurface.CreateColor(width, height, fill))
             {
                 IsBackground = opaque,
                 LockPosition = opaque,
