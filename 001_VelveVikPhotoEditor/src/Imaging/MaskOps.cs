@@ -167,23 +167,77 @@ public static class MaskOps
         return result;
     }
 
-    /// <summary>Outline of the pixels at or above half coverage, as closed contours.</summary>
+    /// <summary>
+    /// Outline of the pixels at or above half coverage: one closed contour per boundary, with
+    /// the covered side on the right, so holes wind the other way and stay unfilled.
+    /// </summary>
     public static SKPath ToPath(PixelSurface mask)
     {
-        // Each run of covered pixels in a row is a rectangle; the union of the rectangles is the
-        // selection's outline.
-        SKPath runs = new();
-        for (int y = 0; y < mask.Height; y++)
-            for (int x = 0; x < mask.Width; x++)
+        int w = mask.Width, h = mask.Height;
+        bool In(int x, int y) => Get(mask, x, y) >= 128;
+        long Key(int x, int y) => ((long)y << 32) | (uint)x;
+        // Pixel-border edges keyed by their start corner; a corner where two regions touch
+        // diagonally starts two edges.
+        Dictionary<long, List<SKPointI>> edges = new();
+        List<SKPointI> starts = new();
+        void Edge(int x0, int y0, int x1, int y1)
+        {
+            if (!edges.TryGetValue(Key(x0, y0), out var ends))
             {
-                if (Get(mask, x, y) < 128) continue;
-                int start = x;
-                while (x < mask.Width && Get(mask, x, y) >= 128) x++;
-                runs.AddRect(new SKRect(start, y, x, y + 1));
+                edges[Key(x0, y0)] = ends = new List<SKPointI>(1);
+                starts.Add(new SKPointI(x0, y0));
             }
-        SKPath outline = runs.Simplify() ?? new SKPath();
-        runs.Dispose();
-        return outline;
+            ends.Add(new SKPointI(x1, y1));
+        }
+        for (int y = 0; y <= h; y++)
+            for (int x = 0; x < w; x++)
+            {
+                bool below = In(x, y), above = In(x, y - 1);
+                if (below && !above) Edge(x, y, x + 1, y);
+                else if (above && !below) Edge(x + 1, y, x, y);
+            }
+        for (int x = 0; x <= w; x++)
+            for (int y = 0; y < h; y++)
+            {
+                bool right = In(x, y), left = In(x - 1, y);
+                if (right && !left) Edge(x, y + 1, x, y);
+                else if (left && !right) Edge(x, y, x, y + 1);
+            }
+
+        SKPath path = new();
+        List<SKPointI> loop = new();
+        void AddLoop(SKPointI start)
+        {
+            SKPointI point = start;
+            loop.Clear();
+            do
+            {
+                loop.Add(point);
+                List<SKPointI> ends = edges[Key(point.X, point.Y)];
+                SKPointI end = ends[^1];
+                ends.RemoveAt(ends.Count - 1);
+                if (ends.Count == 0) edges.Remove(Key(point.X, point.Y));
+                point = end;
+            }
+            while (point != start);
+            // Only the corners are kept: a point in line with both neighbours adds nothing.
+            bool first = true;
+            for (int i = 0; i < loop.Count; i++)
+            {
+                SKPointI prev = loop[(i + loop.Count - 1) % loop.Count], cur = loop[i], next = loop[(i + 1) % loop.Count];
+                if ((prev.X == cur.X && cur.X == next.X) || (prev.Y == cur.Y && cur.Y == next.Y)) continue;
+                if (first) path.MoveTo(cur.X, cur.Y); else path.LineTo(cur.X, cur.Y);
+                first = false;
+            }
+            path.Close();
+        }
+        // Every edge lies on exactly one loop, and each corner has as many edges in as out, so a
+        // walk from a start corner always comes back to it.
+        foreach (SKPointI start in starts)
+        {
+            while (edges.ContainsKey(Key(start.X, start.Y))) AddLoop(start);
+        }
+        return path;
     }
 
     /// <summary>

@@ -89,5 +89,11 @@ public class MaskOpsTests
         Assert.Equal(new SKRectI(0, 0, 3, 4), MaskOps.GetBounds(framed));
         using SKPath path = MaskOps.ToPath(mask);
         Assert.Equal(new SKRect(2, 3, 5, 7), path.Bounds);
+        Assert.Equal(4, path.PointCount);
+
+        // A ring's hole winds the other way, so the path leaves it unfilled.
+        using PixelSurface ring = MaskOps.Combine(Rect(1, 1, 9, 9), Rect(3, 3, 7, 7), SelectionMode.Subtract);
+        using SKPath ringPath = MaskOps.ToPath(ring);
+        Assert.True(ringPath.Contains(2, 5) && !ringPath.Contains(5, 5));
     }
 }
