@@ -74,7 +74,7 @@ public sealed class DocumentState
     {
         if (_composite == null)
         {
-            PhotoDocument document = new PhotoDocument(Width, Height, Resolution);
+            using PhotoDocument document = new PhotoDocument(Width, Height, Resolution);
             document.RestoreState(this, copySurfaces: true);
             _composite = Compositor.Flatten(document);
         }

@@ -79,6 +79,12 @@ public class DocumentTests
         Assert.Empty(work.LiveSurfaces.Intersect(doc.LiveSurfaces));
         Assert.Equal(255, MaskOps.Get(work.Selection, 0, 0));
 
+        // A history thumbnail flattens its own copy and leaves the state's surfaces alive.
+        using SKBitmap flat = Compositor.Flatten(doc);
+        Assert.Equal(flat.Pixels, state.GetComposite().Pixels);
+        Assert.DoesNotContain(state.Surfaces, surface => surface.IsDisposed);
+        state.ReleaseCache();
+
         // Navigating history shares the stored surfaces instead.
         doc.RestoreState(state, isHistoryNavigation: true);
         Assert.Same(state.Root.Children[0].Mask, doc.ActiveLayer.Mask);
