@@ -147,7 +147,7 @@ public static class ColorMath
         (includeAlpha ? c.Alpha.ToString("X2") : string.Empty) + c.Red.ToString("X2") + c.Green.ToString("X2") + c.Blue.ToString("X2");
 
     /// <summary>Reads RRGGBB or AARRGGBB, with or without a leading '#'.</summary>
-    public static bool TryParseHex(string text, out SKColor color)
+    public static bool TryParseHex(string? text, out SKColor color)
     {
         color = SKColors.Black;
         string hex = text?.Trim().TrimStart('#') ?? string.Empty;

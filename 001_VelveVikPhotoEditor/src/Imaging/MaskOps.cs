@@ -102,7 +102,7 @@ public static class MaskOps
     /// Combines a new shape with the existing selection. Replace, and Add with no selection,
     /// return the shape itself; otherwise a new surface, or null when nothing is left.
     /// </summary>
-    public static unsafe PixelSurface Combine(PixelSurface existing, PixelSurface shape, SelectionMode mode)
+    public static unsafe PixelSurface? Combine(PixelSurface? existing, PixelSurface shape, SelectionMode mode)
     {
         if (mode == SelectionMode.Replace || (existing == null && mode == SelectionMode.Add)) return shape;
         // Subtracting from or intersecting with nothing leaves nothing.
