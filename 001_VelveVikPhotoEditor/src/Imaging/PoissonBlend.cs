@@ -216,7 +216,7 @@ public static class PoissonBlend
                 result |= (uint)(v + 0.5f) << (c * 8);
             }
 
-            dst[py * dstStride + px] = weight >= 1f ? result : Lerp(t, result, weight);
+            dst[py * dstStride + px] = ColorMath.LerpPremul(t, result, weight);
         }
     }
 
@@ -246,17 +246,5 @@ public static class PoissonBlend
         }
 
         return half;
-    }
-
-    private static uint Lerp(uint a, uint b, float t)
-    {
-        uint result = 0;
-        for (int c = 0; c < 32; c += 8)
-        {
-            float va = (a >> c) & 0xFF, vb = (b >> c) & 0xFF;
-            result |= (uint)(va + (vb - va) * t + 0.5f) << c;
-        }
-
-        return result;
     }
 }
