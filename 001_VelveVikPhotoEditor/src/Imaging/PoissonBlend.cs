@@ -129,15 +129,19 @@ public static class PoissonBlend
         int extent = Math.Max(aw, ah);
         if (extent > 32)
         {
-            SKRectI coarseArea = new(area.Left / 2, area.Top / 2, (area.Right + 1) / 2, (area.Bottom + 1) / 2);
-            int cw = (width + 1) / 2, ch = (height + 1) / 2;
-            using SKBitmap coarseTarget = Half(target, width, height), coarseSource = Half(source, width, height);
+            // The half-size copies cover the area and a margin of boundary pixels, starting on an
+            // even pixel so that coarse pixel (cx, cy) is the block at (rx + 2cx, ry + 2cy).
+            int rx = Math.Max(0, area.Left - 2) & ~1, ry = Math.Max(0, area.Top - 2) & ~1;
+            int rw = Math.Min(width, area.Right + 2) - rx, rh = Math.Min(height, area.Bottom + 2) - ry;
+            int cw = (rw + 1) / 2, ch = (rh + 1) / 2;
+            SKRectI coarseArea = new((area.Left - rx) / 2, (area.Top - ry) / 2, (area.Right - rx + 1) / 2, (area.Bottom - ry + 1) / 2);
+            using SKBitmap coarseTarget = Half(target, rx, ry, rw, rh), coarseSource = Half(source, rx, ry, rw, rh);
             using PixelSurface coarseMask = PixelSurface.CreateMask(cw, ch);
             byte* cm = (byte*)coarseMask.Bitmap.GetPixels();
             for (int i = 0; i < count; i++)
             {
                 int px = pixelOf[i] % aw + area.Left, py = pixelOf[i] / aw + area.Top;
-                cm[py / 2 * coarseMask.RowBytes + px / 2] = 255;
+                cm[(py - ry) / 2 * coarseMask.RowBytes + (px - rx) / 2] = 255;
             }
 
             Blend(coarseTarget, coarseSource, coarseMask, coarseArea);
@@ -146,8 +150,8 @@ public static class PoissonBlend
             int cStride = coarseTarget.RowBytes / 4;
             for (int i = 0; i < count; i++)
             {
-                float fx = Math.Clamp((pixelOf[i] % aw + area.Left - 0.5f) / 2f, 0, cw - 1);
-                float fy = Math.Clamp((pixelOf[i] / aw + area.Top - 0.5f) / 2f, 0, ch - 1);
+                float fx = Math.Clamp((pixelOf[i] % aw + area.Left - rx - 0.5f) / 2f, 0, cw - 1);
+                float fy = Math.Clamp((pixelOf[i] / aw + area.Top - ry - 0.5f) / 2f, 0, ch - 1);
                 int x0 = (int)fx, y0 = (int)fy, x1 = Math.Min(x0 + 1, cw - 1), y1 = Math.Min(y0 + 1, ch - 1);
                 float tx = fx - x0, ty = fy - y0;
                 for (int c = 0; c < 4; c++)
@@ -220,8 +224,8 @@ public static class PoissonBlend
         }
     }
 
-    /// <summary>Half-size copy, each pixel the mean of a 2 × 2 block.</summary>
-    private static unsafe SKBitmap Half(SKBitmap bitmap, int width, int height)
+    /// <summary>Half-size copy of a rectangle, each pixel the mean of a 2 × 2 block.</summary>
+    private static unsafe SKBitmap Half(SKBitmap bitmap, int left, int top, int width, int height)
     {
         int cw = (width + 1) / 2, ch = (height + 1) / 2;
         SKBitmap half = new(new SKImageInfo(cw, ch, SKColorType.Bgra8888, SKAlphaType.Premul));
@@ -232,7 +236,7 @@ public static class PoissonBlend
         {
             for (int x = 0; x < cw; x++)
             {
-                int x0 = x * 2, y0 = y * 2, x1 = Math.Min(x0 + 1, width - 1), y1 = Math.Min(y0 + 1, height - 1);
+                int x0 = left + x * 2, y0 = top + y * 2, x1 = Math.Min(x0 + 1, left + width - 1), y1 = Math.Min(y0 + 1, top + height - 1);
                 uint a = src[y0 * stride + x0], b = src[y0 * stride + x1], c = src[y1 * stride + x0], d = src[y1 * stride + x1];
                 uint result = 0;
                 for (int shift = 0; shift < 32; shift += 8)
