@@ -66,11 +66,6 @@ public static class PoissonBlend
             }
         }
 
-        if (count == 0)
-        {
-            return;
-        }
-
         // The solve is for the correction f = result - source, whose Laplacian is zero inside and
         // which equals target - source on the boundary: a smooth membrane added to the source.
         // Each unknown keeps its in-image neighbours (a missing neighbour is a free edge).
