@@ -1,5 +1,4 @@
 using VelveVik.PixelEditor.Core;
-using VelveVik.PixelEditor.History;
 using VelveVik.PixelEditor.Localization;
 using VelveVik.PixelEditor.UI;
 using SkiaSharp;

@@ -1,7 +1,6 @@
 using SkiaSharp;
 using System;
 using VelveVik.PixelEditor.Core;
-using VelveVik.PixelEditor.History;
 using VelveVik.PixelEditor.Localization;
 using VelveVik.PixelEditor.UI;
 using Avalonia.Input;

@@ -408,7 +408,7 @@ public sealed class ContourTool : PaintToolBase
             if (Settings.ShapeFilled)
             {
                 // Fill is drawn after the closing edge, over the area the outline encloses.
-                Painter.Polygon(_points, fill: true);
+                Painter.Polygon(_points, filled: true);
             }
 
             Flush();

@@ -61,7 +61,7 @@ public sealed class TileStampTool(PixelEditorWindow editor)
             return;
         }
 
-        if (Editor.EditableLayer(editableLayer: false) == null)
+        if (Editor.EditableLayer(quiet: false) == null)
         {
             return;
         }

@@ -160,7 +160,7 @@ public sealed class CanvasView : Control
 
         // Grid.
         if (settings.ShowGrid && settings.GridWidth * view.Zoom >= 4 && settings.GridHeight * view.Zoom >= 4)
-            DrawGrid(context, view, settings.GridWidth, settings.GridHeight, new Pen(new SolidColorBrush(EditorSettings.ParseColor(settings.GridColor, 0xFF00A0FF).ToAvalonia(), 0.55), 1), clip);
+            DrawGrid(context, view, settings.GridWidth, settings.GridHeight, new Pen(new SolidColorBrush(Argb.ToAvalonia(EditorSettings.ParseColor(settings.GridColor, 0xFF00A0FF)), 0.55), 1), clip);
 
         // Tileset grid.
         if (sprite.ActiveLayer is PixelLayer pixelLayer && pixelLayer.Tileset is { } tileset
@@ -255,7 +255,7 @@ public sealed class CanvasView : Control
 
     private void DrawSymmetry(DrawingContext context, SpriteView view, EditorSettings settings)
     {
-        if (settings.Symmetry == SymmetryMode.Off) return;
+        if (settings.Symmetry == SymmetryMode.None) return;
         Pen pen = new(new SolidColorBrush(PhotoEditorTheme.AccentBorderBrush.Color, 0.9), 1, new DashStyle(new[] { 6.0, 3.0 }, 0));
         if (settings.Symmetry is SymmetryMode.Horizontal or SymmetryMode.Both)
         {
@@ -344,7 +344,7 @@ public sealed class CanvasView : Control
         }
         At(_hoverPixel.X, _hoverPixel.Y);
         // Faint mirrors while a paint tool runs under symmetry.
-        if (_editor.Tools.Active is not PaintToolBase || settings.Symmetry == SymmetryMode.Off) return;
+        if (_editor.Tools.Active is not PaintToolBase || settings.Symmetry == SymmetryMode.None) return;
         // Mirrors around the doubled axis; e.g. AxisX2=16 maps pixel 3 to 12, and the extra -1
         // accounts for the pixel's own width.
         int mirrorX = view.AxisX2 - 1 - _hoverPixel.X, mirrorY = view.AxisY2 - 1 - _hoverPixel.Y;

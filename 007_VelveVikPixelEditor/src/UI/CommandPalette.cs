@@ -13,7 +13,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Ui = VelveVik.PixelEditor.UI.PixelEditorWindow.UiTheme;
 
 namespace VelveVik.PixelEditor.UI
 {

@@ -730,7 +730,7 @@ namespace VelveVik.PixelEditor.UI
                 if (choice == null) return false;  // cancel keeps the sprite open
 
                 // A save that fails or is cancelled also keeps the tab open.
-                if (choice == true && !await EditorCommands.SaveAsync(this)) return false;
+                if (choice == true && !await EditorCommands.SaveAsync(this, false)) return false;
             }
 
             if (_view == view)

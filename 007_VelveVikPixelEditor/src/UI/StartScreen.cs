@@ -1,4 +1,3 @@
-using VelveVik.Avalonia.Shared;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;

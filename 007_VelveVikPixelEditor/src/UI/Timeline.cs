@@ -139,7 +139,7 @@ public sealed class Timeline : UserControl
         Sprite? sprite = _editor.Sprite;
         int cell = _editor.Settings.TimelineCellSize;
         double width = (sprite?.Frames.Count ?? 0) * cell;
-        double height = (sprite?.Root.Rows(forExport: false).Count() ?? 0) * cell;
+        double height = (sprite?.Root.Rows(includeCollapsed: false).Count() ?? 0) * cell;
         // The grid reserves 176 px on the left for layer names and 36 px at the top for the frame
         // header; ScrollToFrame must use the same offset.
         double viewportWidth = Math.Max(0, _grid.Bounds.Width - 176);

@@ -1,4 +1,3 @@
-using VelveVik.PhotoEditor.UI;
 
 namespace VelveVik.PixelEditor.UI.Commands;
 

@@ -570,7 +570,7 @@ public static class EditorCommands
                 var area = sprite.Selection?.Bounds ?? sprite.Bounds;
                 // Shifts every frame when a frame range is selected, and only the active cel
                 // otherwise.
-                if (SpriteOps.Apply(sprite, sprite.RangeTo > sprite.RangeFrom ? CelScope.AllFrames : CelScope.Cel, (b, _) =>
+                if (SpriteOps.Apply(sprite, sprite.RangeTo > sprite.RangeFrom ? CelScope.SelectedFrames : CelScope.Cel, (b, _) =>
                 {
                     // Writes go to a clone while reads come from the untouched `b`. Shifting in
                     // place would read pixels this loop has already moved.
@@ -829,7 +829,7 @@ public static class EditorCommands
         var form = new Form(w);
         var effect = build(form);
         var scope = form.Combo(Strings.Dialog_ApplyTo, EnumNames.Scopes,
-            sprite.RangeTo > sprite.RangeFrom ? CelScope.AllFrames : CelScope.Cel);
+            sprite.RangeTo > sprite.RangeFrom ? CelScope.SelectedFrames : CelScope.Cel);
         var changed = false;
         void Preview()
         {
@@ -957,7 +957,7 @@ public static class EditorCommands
     {
         var sprite = w.Sprite!;
         if (w.EditableLayer(false) is null) return;
-        if (SpriteOps.Apply(sprite, sprite.RangeTo > sprite.RangeFrom ? CelScope.AllFrames : CelScope.Cel, (b, mask) => Effects.Map(b, mask, map)))
+        if (SpriteOps.Apply(sprite, sprite.RangeTo > sprite.RangeFrom ? CelScope.SelectedFrames : CelScope.Cel, (b, mask) => Effects.Map(b, mask, map)))
             w.Commit(name);
     }
 

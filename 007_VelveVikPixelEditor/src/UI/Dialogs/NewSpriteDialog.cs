@@ -69,7 +69,7 @@ public static class NewSpriteDialog
             created.InsertFrame(extra, 0, false);
         }
         // Makes the first frame active again after the inserts, before the sprite is opened.
-        created.SetActiveFrame(0, record: false);
+        created.SetActiveFrame(0);
         w.OpenSprite(created, Strings.History_New);
     }
 

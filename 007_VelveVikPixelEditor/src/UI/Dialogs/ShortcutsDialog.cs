@@ -86,7 +86,7 @@ public static class ShortcutsDialog
         DockPanel.SetDock((Control)scroller.Children[^1], Dock.Top);
         scroller.Children.Add(new ScrollViewer { Content = list });
         if (!await DialogBuilder.ShowAsync(w, Strings.Command_Shortcuts.Replace("...", ""), scroller, 520,
-                footerButtons: [reset]))
+                extraButtons: [reset]))
             return;
         foreach (var (id, box) in boxes)
         {

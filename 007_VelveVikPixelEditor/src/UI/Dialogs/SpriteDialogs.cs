@@ -18,9 +18,9 @@ public static class SpriteDialogs
         var form = new Form(w);
         NumericUpDown? widthBox = null, heightBox = null, percentBox = null;
         var syncing = false;
-        var width = form.Number(Loc.Options_Width, 1, 8192, sprite.Width, onInitialized: b => widthBox = b);
-        var height = form.Number(Loc.Options_Height, 1, 8192, sprite.Height, onInitialized: b => heightBox = b);
-        var percent = form.Number(Loc.Dialog_Percent, 1, 6400, 100, step: 100, onInitialized: b => percentBox = b);
+        var width = form.Number(Loc.Options_Width, 1, 8192, sprite.Width, configure: b => widthBox = b);
+        var height = form.Number(Loc.Options_Height, 1, 8192, sprite.Height, configure: b => heightBox = b);
+        var percent = form.Number(Loc.Dialog_Percent, 1, 6400, 100, increment: 100, configure: b => percentBox = b);
         var keep = form.Check(Loc.Dialog_KeepProportions, true);
         var method = form.Combo(Loc.Dialog_Method, EnumNames.ResizeMethods, ResizeMethod.Nearest);
         form.Note(Loc.Dialog_ResizeNote);
@@ -224,7 +224,7 @@ public static class SpriteDialogs
         var to = sprite.RangeTo;
         var form = new Form(w);
         form.Note(from == to ? string.Format(Loc.Dialog_FrameNumber, from + 1) : string.Format(Loc.Dialog_FrameRange, from + 1, to + 1));
-        var duration = form.Number(Loc.Dialog_DurationMs, 1, 65535, sprite.Frames[sprite.ActiveFrame].Duration, step: 10);
+        var duration = form.Number(Loc.Dialog_DurationMs, 1, 65535, sprite.Frames[sprite.ActiveFrame].Duration, increment: 10);
         var all = form.Check(Loc.Dialog_AllFrames, false);
         if (!await form.ShowAsync(Loc.Command_FrameProperties.Replace("...", string.Empty), 340) || w.Sprite != sprite)
             return;

@@ -18,7 +18,7 @@ public static class TextDialog
     {
         EditorSettings s = w.Settings;
         Form form = new(w);
-        var text = form.Text(Strings.Text_Text, string.Empty, allowReturn: true);
+        var text = form.Text(Strings.Text_Text, string.Empty, multiline: true);
         // The bitmap fonts come first; their label is also the value matched by
         // PixelFont.IsBuiltIn.
         List<(string Label, string Value)> choices = [("Pixel 5×7", "Pixel 5×7"), ("Pixel 5×7 Mono", "Pixel 5×7 Mono")];

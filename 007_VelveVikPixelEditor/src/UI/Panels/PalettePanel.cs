@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -85,7 +86,7 @@ namespace VelveVik.PixelEditor.UI.Panels
         /// Without a sprite the default palette is shown, so the panel still offers colours to
         /// pick; editing actions are disabled in that state.
         /// </summary>
-        private IReadOnlyList<uint> Colors => Sprite?.Palette ?? Palettes.Default;
+        private IReadOnlyList<uint> Colors => (IReadOnlyList<uint>?)Sprite?.Palette ?? Palettes.Default;
 
         /// <summary>
         /// The menu is rebuilt on every open so enabled and checked states reflect the editor at

@@ -5,7 +5,6 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using VelveVik.Avalonia.Core;
 using VelveVik.Icons;
 using VelveVik.PixelEditor.Core;
 using VelveVik.PixelEditor.Localization;
