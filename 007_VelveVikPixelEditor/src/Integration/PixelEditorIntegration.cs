@@ -12,6 +12,8 @@ namespace VelveVik.PixelEditor.Integration
     public sealed class PixelEditorServices
     {
         public string? SettingsFilePath { get; init; }
+        // Gets the flattened frame (premultiplied Bgra8888), which is disposed as soon as the
+        // call returns: copy or encode it before returning.
         public Action<SKBitmap>? UploadImage { get; init; }
         public string? DefaultFolder { get; init; }
     }

@@ -594,9 +594,9 @@ public static class EditorCommands
         Shift("edit.shiftRight", Strings.Command_ShiftRight, "Ctrl+Shift+Right", 1, 0);
         Shift("edit.shiftUp", Strings.Command_ShiftUp, "Ctrl+Shift+Up", 0, -1);
         Shift("edit.shiftDown", Strings.Command_ShiftDown, "Ctrl+Shift+Down", 0, 1);
-        R("edit.preferences", Strings.Command_Preferences, "Ctrl+K", w => PreferencesDialog.ShowAsync(w), stopsPlayback: false);
+        R("edit.preferences", Strings.Command_Preferences, "Ctrl+K", w => _ = PreferencesDialog.ShowAsync(w), stopsPlayback: false);
         R("help.commandPalette", Strings.Command_CommandPalette, "Ctrl+Shift+P", w => w.ShowCommandPalette(), keepsFloating: true, stopsPlayback: false);
-        R("edit.shortcuts", Strings.Command_Shortcuts, "F1", w => ShortcutsDialog.ShowAsync(w), stopsPlayback: false);
+        R("edit.shortcuts", Strings.Command_Shortcuts, "F1", w => _ = ShortcutsDialog.ShowAsync(w), stopsPlayback: false);
         R("color.swap", Strings.Toolbar_SwitchColors, "X", w => w.SwapColors(), keepsFloating: true, stopsPlayback: false);
         R("color.default", Strings.Toolbar_DefaultColors, "D", w =>
         {
@@ -1039,7 +1039,7 @@ public static class EditorCommands
         ViewCommand("view.clearGuides", Strings.Command_ClearGuides, null, w => { w.View.Guides.Clear(); w.InvalidateRulers(); }, w => w.View?.Guides.Count > 0);
         ToggleSetting("view.slices", Strings.Command_ShowSlices, null, s => s.ShowSlices, (s, v) => s.ShowSlices = v);
         ToggleSetting("view.brushPreview", Strings.Command_BrushPreview, null, s => s.ShowBrushPreview, (s, v) => s.ShowBrushPreview = v);
-        R("view.gridSettings", Strings.Command_GridSettings, null, w => SpriteDialogs.GridSettingsAsync(w), keepsFloating: true, stopsPlayback: false);
+        R("view.gridSettings", Strings.Command_GridSettings, null, w => _ = SpriteDialogs.GridSettingsAsync(w), keepsFloating: true, stopsPlayback: false);
 
         ViewCommand("view.symmetryHorizontal", Strings.Command_SymmetryHorizontal, null,
             w => ToggleSymmetry(w, SymmetryMode.Horizontal),
@@ -1050,7 +1050,7 @@ public static class EditorCommands
         ViewCommand("view.symmetryReset", Strings.Command_SymmetryReset, null,
             w => { w.View.AxisX2 = w.Sprite!.Width; w.View.AxisY2 = w.Sprite.Height; }, HasSprite);
         R("view.symmetryAxis", Strings.Command_SymmetryAxis, null,
-            w => SpriteDialogs.SymmetryAxisAsync(w), HasSprite, keepsFloating: true, stopsPlayback: false);
+            w => _ = SpriteDialogs.SymmetryAxisAsync(w), HasSprite, keepsFloating: true, stopsPlayback: false);
 
         void Tiled(string id, string text, TiledMode mode) => ViewCommand(id, text, null,
             w => { w.Settings.Tiled = w.Settings.Tiled == mode ? TiledMode.None : mode; w.RefreshOptions(); },
@@ -1118,7 +1118,7 @@ public static class EditorCommands
             var colors = Palettes.FromImages(w.Sprite!.PixelLayers.SelectMany(l => l.Cels).Where(c => c is not null).Select(c => c!.Buffer).Distinct(), 256);
             if (colors.Count > 0) SetPalette(w, colors, Strings.Palette_FromSprite);
         }, HasSprite);
-        R("palette.remapSprite", Strings.Palette_RemapSprite, null, w => SpriteDialogs.RemapToPaletteAsync(w),
+        R("palette.remapSprite", Strings.Palette_RemapSprite, null, w => _ = SpriteDialogs.RemapToPaletteAsync(w),
             w => w.Sprite?.Palette.Count > 0);
         void Sort(string id, string text, string by) => R(id, text, null,
             w => SetPalette(w, Palettes.Sort(w.Sprite!.Palette, by), text), w => w.Sprite?.Palette.Count > 1);
@@ -1276,7 +1276,7 @@ public static class EditorCommands
         Whole("sprite.rotate180", Strings.Command_Rotate180, s => SpriteOps.Rotate(s, 2));
         Whole("sprite.flipHorizontal", Strings.Command_FlipHorizontal, s => SpriteOps.Flip(s, true));
         Whole("sprite.flipVertical", Strings.Command_FlipVertical, s => SpriteOps.Flip(s, false));
-        R("sprite.reduceColors", Strings.Command_ReduceColors, null, w => SpriteDialogs.ReduceColorsAsync(w), HasSprite);
+        R("sprite.reduceColors", Strings.Command_ReduceColors, null, w => _ = SpriteDialogs.ReduceColorsAsync(w), HasSprite);
     }
 
     // --- layer ----------------------------------------------------------------

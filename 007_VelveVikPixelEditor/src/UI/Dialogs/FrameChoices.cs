@@ -8,8 +8,8 @@ namespace VelveVik.PixelEditor.UI.Dialogs;
 
 /// <summary>
 /// The ways an export or render can pick its frames, shared by every dialog that takes a
-/// sprite's animation - export, open, place, drop. The values the options hand back
-/// (<see cref="PixelEditorSettings.ExportFrameChoice"/>): 0..N-1 a tag, <see cref="All"/> every
+/// sprite's animation - export, open, place, drop. The values the options hand back:
+/// 0..N-1 a tag, <see cref="All"/> every
 /// frame, <see cref="Selected"/> the Frames selection, <see cref="Current"/> the open frame,
 /// <see cref="AsPlayed"/> the animation as it plays.
 /// </summary>
