@@ -1,0 +1,221 @@
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Media;
+using Avalonia.VisualTree;
+using SkiaSharp;
+using VelveVik.PixelEditor.Core;
+using VelveVik.PixelEditor.Integration;
+using VelveVik.PixelEditor.Tools;
+using VelveVik.PixelEditor.UI;
+using VelveVik.PixelEditor.UI.Commands;
+using Xunit;
+
+namespace VelveVik.Tests.PixelEditor.UI;
+
+/// <summary>The pixel editor's window jobs: the window as the host opens it, driven by its tools and commands.</summary>
+public class PixelEditorWindowTests
+{
+    private const uint Red = 0xFFFF0000;
+
+    private static PixelEditorWindow Open(string dir, Sprite? sprite = null)
+    {
+        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = Path.Combine(dir, "settings.json"), DefaultFolder = dir });
+        w.Show();
+        if (sprite is not null) w.OpenSprite(sprite);
+        return w;
+    }
+
+    private static string TempDir() => Directory.CreateTempSubdirectory("pixel-ui-").FullName;
+
+    private static ToolPointer At(int x, int y) => new(x, y, x + .5, y + .5, false, KeyModifiers.None);
+
+    /// <summary>Drags the active tool through the points, as the canvas does with the mouse.</summary>
+    private static void Drag(PixelEditorWindow w, params (int X, int Y)[] points)
+    {
+        w.Tools.Active.Down(At(points[0].X, points[0].Y));
+        foreach ((int x, int y) in points.Skip(1)) w.Tools.Active.Move(At(x, y));
+        w.Tools.Active.Up(At(points[^1].X, points[^1].Y));
+    }
+
+    private static uint Pixel(Sprite sprite, int x, int y, int frame = 0) =>
+        sprite.GetBuffer(sprite.ActivePixelLayer!, frame)?[x, y] ?? 0;
+
+    [AvaloniaFact]
+    public void Window_StartsOnTheStartScreen_InTheEditorTheme_AndATabReplacesIt()
+    {
+        PixelEditorWindow w = Open(TempDir());
+        StartScreen start = w.GetVisualDescendants().OfType<StartScreen>().Single();
+
+        Assert.Empty(w.Views);
+        Assert.True(start.IsVisible);
+        // The theme include resolved: the chrome brush comes from PhotoEditorTheme.axaml.
+        Assert.True(w.TryFindResource("PE.Brush.Chrome", out object? chrome));
+        Assert.Same(chrome, w.Background);
+        // Its style classes apply: an icon button is flat.
+        Button icon = w.GetVisualDescendants().OfType<Button>().First(b => b.Classes.Contains("icon"));
+        Assert.Equal(Colors.Transparent, ((ISolidColorBrush)icon.Background!).Color);
+
+        w.OpenSprite(Sprite.Create(8, 8, "t", "layer"));
+
+        Assert.Single(w.Views);
+        Assert.False(start.IsVisible);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void Pencil_DrawsInTheForegroundColor_UndoAndRedoStepOverTheStroke()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(8, 8, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+        w.ForegroundColor = Red;
+        w.Tools.Select(ToolId.Pencil);
+
+        Drag(w, (0, 0), (3, 0));
+
+        Assert.All(Enumerable.Range(0, 4), x => Assert.Equal(Red, Pixel(sprite, x, 0)));
+        Assert.Equal(0u, Pixel(sprite, 0, 1));
+        Assert.True(sprite.IsDirty);
+        int steps = sprite.History.Count;
+
+        w.Execute("edit.undo");
+        Assert.Equal(0u, Pixel(sprite, 2, 0));
+        w.Execute("edit.redo");
+        Assert.Equal(Red, Pixel(sprite, 2, 0));
+        Assert.Equal(steps, sprite.History.Count);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void LayerAndFrameCommands_AddThem_OneUndoStepEach()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer", Red));
+        Sprite sprite = w.Sprite!;
+        PixelLayer first = sprite.ActivePixelLayer!;
+
+        w.Execute("layer.new");
+        Assert.Equal(2, sprite.PixelLayers.Count());
+        Assert.NotSame(first, sprite.ActiveLayer);
+
+        sprite.ActiveLayer = first;
+        w.Execute("frame.newLinked");
+        Assert.Equal(2, sprite.Frames.Count);
+        // A linked frame shares the cel image: it shows the same pixels without copying them.
+        Assert.Same(first.Cels[0]!.Image, first.Cels[1]!.Image);
+
+        w.Execute("edit.undo");
+        Assert.Single(sprite.Frames);
+        w.Execute("edit.undo");
+        Assert.Single(sprite.PixelLayers);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void SaveProject_ThenOpenFile_BringsBackLayersFramesAndPixels()
+    {
+        string dir = TempDir(), path = Path.Combine(dir, "a.sxpixel");
+        PixelEditorWindow w = Open(dir, Sprite.Create(4, 4, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+        w.ForegroundColor = Red;
+        w.Tools.Select(ToolId.Pencil);
+        Drag(w, (1, 1));
+        w.Execute("layer.new");
+        w.Execute("frame.new");
+        sprite.FilePath = path;
+
+        w.Execute("file.save");
+
+        Assert.True(File.Exists(path));
+        Assert.False(sprite.IsDirty);
+        // Opening an open file shows its tab rather than a second copy.
+        EditorCommands.OpenFile(w, path);
+        Assert.Single(w.Views);
+
+        PixelEditorWindow other = Open(dir);
+        EditorCommands.OpenFile(other, path);
+        Sprite loaded = other.Sprite!;
+        Assert.Equal(path, loaded.FilePath);
+        Assert.Equal(2, loaded.PixelLayers.Count());
+        Assert.Equal(2, loaded.Frames.Count);
+        Assert.Equal(Red, loaded.GetBuffer(loaded.PixelLayers.First(l => l.Name == "layer"), 0)![1, 1]);
+        other.Close();
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void SaveToPng_WritesTheFlatFrame_AndGifKeepsEveryFrame()
+    {
+        string dir = TempDir();
+        PixelEditorWindow w = Open(dir, Sprite.Create(3, 2, "t", "layer", Red));
+        Sprite sprite = w.Sprite!;
+        sprite.FilePath = Path.Combine(dir, "a.png");
+
+        w.Execute("file.save");
+
+        using (SKBitmap png = SKBitmap.Decode(sprite.FilePath))
+        {
+            Assert.Equal((3, 2), (png.Width, png.Height));
+            Assert.Equal(new SKColor(Red), png.GetPixel(2, 1));
+        }
+
+        w.Execute("frame.new");
+        sprite.FilePath = Path.Combine(dir, "a.gif");
+        w.Execute("file.save");
+        using SKCodec gif = SKCodec.Create(sprite.FilePath);
+        Assert.Equal(2, gif.FrameCount);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void PaintTools_LeaveALockedOrHiddenLayerAlone()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+        w.ForegroundColor = Red;
+        w.Tools.Select(ToolId.Pencil);
+        int steps = sprite.History.Count;
+
+        w.Execute("layer.lock");
+        Drag(w, (0, 0));
+        w.Execute("layer.lock");
+        w.Execute("layer.visible");
+        Drag(w, (1, 1));
+
+        Assert.Equal(0u, Pixel(sprite, 0, 0));
+        Assert.Equal(0u, Pixel(sprite, 1, 1));
+        // Only the three toggles were recorded, no stroke.
+        Assert.Equal(steps + 3, sprite.History.Count);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void Commands_WhoseCanExecuteFails_DoNothing_AndCloseReturnsToTheStartScreen()
+    {
+        PixelEditorWindow w = Open(TempDir());
+        // With no sprite every sprite command is disabled and silently ignored.
+        w.Execute("layer.new");
+        w.Execute("frame.new");
+        Assert.Empty(w.Views);
+
+        w.OpenSprite(Sprite.Create(2, 2, "t", "layer"));
+        w.Execute("file.close");
+
+        Assert.Empty(w.Views);
+        Assert.Null(w.Sprite);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void ClosingTheWindow_SavesItsSettings_TheNextWindowReadsThem()
+    {
+        string dir = TempDir();
+        PixelEditorWindow w = Open(dir);
+        w.ForegroundColor = 0xFF123456;
+        w.Close();
+
+        Assert.True(File.Exists(Path.Combine(dir, "settings.json")));
+        PixelEditorWindow next = Open(dir);
+        Assert.Equal(0xFF123456u, next.ForegroundColor);
+        next.Close();
+    }
+}
