@@ -1,7 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Media;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.PixelEditor.Core;
@@ -217,5 +219,54 @@ public class PixelEditorWindowTests
         PixelEditorWindow next = Open(dir);
         Assert.Equal(0xFF123456u, next.ForegroundColor);
         next.Close();
+    }
+
+    private static void Click(Window dialog, Func<Button, bool> which)
+    {
+        dialog.GetVisualDescendants().OfType<Button>().First(which).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    [AvaloniaFact]
+    public void NewSpriteDialog_CreateOpensTheChosenSize_CancelOpensNothing()
+    {
+        PixelEditorWindow w = Open(TempDir());
+
+        w.Execute("file.new");
+        Window dialog = w.OwnedWindows.Single();
+        Click(dialog, b => b.Content as string == "64×64");
+        Click(dialog, b => b.IsDefault);
+
+        Assert.Empty(w.OwnedWindows);
+        Assert.Equal((64, 64), (w.Sprite!.Width, w.Sprite.Height));
+        // The choice becomes the next dialog's default.
+        Assert.Equal(64, w.Settings.NewWidth);
+
+        w.Execute("file.new");
+        Click(w.OwnedWindows.Single(), b => b.IsCancel);
+        Assert.Single(w.Views);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void CutThenPasteNewLayer_MovesTheSelectedPixelsToANewLayerInPlace()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(8, 8, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+        PixelLayer first = sprite.ActivePixelLayer!;
+        w.ForegroundColor = Red;
+        w.Tools.Select(ToolId.Pencil);
+        Drag(w, (5, 5));
+        sprite.Selection = SelectionMask.FromRect(8, 8, new SKRectI(4, 4, 7, 7));
+
+        w.Execute("edit.cut");
+        w.Execute("edit.pasteNewLayer");
+        w.CommitFloating();
+
+        Assert.Equal(0u, sprite.GetBuffer(first, 0)?[5, 5] ?? 0);
+        Assert.NotSame(first, sprite.ActiveLayer);
+        Assert.Equal(Red, Pixel(sprite, 5, 5));
+        Assert.Equal(0u, Pixel(sprite, 4, 4));
+        w.Close();
     }
 }
