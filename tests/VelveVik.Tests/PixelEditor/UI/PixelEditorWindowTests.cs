@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -267,6 +268,25 @@ public class PixelEditorWindowTests
         Assert.NotSame(first, sprite.ActiveLayer);
         Assert.Equal(Red, Pixel(sprite, 5, 5));
         Assert.Equal(0u, Pixel(sprite, 4, 4));
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void Shortcuts_RunTheirCommands_AndAUserOverrideReplacesTheDefault()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+
+        w.KeyPressQwerty(PhysicalKey.N, RawInputModifiers.Shift);
+        Assert.Equal(2, sprite.PixelLayers.Count());
+        w.KeyPressQwerty(PhysicalKey.Z, RawInputModifiers.Control);
+        Assert.Single(sprite.PixelLayers);
+
+        w.Settings.Shortcuts["layer.new"] = "Ctrl+Alt+L";
+        w.KeyPressQwerty(PhysicalKey.N, RawInputModifiers.Shift);
+        Assert.Single(sprite.PixelLayers);
+        w.KeyPressQwerty(PhysicalKey.L, RawInputModifiers.Control | RawInputModifiers.Alt);
+        Assert.Equal(2, sprite.PixelLayers.Count());
         w.Close();
     }
 }
