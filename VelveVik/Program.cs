@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using VelveVik.AvaloniaUI.Integration;
 using VelveVik.HelpersLib;
 using VelveVik.HistoryLib;
+using VelveVik.PixelEditor.Integration;
 
 namespace VelveVik;
 
@@ -21,6 +22,14 @@ internal static class Program
             settings => HistoryIntegration.ShowHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
         ["image-history"] = ("[DB]", args => ShowWithSettings<ImageHistorySettings>("ImageHistorySettings.json",
             settings => HistoryIntegration.ShowImageHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
+        ["pixel"] = ("[FILE...]", args =>
+        {
+            PixelEditorIntegration.Show(new PixelEditorServices
+            {
+                SettingsFilePath = Path.Combine(AppEnvironment.DataFolderPath, "PixelEditorSettings.json")
+            }, args.Select(Path.GetFullPath));
+            return 0;
+        }),
         ["stats"] = ("[DB]", args =>
         {
             HistoryIntegration.ShowStatsWindow(OpenHistory(args), ClipboardHelpers.CopyImage);
