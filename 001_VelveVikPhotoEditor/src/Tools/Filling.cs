@@ -251,7 +251,7 @@ public sealed class GradientTool : ToolBase
             }, Type == g);
         }
         options.Separator();
-        options.BlendMode(() => BlendMode, m => BlendMode = m, includeDissolve: true);
+        options.BlendMode(() => BlendMode, m => BlendMode = m, paintModes: true);
         options.Percent(Strings.EditorCommands_OpacityColon, () => Opacity, v => Opacity = v);
         options.Check(Strings.AdjustmentEditor_Reverse, () => Reverse, v => Reverse = v);
         options.Check(Strings.FillTools_Dither, () => Dither, v => Dither = v);
@@ -316,7 +316,7 @@ public sealed class PaintBucketTool : ToolBase
         if (UsePattern)
             options.Combo(null!, Host.Patterns.Select(p => (p.Name, p)), () => Host.Pattern ?? Host.Patterns[0],
                 p => Host.Pattern = p, 120);
-        options.BlendMode(() => BlendMode, m => BlendMode = m, includeDissolve: true);
+        options.BlendMode(() => BlendMode, m => BlendMode = m, paintModes: true);
         options.Percent(Strings.EditorCommands_OpacityColon, () => Opacity, v => Opacity = v);
         // Tolerance here is measured in raw 0..255 channel units, not in percent as with the
         // background eraser.

@@ -178,7 +178,7 @@ public sealed class ArtHistoryBrushTool : BrushToolBase
         options.BrushPicker(() => Tip, t => Tip = t, () => Size, v => Size = v);
         options.Percent(Localization.Strings.EditorCommands_OpacityColon, () => Opacity, v => Opacity = v);
         options.EnumCombo(Localization.Strings.MarqueeTools_StyleColon, () => Style, v => Style = v, 120);
-        options.Number(Localization.Strings.HistoryBrushTools_AreaColon, 1, 500, () => Area, v => Area = (float)v, unit: "px");
-        options.Number(Localization.Strings.Tools_ToleranceColon, 0, 100, () => Tolerance, v => Tolerance = (int)v, unit: "%");
+        options.Number(Localization.Strings.HistoryBrushTools_AreaColon, 1, 500, () => Area, v => Area = (float)v, suffix: "px");
+        options.Number(Localization.Strings.Tools_ToleranceColon, 0, 100, () => Tolerance, v => Tolerance = (int)v, suffix: "%");
     }
 }

@@ -39,7 +39,7 @@ namespace VelveVik.PhotoEditor.Tools
         /// <summary>
         /// The allLayers flag chooses between sampling every layer and only the current one.
         /// </summary>
-        SKBitmap GetSampleImage(bool allLayers);
+        SKBitmap GetSampleImage(bool allLayers = true);
         /// <summary>
         /// The isNew flag marks a layer created for this edit rather than an existing one.
         /// </summary>

@@ -75,7 +75,7 @@ public sealed class LassoTool : SelectionToolBase
 
     public override void BuildOptions(OptionsBuilder options)
     {
-        BuildCommonOptions(options, antialias: true, feather: true);
+        BuildCommonOptions(options, antiAlias: true, feather: true);
         options.Separator();
         options.Button(Localization.Strings.EditorCommands_SelectAndMaskEllipsis, () => EditorCommands.SelectAndMask(Host));
     }
@@ -167,12 +167,12 @@ public sealed class PolygonalLassoTool : SelectionToolBase
         if (_points.Count == 0) return;
         // The hover point is appended so the overlay shows a rubber band to the cursor. The handle
         // marks the closing target.
-        context.Polygon(_points.Append(_hover).ToList(), close: false);
+        context.Polygon(_points.Append(_hover).ToList(), closed: false);
         context.Handle(_points[0], filled: true);
     }
 
     public override void BuildOptions(OptionsBuilder options)
     {
-        BuildCommonOptions(options, antialias: true, feather: true);
+        BuildCommonOptions(options, antiAlias: true, feather: true);
     }
 }

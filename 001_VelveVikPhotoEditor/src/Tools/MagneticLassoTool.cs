@@ -198,13 +198,13 @@ public sealed class MagneticLassoTool : SelectionToolBase
         context.Polygon(_committed.Concat(_live.Select(p => new SKPoint(p.X + 0.5f, p.Y + 0.5f))).ToList());
         foreach (SKPointI anchor in _anchors)
         {
-            context.Handle(new SKPoint(anchor.X + 0.5f, anchor.Y + 0.5f), active: false);
+            context.Handle(new SKPoint(anchor.X + 0.5f, anchor.Y + 0.5f), filled: false);
         }
     }
 
     public override void BuildOptions(OptionsBuilder options)
     {
-        BuildCommonOptions(options, antiAlias: true, canFeather: true);
+        BuildCommonOptions(options, antiAlias: true, feather: true);
         options.Separator();
         options.Number(Strings.EditorCommands_WidthColon, 1, 256, () => Width, v => Width = (int)v, "0", "px");
         options.Number(Strings.EditorCommands_ContrastColon, 1, 100, () => Contrast, v => Contrast = (int)v, "0", "%");

@@ -180,7 +180,7 @@ public sealed class MarqueeTool : SelectionToolBase
 
     public override void BuildOptions(OptionsBuilder options)
     {
-        BuildCommonOptions(options, antiAlias: true, canFeather: _ellipse);
+        BuildCommonOptions(options, antiAlias: true, feather: _ellipse);
         options.Separator();
         options.EnumCombo(Strings.MarqueeTools_StyleColon, () => Style, v =>
         {
@@ -248,5 +248,5 @@ public sealed class SingleLineMarqueeTool : SelectionToolBase
         }
     }
 
-    public override void BuildOptions(OptionsBuilder options) => BuildCommonOptions(options, antiAlias: false, canFeather: false);
+    public override void BuildOptions(OptionsBuilder options) => BuildCommonOptions(options, antiAlias: false, feather: false);
 }

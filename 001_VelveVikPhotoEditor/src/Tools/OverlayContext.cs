@@ -18,7 +18,7 @@ namespace VelveVik.PhotoEditor.Tools
     {
         public static readonly IPen DarkPen = new Pen(new SolidColorBrush(Color.FromArgb(200, 0, 0, 0)), 1, null, PenLineCap.Flat, PenLineJoin.Miter, 10);
         public static readonly IPen LightPen = new Pen(Brushes.White, 1, new DashStyle(new double[] { 4, 4 }, 0), PenLineCap.Flat, PenLineJoin.Miter, 10);
-        public static readonly IBrush AccentBrush = Theme.PhotoEditorTheme.AccentBrush;
+        public static readonly IBrush AccentBrush = UI.Theme.PhotoEditorTheme.AccentBrush;
         public static readonly IPen AccentPen = new Pen(AccentBrush, 1, null, PenLineCap.Flat, PenLineJoin.Miter, 10);
         private static readonly IPen LightHaloPen = new Pen(new SolidColorBrush(Color.FromArgb(200, 255, 255, 255)), 1, null, PenLineCap.Flat, PenLineJoin.Miter, 10);
 
@@ -60,7 +60,7 @@ namespace VelveVik.PhotoEditor.Tools
             Drawing.DrawLine(pen, p1, p2);
         }
 
-        public void Polygon(IReadOnlyList<SKPoint> points, bool closed, IPen pen = null)
+        public void Polygon(IReadOnlyList<SKPoint> points, bool closed = true, IPen pen = null)
         {
             // Fewer than two points makes no segment, so nothing is drawn.
             if (points.Count < 2)
@@ -200,7 +200,7 @@ namespace VelveVik.PhotoEditor.Tools
             // Text on a solid background takes the palette's readable colour for it; with no
             // background or a non-solid one it is white.
             var textBrush = solidBackground == null
-                ? Brushes.White
+                ? (IBrush)Brushes.White
                 : new SolidColorBrush(AccentPalette.GetTextColorOn(solidBackground.Color));
             var ft = new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), 11, textBrush);
             // The backing box pads the text by 3 pixels left and right and 2 above and below.

@@ -27,9 +27,9 @@ public abstract class PathToolBase : ToolBase
         }
         if (doc.ActiveLayer is ShapeLayer shapeLayer)
         {
-            // A shape layer's path wins unless a saved or work path is active. AffectedLayer mode
+            // A shape layer's path wins unless a saved or work path is active. Shape mode
             // always takes the layer.
-            if (mode == PathToolMode.AffectedLayer || doc.ActivePath is null)
+            if (mode == PathToolMode.Shape || doc.ActivePath is null)
             {
                 return shapeLayer.Path;
             }

@@ -103,9 +103,9 @@ namespace VelveVik.PhotoEditor.Tools
         public override void BuildOptions(OptionsBuilder options)
         {
             options.Number(Strings.RetouchTools_PupilSizeColon, 1, 100,
-                () => PupilSize, v => PupilSize = (float)v, unit: "%");
+                () => PupilSize, v => PupilSize = (float)v, suffix: "%");
             options.Number(Strings.RetouchTools_DarkenAmountColon, 1, 100,
-                () => Darken, v => Darken = (float)v, unit: "%");
+                () => Darken, v => Darken = (float)v, suffix: "%");
         }
     }
 }

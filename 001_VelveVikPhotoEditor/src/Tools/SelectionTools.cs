@@ -130,7 +130,7 @@ public sealed class ObjectSelectionTool : SelectionToolBase
 
     public override void DrawOverlay(OverlayContext context) {
         if (!_dragging) return;
-        if (LassoMode) context.Polygon(_lasso, close: false);
+        if (LassoMode) context.Polygon(_lasso, closed: false);
         else context.Rect(DragRect(_start, _current));
     }
 

@@ -242,10 +242,10 @@ public sealed class ShapeTool : ToolBase
             options.Label(Strings.PropertiesPanel_FillColon);
             // Fill reads as none only while a stroke exists, matching the foreground fill used
             // when both are empty.
-            options.ColorButton(Strings.ShapeTools_FillColorTip, () => Fill ?? Host.Foreground, c => Fill = c, allowNone: true, isNone: () => Fill is null && Stroke is not null, clearNone: () => Fill = null);
+            options.ColorButton(Strings.ShapeTools_FillColorTip, () => Fill ?? Host.Foreground, c => Fill = c, allowNone: true, isNone: () => Fill is null && Stroke is not null, setNone: () => Fill = null);
             options.Label(Strings.PropertiesPanel_StrokeColon);
-            options.ColorButton(Strings.ShapeTools_StrokeColorTip, () => Stroke ?? SKColors.Black, c => Stroke = c, allowNone: true, isNone: () => Stroke is null, clearNone: () => Stroke = null);
-            options.Number("", 0, 1000, () => StrokeWidth, v => StrokeWidth = (float)v, "0.#", "px", step: 0.5, width: 56);
+            options.ColorButton(Strings.ShapeTools_StrokeColorTip, () => Stroke ?? SKColors.Black, c => Stroke = c, allowNone: true, isNone: () => Stroke is null, setNone: () => Stroke = null);
+            options.Number("", 0, 1000, () => StrokeWidth, v => StrokeWidth = (float)v, "0.#", "px", increment: 0.5, width: 56);
             options.EnumCombo(null, () => StrokeAlign, v => StrokeAlign = v, width: 80);
             options.EnumCombo(Strings.ShapeTools_PathOpColon, () => Combine, v => Combine = v, width: 100);
         }
@@ -262,7 +262,7 @@ public sealed class ShapeTool : ToolBase
                 options.Number(Strings.HdrToningEditor_RadiusColon, 0, 10000, () => CornerRadius, v => CornerRadius = (float)v, "0", "px");
                 break;
             case ShapeKind.Line:
-                options.Number(Strings.ShapeTools_WeightColon, 0.5, 1000, () => LineWeight, v => LineWeight = (float)v, "0.#", "px", step: 0.5);
+                options.Number(Strings.ShapeTools_WeightColon, 0.5, 1000, () => LineWeight, v => LineWeight = (float)v, "0.#", "px", increment: 0.5);
                 options.Check(Strings.ShapeTools_StartArrow, () => ArrowStart, v => ArrowStart = v);
                 options.Check(Strings.ShapeTools_EndArrow, () => ArrowEnd, v => ArrowEnd = v);
                 break;

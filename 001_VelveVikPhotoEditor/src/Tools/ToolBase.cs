@@ -207,7 +207,7 @@ public abstract class ToolBase(IEditorHost host)
 
     /// <summary>Normalized drag rectangle, dragging up left flips corners; square uses the longer axis,
     /// from center anchors at the start point.</summary>
-    protected static SKRect DragRect(SKPoint start, SKPoint end, bool square, bool fromCenter)
+    protected static SKRect DragRect(SKPoint start, SKPoint end, bool square = false, bool fromCenter = false)
     {
         float dx = end.X - start.X;
         float dy = end.Y - start.Y;

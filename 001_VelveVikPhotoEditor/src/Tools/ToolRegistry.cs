@@ -1,5 +1,3 @@
-using VelveVik.ImageEditor.Core.Tools;
-using VelveVik.PhotoEditor.Tools.Core;
 using System.Collections.Generic;
 
 namespace VelveVik.PhotoEditor.Tools

@@ -85,7 +85,7 @@ public sealed class TypeTool : ToolBase
         if (!_dragging || Doc is null) return;
         _dragging = false;
 
-        var rect = DragRect(_start, _current, square: false, alt: false);
+        var rect = DragRect(_start, _current, square: false, fromCenter: false);
         var layer = new TextLayer(_mask ? Strings.TypeTools_TypeMask : Strings.LayerNames_NewTypeLayer);
         Settings.CopyTextPropertiesTo(layer);
         // Text is cleared after copying the defaults, because Settings may hold text from earlier
@@ -183,20 +183,22 @@ public sealed class TypeTool : ToolBase
             () => Change(t => t.Vertical = !t.Vertical, Strings.EditorCommands_ChangeTextOrientation));
 
         options.Combo<string>(
+            label: null,
             items: FontFamilies.Select(f => (f, f)),
-            getter: () => current.FontFamily,
-            setter: v => Change(t => t.FontFamily = v, Strings.PropertiesPanel_SetFont),
+            get: () => current.FontFamily,
+            set: v => Change(t => t.FontFamily = v, Strings.PropertiesPanel_SetFont),
             width: 170);
 
         options.Combo<(bool Bold, bool Italic)>(
+            label: null,
             items: (new[] { (Strings.TypeTools_Regular, (false, false)), (Strings.PropertiesPanel_Bold, (true, false)), (Strings.PropertiesPanel_Italic, (false, true)), (Strings.TypeTools_BoldItalic, (true, true)) }),
-            getter: () => (current.Bold, current.Italic),
-            setter: v => Change(t => { t.Bold = v.Bold; t.Italic = v.Italic; }, Strings.TypeTools_SetFontStyle),
+            get: () => (current.Bold, current.Italic),
+            set: v => Change(t => { t.Bold = v.Bold; t.Italic = v.Italic; }, Strings.TypeTools_SetFontStyle),
             width: 100);
 
         options.Number(Strings.PropertiesPanel_SizeColon, 1, 1296, () => current.FontSize,
             v => Change(t => t.FontSize = (float)v, Strings.EditorCommands_SetFontSize),
-            format: "0.#", units: "px", smallChange: 1, largeChange: 64);
+            format: "0.#", suffix: "px", increment: 1);
 
         options.EnumCombo<TextAntiAlias>("aa", () => current.AntiAlias, v => Change(t => t.AntiAlias = v, Strings.TypeTools_SetAntiAlias), width: 92);
 
@@ -225,9 +227,9 @@ public sealed class TypeTool : ToolBase
         // Advanced typesetting.
         options.Separator();
         options.Number(Strings.PropertiesPanel_TrackingColon, -1000, 10000, () => current.Tracking,
-            v => Change(t => t.Tracking = (float)v, Strings.PropertiesPanel_SetTracking), format: "0", smallChange: 10, largeChange: 60);
+            v => Change(t => t.Tracking = (float)v, Strings.PropertiesPanel_SetTracking), format: "0", increment: 10);
         options.Number(Strings.PropertiesPanel_LeadingColon, 0.5, 5, () => current.Leading,
-            v => Change(t => t.Leading = (float)v, Strings.PropertiesPanel_SetLeading), format: "0.00", smallChange: 0.05, largeChange: 56);
+            v => Change(t => t.Leading = (float)v, Strings.PropertiesPanel_SetLeading), format: "0.00", increment: 0.05);
         options.IconButton("photo-editor/faux-bold", Strings.TypeTools_FauxBold,
             () => Change(t => t.FauxBold = !t.FauxBold, Strings.TypeTools_FauxBold), current.FauxBold);
         options.IconButton("photo-editor/faux-italic", Strings.TypeTools_FauxItalic,

@@ -213,7 +213,7 @@ public sealed class OptionsBuilder(VelveVik.PhotoEditor.Tools.IEditorHost host) 
                 ? new LinearGradientBrush {
                     StartPoint = new RelativePoint(0, 1, RelativeUnit.Relative),
                     EndPoint = new RelativePoint(1, 0, RelativeUnit.Relative),
-                    GradientStops = { new GradientStop(Colors.White, 0.44), new GradientStop(Color.FromRgb(0xE0, 0x30, 0x30), 0.5), new GradientStop(Colors.White, 0.56) },
+                    GradientStops = { new Avalonia.Media.GradientStop(Colors.White, 0.44), new Avalonia.Media.GradientStop(Color.FromRgb(0xE0, 0x30, 0x30), 0.5), new Avalonia.Media.GradientStop(Colors.White, 0.56) },
                 }
                 : new SolidColorBrush(Color.FromArgb(c.Alpha, c.Red, c.Green, c.Blue), 1);
         }
@@ -283,12 +283,12 @@ public sealed class OptionsBuilder(VelveVik.PhotoEditor.Tools.IEditorHost host) 
             fill = new SolidColorBrush(Color.FromRgb(0xC8, 0xC8, 0xC8));
         } else {
             var radial = new RadialGradientBrush();
-            radial.GradientStops.Add(new GradientStop(Color.FromRgb(0xE6, 0xE6, 0xE6), 0));
+            radial.GradientStops.Add(new Avalonia.Media.GradientStop(Color.FromRgb(0xE6, 0xE6, 0xE6), 0));
             // The solid core extends to 95% of the hardness, then fades to transparent at the rim.
             // For example, a hardness of 0.5 keeps the core solid to 0.475 of the radius, while a
             // hardness of 1 stays solid to 0.95.
-            radial.GradientStops.Add(new GradientStop(Color.FromRgb(0xE6, 0xE6, 0xE6), hp * 0.95));
-            radial.GradientStops.Add(new GradientStop(Color.FromArgb(0, 0xE6, 0xE6, 0xE6), 1));
+            radial.GradientStops.Add(new Avalonia.Media.GradientStop(Color.FromRgb(0xE6, 0xE6, 0xE6), hp * 0.95));
+            radial.GradientStops.Add(new Avalonia.Media.GradientStop(Color.FromArgb(0, 0xE6, 0xE6, 0xE6), 1));
             fill = radial;
         }
         // The preset size is capped at 100 here, so the dab grows from 45% of the cell toward

@@ -404,7 +404,7 @@ namespace VelveVik.PhotoEditor.UI
 
         public void SetStatus(string text) => _status.Text = text ?? Tools.Active.Hint;
 
-        public SKBitmap GetSampleImage(bool allLayers)
+        public SKBitmap GetSampleImage(bool allLayers = true)
         {
             var document = Document ?? throw new InvalidOperationException(Strings.PhotoEditorWindow_NoDocumentOpen);
 
@@ -774,7 +774,7 @@ namespace VelveVik.PhotoEditor.UI
                     Strings.EditorCommands_Save, Strings.PhotoEditorWindow_DontSave);
                 // Null means the dialog was cancelled; true means save first; false means discard.
                 if (answer == null) return false;
-                if (answer.Value && !await EditorCommands.SaveAsync(this)) return false;
+                if (answer.Value && !await EditorCommands.SaveAsync(this, false)) return false;
             }
 
             // The result is captured before disposal, because flattening needs the live document.

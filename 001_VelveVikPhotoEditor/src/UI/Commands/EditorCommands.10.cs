@@ -4,7 +4,6 @@ using VelveVik.ImageEditor.Core.ImageEffects;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Localization;
-using VelveVik.PhotoEditor.UI.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -345,7 +344,7 @@ namespace VelveVik.PhotoEditor.UI.Commands
         ];
 
         /// <summary>The ancestors of a layer, innermost first.</summary>
-        internal static IEnumerable<Layer> Ancestors(Layer layer)
+        internal static IEnumerable<Layer> Ancestors(this Layer layer)
         {
             // Walks up from the immediate parent to the root. The layer itself is never yielded,
             // and a top-level layer yields nothing.

@@ -61,7 +61,7 @@ public static partial class EditorCommands
         {
             // Starts from the colour last picked, so reopening the picker keeps the choice made so
             // far.
-            SKColor? picked = await ColorPickerDialog.ShowAsync(w, color, Strings.EditorCommands_StrokeColor, owner: w);
+            SKColor? picked = await ColorPickerDialog.ShowAsync(w, color, Strings.EditorCommands_StrokeColor, host: w);
             if (picked.HasValue)
             {
                 color = picked.Value;

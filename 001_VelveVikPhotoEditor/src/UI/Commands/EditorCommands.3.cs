@@ -9,7 +9,6 @@ using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Localization;
 using VelveVik.PhotoEditor.Tools;
 using VelveVik.PhotoEditor.UI.Dialogs;
-using VelveVik.PhotoEditor.UI.Menu;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,7 @@ namespace VelveVik.PhotoEditor.UI.Commands
             string path = doc.FilePath;
             // A document counts as layered if anything beyond one plain raster layer, or any
             // channel or path, would be lost by a flat format.
-            bool layered = doc.AllLayers.Count > 1 || doc.AllLayers.Any(l => !(l is RasterLayer)) || doc.Channels.Count > 0 || doc.Paths.Count > 0;
+            bool layered = doc.AllLayers.Count() > 1 || doc.AllLayers.Any(l => !(l is RasterLayer)) || doc.Channels.Count > 0 || doc.Paths.Count > 0;
             // The prompt only applies when saving in place to an existing non-project file; Save
             // As and untitled documents go straight to the picker.
             if (!saveAs && path != null && !ImageIO.IsProject(path) && layered)

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using SkiaSharp;
-using VelveVik.HelpersLib;
 using VelveVik.ImageEditor.Core.ImageEffects.Parameters;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
@@ -70,12 +69,11 @@ public static partial class EditorCommands
                 values.TryAdd(color.Key, color.DefaultValue);
                 var current = (SKColor)values[color.Key];
                 var button = new Button { Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = DialogBuilder.ToBrush(current) } };
-                button.Click += (_, _) =>
+                button.Click += async (_, _) =>
                 {
-                    // The palette is awaited synchronously inside the click handler, so the
-                    // handler doesn't return until a colour is picked or the palette is dismissed.
+                    // The picker is awaited, so the UI thread keeps running while it is open.
                     // A null result leaves the stored value and swatch unchanged.
-                    var picked = w.Colors.ShowPaletteAsync(current).GetAwaiter().GetResult();
+                    var picked = await ColorPickerDialog.ShowAsync(w, current, color.Label, w);
                     if (picked != null) { values[color.Key] = picked; changed(); button.Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = DialogBuilder.ToBrush(picked.Value) }; }
                 };
                 return button;

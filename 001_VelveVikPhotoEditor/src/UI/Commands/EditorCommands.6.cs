@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
-using VelveVik.PhotoEditor.Tools.Transform;
 using VelveVik.PhotoEditor.UI.Dialogs;
 using SkiaSharp;
 using System;
@@ -394,7 +393,7 @@ namespace VelveVik.PhotoEditor.UI.Commands
             doc.SelectedLayerIds.Add(replacement.Id);
         }
 
-        private static void Rasterize(PhotoEditorWindow w, bool includeStyle)
+        private static void Rasterize(PhotoEditorWindow w, bool styleOnly)
         {
             var doc = w.Document;
             var layer = doc.ActiveLayer;
@@ -404,21 +403,21 @@ namespace VelveVik.PhotoEditor.UI.Commands
             float fill = layer.FillOpacity;
             // Style and fill opacity are changed only for the render and restored right after, so
             // the old layer stays as it was and the replacement gets its own values.
-            if (!includeStyle) layer.Style = null;
-            layer.FillOpacity = includeStyle ? fill : 1f;
+            if (!styleOnly) layer.Style = null;
+            layer.FillOpacity = styleOnly ? fill : 1f;
             using var rendered = Compositor.RenderLayer(doc, layer);
             layer.Style = style;
             layer.FillOpacity = fill;
             var raster = new RasterLayer(layer.Name, PixelSurface.FromBitmap(rendered))
             {
                 Opacity = layer.Opacity,
-                FillOpacity = includeStyle ? 1f : fill,
+                FillOpacity = styleOnly ? 1f : fill,
                 BlendMode = layer.BlendMode,
                 Mask = layer.Mask, MaskEnabled = layer.MaskEnabled, IsClipped = layer.IsClipped, Visible = layer.Visible,
-                Style = includeStyle ? null : style
+                Style = styleOnly ? null : style
             };
             ReplaceLayer(doc, layer, raster);
-            w.Commit(includeStyle ? Localization.Strings.EditorCommands_RasterizeLayerStyle : Localization.Strings.EditorCommands_RasterizeLayer);
+            w.Commit(styleOnly ? Localization.Strings.EditorCommands_RasterizeLayerStyle : Localization.Strings.EditorCommands_RasterizeLayer);
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using VelveVik.Avalonia.Common;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Localization;

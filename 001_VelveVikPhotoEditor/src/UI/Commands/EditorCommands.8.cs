@@ -5,9 +5,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using VelveVik.HelpersLib;
 using VelveVik.PhotoEditor.Core;
-using VelveVik.PhotoEditor.Filters;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Tools;
 using SelectionMode = VelveVik.PhotoEditor.Imaging.SelectionMode;
@@ -24,7 +22,7 @@ public static partial class EditorCommands
         PhotoEditorWindow w = W(host);
         if (w.Document == null) return;
         SKBitmap sample = w.GetSampleImage();
-        SKBitmap mask = null;
+        PixelSurface mask = null;
         await w.RunBusyAsync(Localization.Strings.EditorCommands_SelectingSubject, _ =>
         {
             if (!SubjectSelection.IsAvailable())

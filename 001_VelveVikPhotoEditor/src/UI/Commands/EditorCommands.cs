@@ -24,9 +24,9 @@ public static partial class EditorCommands
     const long BackgroundEditPixels = 3000000L;
     static LayerStyle? _copiedStyle;
 
-    static void R(string id, string text, string? gesture, Action<PhotoEditorWindow> execute,
+    static void R(string id, string text, string? shortcut = null, Action<PhotoEditorWindow> execute = null!,
         Func<PhotoEditorWindow, bool>? canExecute = null, Func<PhotoEditorWindow, bool>? isChecked = null) =>
-        CommandRegistry.Register(new EditorCommand(id, text, gesture, execute, canExecute, isChecked));
+        CommandRegistry.Register(new EditorCommand(id, text, shortcut, execute, canExecute, isChecked));
 
     internal static void RegisterAll()
     {
@@ -105,7 +105,7 @@ public static partial class EditorCommands
         R("edit.transform.flipV", Strings.EditorCommands_FlipVertical, null, w => QuickTransform(w, 0, false, true), HasLayer);
         R("edit.defineBrush", Strings.EditorCommands_DefineBrushPresetEllipsis, null, w => _ = DefineBrushAsync(w), HasDoc);
         R("edit.definePattern", Strings.EditorCommands_DefinePatternEllipsis, null, w => _ = DefinePatternAsync(w), HasDoc);
-        R("edit.defineShape", Strings.EditorCommands_DefineCustomShapeEllipsis, null, w => _ = DefineShapeAsync(w),
+        R("edit.defineShape", Strings.EditorCommands_DefineCustomShapeEllipsis, null, w => _ = SaveAsCustomShapeAsync(w),
             w => w.Document?.ActivePath != null || w.Document?.ActiveLayer is ShapeLayer);
         R("edit.purge.history", Strings.EditorCommands_PurgeHistories, null, w => { w.Document!.History.Purge(); w.RefreshPanels(); }, HasDoc);
         // Purging clears only the internal copy; the system clipboard is left untouched.

@@ -28,7 +28,7 @@ public sealed class HdrToningEditor : UserControl
         Grid general = DialogBuilder.Form();
         // The preset combo always starts at index 0. Choosing a preset overwrites settings, so the
         // body is rebuilt to show the new values before notifying.
-        DialogBuilder.AddRow(general, Strings.HdrToningEditor_PresetColon, DialogBuilder.Combo(HdrToning.Presets.Select((preset, index) => (preset.Text, index)), 0, index =>
+        DialogBuilder.AddRow(general, Strings.HdrToningEditor_PresetColon, DialogBuilder.Combo(HdrToning.Presets.Select((preset, index) => (preset.Name, index)), 0, index =>
         {
             HdrToning.ApplyPreset(_settings, index);
             Rebuild();

@@ -178,8 +178,8 @@ public static class ToolbarCustomizeDialog
         var btnHide = new Button { Content = Strings.ToolbarCustomizeDialog_HideTool };
         btnHide.Click += (_, _) => MoveSelected((g, i) =>
         {
-            // Paint can never be hidden.
-            if (groups[g][i] == ToolId.Paint) return;
+            // Move, the tool the editor starts with, can never be hidden.
+            if (groups[g][i] == ToolId.Move) return;
             hidden.Add(groups[g][i]);
             groups[g].RemoveAt(i);
             selected = null;

@@ -10,7 +10,7 @@ public static class BitmapHelper
     /// Copies pixels row by row because the two buffers may use different row strides; only Width *
     /// 4 bytes per row are copied, so the source is assumed to be 4-byte BGRA premultiplied.
     /// </summary>
-    public unsafe static WriteableBitmap ToAvalonia(SKBitmap bitmap)
+    public unsafe static WriteableBitmap ToAvalonia(this SKBitmap bitmap)
     {
         var wb = new WriteableBitmap(new Avalonia.PixelSize(bitmap.Width, bitmap.Height), new Avalonia.Vector(96, 96), PixelFormat.Bgra8888, AlphaFormat.Premul);
         using var fb = wb.Lock();

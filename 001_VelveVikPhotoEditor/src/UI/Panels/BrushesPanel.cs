@@ -44,17 +44,17 @@ namespace VelveVik.PhotoEditor.UI.Panels
             Grid form = DialogBuilder.Form();
             // Size changes also refresh the options bar and the overlay, because both show the
             // brush size.
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Size, DialogBuilder.SliderNumber(1, 2500, brush.Size, v => { brush.Size = (float)v; Editor.RefreshOptions(); Editor.InvalidateOverlay(); }, digits: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Size, DialogBuilder.SliderNumber(1, 2500, brush.Size, v => { brush.Size = (float)v; Editor.RefreshOptions(); Editor.InvalidateOverlay(); }, format: "0"));
             // Tip fractions are shown as percentages: a stored hardness of 0.5 shows as 50, and
             // moving the slider to 50 stores 0.5.
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Hardness, DialogBuilder.SliderNumber(0, 100, brush.Tip.Hardness * 100, v => brush.Tip.Hardness = (float)v / 100f, digits: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Hardness, DialogBuilder.SliderNumber(0, 100, brush.Tip.Hardness * 100, v => brush.Tip.Hardness = (float)v / 100f, format: "0"));
             // Spacing ranges from 1% to 1000% of the tip, stored as 0.01 to 10.
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Spacing, DialogBuilder.SliderNumber(1, 1000, brush.Tip.Spacing * 100, v => brush.Tip.Spacing = (float)v / 100f, digits: "0"));
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Angle, DialogBuilder.SliderNumber(-180, 180, brush.Tip.Angle, v => { brush.Tip.Angle = (float)v; Editor.InvalidateOverlay(); }, digits: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Spacing, DialogBuilder.SliderNumber(1, 1000, brush.Tip.Spacing * 100, v => brush.Tip.Spacing = (float)v / 100f, format: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Angle, DialogBuilder.SliderNumber(-180, 180, brush.Tip.Angle, v => { brush.Tip.Angle = (float)v; Editor.InvalidateOverlay(); }, format: "0"));
             // Roundness starts at 5% so the tip never collapses to a zero-height ellipse.
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Roundness, DialogBuilder.SliderNumber(5, 100, brush.Tip.Roundness * 100, v => { brush.Tip.Roundness = (float)v / 100f; Editor.InvalidateOverlay(); }, digits: "0"));
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_SizeJitter, DialogBuilder.SliderNumber(0, 100, brush.Tip.SizeJitter * 100, v => brush.Tip.SizeJitter = (float)v / 100f, digits: "0"));
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Scatter, DialogBuilder.SliderNumber(0, 1000, brush.Tip.Scatter * 100, v => brush.Tip.Scatter = (float)v / 100f, digits: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Roundness, DialogBuilder.SliderNumber(5, 100, brush.Tip.Roundness * 100, v => { brush.Tip.Roundness = (float)v / 100f; Editor.InvalidateOverlay(); }, format: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_SizeJitter, DialogBuilder.SliderNumber(0, 100, brush.Tip.SizeJitter * 100, v => brush.Tip.SizeJitter = (float)v / 100f, format: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Scatter, DialogBuilder.SliderNumber(0, 1000, brush.Tip.Scatter * 100, v => brush.Tip.Scatter = (float)v / 100f, format: "0"));
             _root.Children.Add(form);
 
             CheckBox square = new() { Content = Strings.BrushesPanel_SquareTip, IsChecked = brush.Tip.Shape == BrushTipShape.Square };

@@ -250,12 +250,12 @@ public sealed class ColorPanel : EditorPanel
 
         _hueMarker.Children.Clear();
         double hy = Math.Round((1 - _h / 360f) * _hue.Bounds.Height);
-        var left = new Path { Data = Geometry.Parse("M0 0 L4 3.5 L0 7 Z"), Fill = Brushes.White };
+        var left = new Avalonia.Controls.Shapes.Path { Data = Geometry.Parse("M0 0 L4 3.5 L0 7 Z"), Fill = Brushes.White };
         // The arrows sit just outside the 14-wide strip on both sides. The hue grid does not clip,
         // so they stay visible.
         Canvas.SetLeft(left, -4);
         Canvas.SetTop(left, hy - 3);
-        var right = new Path { Data = Geometry.Parse("M4 0 L0 3.5 L4 7 Z"), Fill = Brushes.White };
+        var right = new Avalonia.Controls.Shapes.Path { Data = Geometry.Parse("M4 0 L0 3.5 L4 7 Z"), Fill = Brushes.White };
         Canvas.SetLeft(right, 14);
         Canvas.SetTop(right, hy - 3);
         _hueMarker.Children.Add(left);

@@ -3,7 +3,6 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using VelveVik.ImageEditor.Resources;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Localization;
 using VelveVik.PhotoEditor.UI.Commands;

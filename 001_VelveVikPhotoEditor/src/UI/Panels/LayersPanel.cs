@@ -172,7 +172,7 @@ public sealed class LayersPanel : EditorPanel
         newLayers.Children.Add(EditorPanel.IconButton("photo-editor/effects", Localization.Strings.LayersPanel_AddLayerStyleTip, () => EditorCommands.LayerStyle(Editor)));
         // The mask is built from the current selection when one exists; otherwise it reveals
         // everything.
-        newLayers.Children.Add(EditorPanel.IconButton("photo-editor/mask", Localization.Strings.LayersPanel_AddLayerMaskTip, () => EditorCommands.AddMask(Editor, Doc?.Selection != null ? MaskMode.Selection : MaskMode.Reveal)));
+        newLayers.Children.Add(EditorPanel.IconButton("photo-editor/mask", Localization.Strings.LayersPanel_AddLayerMaskTip, () => EditorCommands.AddMask(Editor, Doc?.Selection != null ? MaskMode.RevealSelection : MaskMode.RevealAll)));
         // This button has no click action of its own; its flyout supplies the menu.
         newFillOrAdjustmentButton = EditorPanel.IconButton("photo-editor/adjustment", Localization.Strings.LayersPanel_NewFillOrAdjustmentTip, () => { });
         newFillOrAdjustmentButton.Flyout = EditorCommands.CreateAdjustmentFlyout(Editor);
@@ -217,7 +217,7 @@ public sealed class LayersPanel : EditorPanel
 
     private Button LockButton(string tip, bool active, Action toggle, string icon)
     {
-        Button button = new()
+        Button button = new Button
         {
             Content = new IconView(icon, 16),
             Width = 24,
@@ -357,7 +357,7 @@ public sealed class LayersPanel : EditorPanel
         GroupLayer? group = layer as GroupLayer;
         if (group != null)
         {
-            Button expander = new()
+            Button expander = new Button
             {
                 Content = new IconView(group.Expanded ? "photo-editor/chevron-down" : "photo-editor/chevron-right", 10),
                 Padding = new Thickness(2),

@@ -10,6 +10,10 @@ namespace VelveVik.PhotoEditor.UI.Panels
         HideAll,
         RevealSelection,
         HideSelection,
-        FromTransparency
+        FromTransparency,
+        /// <summary>
+        /// Switch into editing the existing mask; with no mask, a revealing one is added.
+        /// </summary>
+        Edit
     }
 }

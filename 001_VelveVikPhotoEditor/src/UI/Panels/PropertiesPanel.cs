@@ -562,7 +562,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 // A cancelled prompt, text that is not a number, or a radius of zero or below does
                 // nothing. The mask is checked again because it may have been deleted while the
                 // prompt was open.
-                if (float.TryParse(await DialogBuilder.PromptAsync(Editor, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_FeatherMask, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_RadiusPxColon, "5", isPassword: false), out float radius) && radius > 0 && layer.Mask is not null)
+                if (float.TryParse(await DialogBuilder.PromptAsync(Editor, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_FeatherMask, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_RadiusPxColon, "5"), out float radius) && radius > 0 && layer.Mask is not null)
                 {
                     // The writable mask is requested at document size, so the blur works on a
                     // full-size mask.
