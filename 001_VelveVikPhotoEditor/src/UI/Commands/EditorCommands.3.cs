@@ -418,21 +418,27 @@ namespace VelveVik.PhotoEditor.UI.Commands
             if (preset == null && filter.Parameters.Count > 0)
             {
                 PreviewSession session = raster != null ? new PreviewSession(w, raster, 96) : null;
+                void UpdatePreview() => session?.Preview(f => filter.Apply(f, values, context));
                 Grid form = DialogBuilder.Form();
                 foreach (FilterParameter p in filter.Parameters)
                 {
                     if (p.Options != null)
-                        DialogBuilder.AddRow(form, p.Label + ":", DialogBuilder.Combo(p.Options.Select((o, i) => (o, (float)i)), values[p.Key], v => values[p.Key] = v));
+                        DialogBuilder.AddRow(form, p.Label + ":", DialogBuilder.Combo(p.Options.Select((o, i) => (o, (float)i)), values[p.Key], v => { values[p.Key] = v; UpdatePreview(); }));
                     else
-                        DialogBuilder.AddRow(form, p.Label + ":", DialogBuilder.SliderNumber(p.Minimum, p.Maximum, values[p.Key], v => values[p.Key] = (float)v, p.Step, p.Step < 1 ? "0.0" : "0"));
+                        DialogBuilder.AddRow(form, p.Label + ":", DialogBuilder.SliderNumber(p.Minimum, p.Maximum, values[p.Key], v => { values[p.Key] = (float)v; UpdatePreview(); }, p.Step, p.Step < 1 ? "0.0" : "0"));
                 }
                 CheckBox previewOption = new CheckBox { Content = Strings.EditorCommands_Preview, IsChecked = true };
-                // Any toggle of the checkbox destroys the session, so unchecking ends the preview
-                // for the rest of this dialog.
-                previewOption.IsCheckedChanged += (s, e) => session?.Destroy();
+                // Unchecking ends the live preview (the layer shows its own pixels); checking it
+                // again previews the current values.
+                previewOption.IsCheckedChanged += (s, e) =>
+                {
+                    if (previewOption.IsChecked != true) { session?.Destroy(); return; }
+                    if (session != null) session.PreviewEnabled = true;
+                    UpdatePreview();
+                };
                 DialogBuilder.AddFull(form, previewOption);
 
-                session?.Preview(f => filter.Apply(f, values, context));
+                UpdatePreview();
                 if (!await DialogBuilder.ShowAsync(w, filter.DisplayName, form, 480))
                 {
                     session?.Cancel();

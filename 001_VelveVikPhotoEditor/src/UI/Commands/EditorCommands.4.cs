@@ -190,9 +190,9 @@ public static partial class EditorCommands
         if (layer == null) return;
         var session = new PreviewSession(w, layer);
         var preview = new CheckBox { Content = Strings.EditorCommands_Preview, IsChecked = true };
-        // Toggling the checkbox re-runs Preview with the current settings whether it is turned on
-        // or off.
-        preview.IsCheckedChanged += (_, _) => session.Preview(settings);
+        // Toggling the checkbox re-runs Preview with the current settings; turned off, the session
+        // shows the layer's own pixels instead.
+        preview.IsCheckedChanged += (_, _) => { session.PreviewEnabled = preview.IsChecked == true; session.Preview(settings); };
         var histogramSource = w.GetSampleImage(false);
 
         try
@@ -285,6 +285,8 @@ public static partial class EditorCommands
             Edit();
         else
             await w.RunBusyAsync(historyName + "...", progress => Task.Run(Edit));
+        // An edit that cancels itself (nothing to do) ends quietly, without a history step.
+        if (error is OperationCanceledException) return false;
         if (error != null)
         {
             w.ShowMessage(string.Format(Strings.EditorCommands_CouldNotActionReason, action, error.Message));
