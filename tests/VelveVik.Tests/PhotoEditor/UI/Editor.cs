@@ -52,25 +52,24 @@ internal sealed class Editor : IDisposable
     }
 
     /// <summary>Lets the UI thread run (posted work, awaited dialogs, busy tasks) until the condition holds.</summary>
-    public static async Task Until(Func<bool> done)
+    public static async Task Until(Func<bool> done, string what = "timed out")
     {
         for (int i = 0; i < 500 && !done(); i++)
         {
             Dispatcher.UIThread.RunJobs();
             await Task.Delay(10);
         }
-        Assert.True(done(), "timed out");
+        Assert.True(done(), what);
     }
 
-    /// <summary>Waits for the next dialog the editor opens and presses a key in it (Enter confirms, Escape cancels).</summary>
+    /// <summary>Waits for the dialog the editor has open and presses a key in it (Enter confirms, Escape cancels).</summary>
     public async Task Answer(Key key)
     {
-        int before = Opened.Count(w => w is not PhotoEditorWindow);
-        await Until(() => Opened.Count(w => w is not PhotoEditorWindow) > before);
-        Window dialog = Opened.Last(w => w is not PhotoEditorWindow);
-        await Until(() => dialog.IsVisible);
+        Window? Dialog() => Opened.LastOrDefault(w => w is not PhotoEditorWindow && w.IsVisible);
+        await Until(() => Dialog() != null, "no dialog");
+        Window dialog = Dialog()!;
         dialog.KeyPress(key, RawInputModifiers.None, key == Key.Enter ? PhysicalKey.Enter : PhysicalKey.Escape, null);
-        await Until(() => !dialog.IsVisible);
+        await Until(() => !dialog.IsVisible, "dialog stays");
     }
 
     public static SKColor Pixel(PhotoDocument document, int x, int y)

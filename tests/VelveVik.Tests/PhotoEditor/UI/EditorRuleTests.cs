@@ -1,0 +1,134 @@
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Media.Imaging;
+using SkiaSharp;
+using VelveVik.PhotoEditor.Core;
+using VelveVik.PhotoEditor.Imaging;
+using VelveVik.PhotoEditor.UI;
+using Xunit;
+
+namespace VelveVik.Tests.PhotoEditor.UI;
+
+/// <summary>The rules the editor's jobs rest on: settings, shortcuts, previews, the canvas view and closing.</summary>
+public class EditorRuleTests
+{
+    private static readonly SKColor Red = new(255, 0, 0), Blue = new(0, 0, 255);
+
+    [AvaloniaFact]
+    public void ClosingTheWindow_SavesSettings_ThatTheNextWindowReads()
+    {
+        using Editor e = new();
+        string png = e.Png("in.png", 4, 4, Red, Red);
+        PhotoEditorWindow first = e.Open(png);
+        first.Foreground = Blue;
+        first.Execute("view.rulers");
+        first.Close();
+
+        PhotoEditorWindow second = e.Open();
+        Assert.Equal(Blue, second.Foreground);
+        Assert.True(second.Settings.ShowRulers);
+        Assert.Equal([png], second.Settings.RecentFiles);
+    }
+
+    [AvaloniaFact]
+    public void BrokenSettingsFile_GivesDefaults()
+    {
+        using Editor e = new();
+        File.WriteAllText(e.SettingsPath, "{ not json");
+        EditorSettings settings = EditorSettings.Load(e.SettingsPath);
+        Assert.Equal(("#000000", 50, ResampleMethod.Bicubic), (settings.Foreground, settings.HistoryStates, settings.DefaultResample));
+        Assert.Equal(SKColors.Red, EditorSettings.ParseColor("#FF0000", SKColors.Blue));
+        Assert.Equal(SKColors.Blue, EditorSettings.ParseColor("red", SKColors.Blue));
+    }
+
+    [AvaloniaFact]
+    public void UserShortcut_RunsItsCommand_AndReplacesTheDefault()
+    {
+        using Editor e = new();
+        File.WriteAllText(e.SettingsPath, """{ "Shortcuts": { "layer.new": "F9" } }""");
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+
+        w.KeyPress(Key.F9, RawInputModifiers.None, PhysicalKey.F9, null);
+        w.KeyPress(Key.N, RawInputModifiers.Control | RawInputModifiers.Shift, PhysicalKey.N, null);
+        w.KeyPress(Key.J, RawInputModifiers.Control, PhysicalKey.J, null);
+
+        // F9 made one layer, Ctrl+Shift+N (the replaced default) none, Ctrl+J (a default) one more.
+        Assert.Equal(3, w.Document.AllLayers.Count());
+    }
+
+    [AvaloniaFact]
+    public async Task FilterDialog_ChangesOnlyTheSelectedPixels_AndCancelRestoresThem()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 10, Red, Blue));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(0, 0, 20, 10), 40, 10));
+
+        w.Execute("filter.Blur.Gaussian Blur");
+        await e.Answer(Key.Escape);
+        Assert.Equal(Red, Editor.Pixel(w.Document, 19, 5));
+
+        w.Execute("filter.Blur.Gaussian Blur");
+        await e.Answer(Key.Enter);
+        await Editor.Until(() => Editor.Pixel(w.Document, 19, 5) != Red);
+        Assert.True(Editor.Pixel(w.Document, 19, 5).Blue > 0);
+        Assert.Equal(Blue, Editor.Pixel(w.Document, 20, 5));
+        Assert.Equal("Gaussian Blur", w.Document.History.Current.Name);
+    }
+
+    [AvaloniaFact]
+    public unsafe void ChannelView_ShowsTheChosenChannelAsGrey()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 2, new SKColor(200, 10, 30), new SKColor(200, 10, 30)));
+
+        w.Execute("view.channel.green");
+        w.View.Update(forceRecompose: true);
+
+        using var locked = ((WriteableBitmap)w.View.Display!).Lock();
+        Assert.Equal(0xFF0A0A0Au, *(uint*)locked.Address);
+        w.Execute("view.channel.rgb");
+        Assert.Equal(ChannelView.Composite, w.Document.ChannelView);
+    }
+
+    [AvaloniaFact]
+    public void Zoom_KeepsThePointUnderTheAnchor_AndScreenMapsBackToDocument()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 300, 200, Red, Blue));
+        VelveVik.PhotoEditor.DocumentView view = w.View;
+        Point centre = new(view.Viewport.Width / 2, view.Viewport.Height / 2);
+        SKPoint before = view.ScreenToDoc(centre);
+        double zoom = view.Zoom;
+
+        w.Execute("view.zoomIn");
+        view.Rotation = 30;
+        Point anchor = new(40, 50);
+        SKPoint under = view.ScreenToDoc(anchor);
+        view.ZoomAt(view.Zoom * 3, anchor);
+
+        Assert.True(view.Zoom > zoom);
+        Assert.Equal(under.X, view.ScreenToDoc(anchor).X, 3);
+        Assert.Equal(under.Y, view.ScreenToDoc(anchor).Y, 3);
+        Assert.Equal(new SKPoint(150, 100), before);
+        w.Execute("view.fit");
+        Assert.Equal(centre, view.DocToScreen(new SKPoint(150, 100)));
+    }
+
+    [AvaloniaFact]
+    public async Task ClosingADirtyDocument_AsksFirst_AndCancelKeepsIt()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+        w.Execute("layer.new");
+
+        w.Execute("file.close");
+        await e.Answer(Key.Escape);
+
+        Assert.Single(w.Views);
+        w.Document.IsDirty = false;
+        w.Execute("file.close");
+        await Editor.Until(() => w.Views.Count == 0);
+    }
+}
