@@ -45,11 +45,22 @@ public static partial class EditorCommands
         if (doc?.Selection == null) { w.ShowMessage(Localization.Strings.EditorCommands_MakeSelectionFirst); return; }
         PixelSurface original = doc.Selection;
         float smooth = 0, feather = 0, contrast = 0, shift = 0;
+        // Each change rebuilds the refined mask from the original (smooth, feather, contrast, then
+        // shift the edge by pixels) and shows it live in the quick mask.
+        void Refine()
+        {
+            PixelSurface refined = smooth > 0 ? MaskOps.Smooth(original, smooth) : original.Clone();
+            MaskOps.Blur(refined, feather);
+            if (contrast > 0) ApplyContrast(refined, contrast / 100f);
+            if (shift != 0) { PixelSurface moved = MaskOps.Morph(refined, shift); refined.Dispose(); refined = moved; }
+            doc.SetSelectionLive(refined);
+            w.InvalidateCanvas();
+        }
         Grid form = DialogBuilder.Form();
-        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_SmoothColon, DialogBuilder.SliderNumber(0, 100, 0, v => smooth = (float)v, 1, "0"));
-        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_FeatherColon, DialogBuilder.SliderNumber(0, 250, 0, v => feather = (float)v, 0.5, "0.0"));
-        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_ContrastColon, DialogBuilder.SliderNumber(0, 100, 0, v => contrast = (float)v, 1, "0"));
-        DialogBuilder.AddRow(form, "Shift Edge:", DialogBuilder.SliderNumber(-100, 100, 0, v => shift = (float)v, 1, "0"));
+        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_SmoothColon, DialogBuilder.SliderNumber(0, 100, 0, v => { smooth = (float)v; Refine(); }, 1, "0"));
+        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_FeatherColon, DialogBuilder.SliderNumber(0, 250, 0, v => { feather = (float)v; Refine(); }, 0.5, "0.0"));
+        DialogBuilder.AddRow(form, Localization.Strings.EditorCommands_ContrastColon, DialogBuilder.SliderNumber(0, 100, 0, v => { contrast = (float)v; Refine(); }, 1, "0"));
+        DialogBuilder.AddRow(form, "Shift Edge:", DialogBuilder.SliderNumber(-100, 100, 0, v => { shift = (float)v; Refine(); }, 1, "0"));
         // Quick mask is forced on while the dialog is open and restored to its prior state
         // afterwards, whether the dialog was confirmed or cancelled.
         bool quickMask = doc.QuickMask;

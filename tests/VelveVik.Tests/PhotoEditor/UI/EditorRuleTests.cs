@@ -1,7 +1,9 @@
 using Avalonia;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.LogicalTree;
 using Avalonia.Media.Imaging;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
@@ -75,6 +77,25 @@ public class EditorRuleTests
         Assert.True(Editor.Pixel(w.Document, 19, 5).Blue > 0);
         Assert.Equal(Blue, Editor.Pixel(w.Document, 20, 5));
         Assert.Equal("Gaussian Blur", w.Document.History.Current.Name);
+    }
+
+    [AvaloniaFact]
+    public async Task SelectAndMask_AppliesItsSliders_ToTheSelection()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 40, Red, Blue));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(10, 10, 20, 20), 40, 40));
+
+        w.Execute("select.selectAndMask");
+        await Editor.Until(() => e.Opened.Any(d => d is not PhotoEditorWindow && d.IsVisible));
+        Slider shiftEdge = e.Opened.Last().GetLogicalDescendants().OfType<Slider>().Last();
+        shiftEdge.Value = 3;
+        Assert.True(w.Document.QuickMask);
+        await e.Answer(Key.Enter);
+
+        Assert.Equal(new SKRectI(7, 7, 23, 23), w.Document.SelectionBounds);
+        Assert.False(w.Document.QuickMask);
+        Assert.Equal("Select And Mask", w.Document.History.Current.Name);
     }
 
     [AvaloniaFact]
