@@ -18,7 +18,7 @@ public sealed class PathsPanel : EditorPanel
         bar.Children.Add(IconButton("photo-editor/stroke-path", Strings.PathsPanel_StrokePathTip, () => EditorCommands.StrokePath(Editor)));
         bar.Children.Add(IconButton("photo-editor/selection", Strings.PathsPanel_LoadAsSelectionTip, () => EditorCommands.PathToSelection(Editor)));
         bar.Children.Add(IconButton("photo-editor/pen", Strings.PathsPanel_MakeWorkPathTip, () => EditorCommands.SelectionToPath(Editor)));
-        bar.Children.Add(IconButton("photo-editor/mask", Strings.PathsPanel_AddVectorMaskTip, () => EditorCommands.PathToShape(Editor)));
+        bar.Children.Add(IconButton("photo-editor/mask", Strings.PathsPanel_AddVectorMaskTip, () => EditorCommands.PathToVectorMask(Editor)));
         bar.Children.Add(IconButton("photo-editor/new-layer", Strings.PathsPanel_NewPathTip, () => EditorCommands.NewPath(Editor)));
         bar.Children.Add(IconButton("photo-editor/trash", Strings.PathsPanel_DeletePathTip, () => EditorCommands.DeletePath(Editor)));
         var root = new DockPanel();
