@@ -4,6 +4,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Avalonia.Media.Imaging;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
@@ -135,6 +136,50 @@ public class EditorRuleTests
         Assert.Equal(new SKPoint(150, 100), before);
         w.Execute("view.fit");
         Assert.Equal(centre, view.DocToScreen(new SKPoint(150, 100)));
+    }
+
+    [AvaloniaFact]
+    public void DraggingOutOfTheTopRuler_PlacesAHorizontalGuide_OnlyWhenReleasedOverTheCanvas()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 300, 200, Red, Blue));
+        w.Execute("view.rulers");
+        w.UpdateLayout();
+        RulerControl ruler = w.GetVisualDescendants().OfType<RulerControl>().First(r => !double.IsNaN(r.Height));
+        Point start = ruler.TranslatePoint(new Point(200, 9), w)!.Value;
+        Point Doc(float y) => w.Canvas.TranslatePoint(w.View.DocToScreen(new SKPoint(150, y)), w)!.Value;
+
+        w.MouseDown(start, MouseButton.Left);
+        w.MouseMove(Doc(60));
+        w.MouseMove(Doc(80));
+        w.MouseUp(Doc(80), MouseButton.Left);
+        w.MouseDown(start, MouseButton.Left);
+        w.MouseMove(Doc(40));
+        w.MouseUp(start, MouseButton.Left);
+
+        Assert.Equal(new Guide(true, 80), Assert.Single(w.Document.Guides));
+        Assert.Null(w.Canvas.PendingGuide);
+    }
+
+    [AvaloniaFact]
+    public void Swatches_ClickSetsForeground_AltClickBackground_PlusAddsTheForeground()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+        w.Execute("window.panel.swatches");
+        w.UpdateLayout();
+        List<Control> items = w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.SwatchesPanel>().Single()
+            .GetVisualDescendants().OfType<WrapPanel>().Single().Children.ToList();
+        Point Centre(Control c) => c.TranslatePoint(new Point(c.Bounds.Width / 2, c.Bounds.Height / 2), w)!.Value;
+
+        w.MouseDown(Centre(items[5]), MouseButton.Left);
+        w.MouseUp(Centre(items[5]), MouseButton.Left);
+        w.MouseDown(Centre(items[13]), MouseButton.Left, RawInputModifiers.Alt);
+        w.MouseUp(Centre(items[13]), MouseButton.Left, RawInputModifiers.Alt);
+        ((Button)items[^1]).RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+
+        Assert.Equal((Red, Blue), (w.Foreground, w.Background));
+        Assert.Equal("#FF0000", w.Settings.Swatches[^1]);
     }
 
     [AvaloniaFact]
