@@ -196,7 +196,6 @@ public sealed class DocumentView : IDisposable
         if (Viewport.Width <= 0 || Viewport.Height <= 0) { NeedsFit = true; return; }
         Zoom = Math.Min((Viewport.Width - 40) / Document.Width, (Viewport.Height - 40) / Document.Height);
         Pan = default;
-        Rotation = 0;
     }
 
     /// <summary>The document covers the viewport.</summary>
@@ -207,12 +206,8 @@ public sealed class DocumentView : IDisposable
         Pan = default;
     }
 
-    /// <summary>One document pixel per device pixel.</summary>
-    public void ActualPixels()
-    {
-        Zoom = 1 / Math.Max(0.01, RenderScaling);
-        Pan = default;
-    }
+    /// <summary>100%, about the viewport centre.</summary>
+    public void ActualPixels() => ZoomAt(1, new Point(Viewport.Width / 2, Viewport.Height / 2));
 
     public void Dispose()
     {
