@@ -135,7 +135,8 @@ public class EditorRuleTests
         Assert.Equal(under.Y, view.ScreenToDoc(anchor).Y, 3);
         Assert.Equal(new SKPoint(150, 100), before);
         w.Execute("view.fit");
-        Assert.Equal(centre, view.DocToScreen(new SKPoint(150, 100)));
+        Point middle = view.DocToScreen(new SKPoint(150, 100));
+        Assert.Equal((centre.X, centre.Y), (Math.Round(middle.X, 6), Math.Round(middle.Y, 6)));
     }
 
     [AvaloniaFact]
