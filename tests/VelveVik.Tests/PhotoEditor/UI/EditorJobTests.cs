@@ -35,6 +35,20 @@ public class EditorJobTests
     }
 
     [AvaloniaFact]
+    public async Task NewDocument_FromTheDialogDefaults_IsAWhiteFullHdCanvas()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open();
+
+        w.Execute("file.new");
+        await e.Answer(Key.Enter);
+
+        Assert.Equal((1920, 1080, 72f), (w.Document.Width, w.Document.Height, w.Document.Resolution));
+        Assert.Equal(SKColors.White, Editor.Pixel(w.Document, 1919, 1079));
+        Assert.True(Assert.Single(w.Document.AllLayers).IsBackground);
+    }
+
+    [AvaloniaFact]
     public async Task Commands_NewLayerFillFilterUndoRedo()
     {
         using Editor e = new();
