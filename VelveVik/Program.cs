@@ -3,10 +3,14 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Threading;
 using Newtonsoft.Json;
+using SkiaSharp;
 using VelveVik.AvaloniaUI.Integration;
 using VelveVik.HelpersLib;
 using VelveVik.HistoryLib;
+using VelveVik.PhotoEditor.Core;
+using VelveVik.PhotoEditor.Integration;
 using VelveVik.PixelEditor.Integration;
+using VelveVik.Stubs;
 
 namespace VelveVik;
 
@@ -22,17 +26,41 @@ internal static class Program
             settings => HistoryIntegration.ShowHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
         ["image-history"] = ("[DB]", args => ShowWithSettings<ImageHistorySettings>("ImageHistorySettings.json",
             settings => HistoryIntegration.ShowImageHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
+        ["photo"] = ("[FILE...]", args =>
+        {
+            PhotoEditorIntegration.Show(CreatePhotoEditorServices(), args.Select(Path.GetFullPath));
+            return 0;
+        }),
+        ["photo-task"] = ("IN OUT", args =>
+        {
+            if (args.Length != 2)
+            {
+                Console.Error.WriteLine("Usage: VelveVik photo-task IN OUT");
+                return 1;
+            }
+
+            using SKBitmap input = ImageIO.DecodeImage(args[0]);
+            using SKBitmap? result = PhotoEditorIntegration.ShowTaskDialog(CreatePhotoEditorServices(), input, Path.GetFileName(args[0]));
+            if (result is null)
+            {
+                return 1;
+            }
+
+            ImageIO.SaveBitmap(result, Path.GetFullPath(args[1]));
+            return 0;
+        }),
         ["pixel"] = ("[FILE...]", args =>
         {
             PixelEditorIntegration.Show(new PixelEditorServices
             {
-                SettingsFilePath = Path.Combine(AppEnvironment.DataFolderPath, "PixelEditorSettings.json")
+                SettingsFilePath = Path.Combine(AppEnvironment.DataFolderPath, "PixelEditorSettings.json"),
+                UploadImage = image => HostOutputs.Upload(image, AppEnvironment.DataFolderPath)
             }, args.Select(Path.GetFullPath));
             return 0;
         }),
         ["stats"] = ("[DB]", args =>
         {
-            HistoryIntegration.ShowStatsWindow(OpenHistory(args), ClipboardHelpers.CopyImage);
+            HistoryIntegration.ShowStatsWindow(OpenHistory(args), image => HostOutputs.Upload(image, AppEnvironment.DataFolderPath));
             return 0;
         }),
     };
@@ -73,7 +101,31 @@ internal static class Program
     {
         return new HistoryWindowServices
         {
-            ShowImage = path => ImageViewerWindowIntegration.ShowImage(File.ReadAllBytes(path), Path.GetFileName(path), null)
+            ShowImage = path => ImageViewerWindowIntegration.ShowImage(File.ReadAllBytes(path), Path.GetFileName(path), null),
+            EditImageInPhotoEditor = path => PhotoEditorIntegration.Show(CreatePhotoEditorServices(), [path]),
+            UploadFile = path =>
+            {
+                using SKBitmap? image = SkiaImageHelpers.LoadImage(path);
+                if (image is not null)
+                {
+                    HostOutputs.Upload(image, AppEnvironment.DataFolderPath);
+                }
+            }
+        };
+    }
+
+    private static PhotoEditorServices CreatePhotoEditorServices()
+    {
+        string data = AppEnvironment.DataFolderPath;
+        return new PhotoEditorServices
+        {
+            SettingsFilePath = Path.Combine(data, "PhotoEditorSettings.json"),
+            DefaultFolder = data,
+            UploadImage = image => HostOutputs.Upload(image, data),
+            PrintImage = image => HostOutputs.Print(image, data),
+            RunImageTask = (image, path) => HostOutputs.RunTasks(image, path, data),
+            CaptureRegion = ScreenCapture.CaptureAsync!,
+            CaptureFullscreen = ScreenCapture.CaptureAsync!
         };
     }
 

@@ -19,7 +19,7 @@ public sealed class PhotoDocument : IDisposable
         Guides = new List<Guide>();
         Notes = new List<NoteItem>();
         Counts = new List<CountItem>();
-        CountGroups = new List<CountGroup>();
+        CountGroups = new List<CountGroup> { new CountGroup() };
         History = new History(this);
         SelectedLayerIds = new HashSet<int>();
         if (addBackgroundLayer)

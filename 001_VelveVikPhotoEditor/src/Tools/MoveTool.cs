@@ -388,7 +388,7 @@ public sealed class MoveTool : ToolBase
     {
         options.Check(Strings.TransformTools_AutoSelectColon, () => AutoSelect, v => { AutoSelect = v; },
             Strings.TransformTools_AutoSelectTip);
-        options.Combo(null, new[] { (Strings.LayerNames_NewTypeLayer, false), (Strings.TransformTools_Group, true) }, () => AutoSelectGroups, v => AutoSelectGroups = v, 80);
+        options.Combo(null, new[] { (Strings.EditorCommands_MenuLayer, false), (Strings.TransformTools_Group, true) }, () => AutoSelectGroups, v => AutoSelectGroups = v, 80);
         options.Check(Strings.TransformTools_ShowTransformControls, () => ShowTransformControls,
             v => { ShowTransformControls = v; Host.InvalidateOverlay(); }, null);
         options.Separator();
