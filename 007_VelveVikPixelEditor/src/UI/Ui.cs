@@ -136,11 +136,7 @@ public static class Ui
 
     public static async Task<uint?> PickColorAsync(Window owner, uint initial, string title)
     {
-        // The photo editor's picker control in a plain dialog: what ColorPickerDialog.ShowAsync shows
-        // with no host, which cannot be built apart from the photo editor's tools (IEditorHost).
-        ColorPickerControl picker = new(Argb.ToSK(initial), Argb.ToSK(initial));
-        bool ok = await DialogBuilder.ShowAsync(owner, title, picker, DialogBuilder.AutoWidth).ConfigureAwait(true);
-        SKColor? result = ok ? picker.Color : null;
+        SKColor? result = await ColorPickerDialog.ShowAsync(owner, Argb.ToSK(initial), title, null).ConfigureAwait(true);
         // Returns null when the picker gives no color, which lets callers tell a cancel apart from
         // a pick.
         return result is SKColor color ? Argb.FromSK(color) : null;
