@@ -9,6 +9,8 @@ using SkiaSharp;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using Avalonia.Layout;
+using Avalonia.Platform.Storage;
+using VelveVik.HelpersLib;
 
 namespace VelveVik.Tools
 {
@@ -230,6 +232,8 @@ namespace VelveVik.Tools
 
             return bmp;
         }
+
+        protected override string? PreviewFilePath => SelectedImagePath;
 
         protected override async Task<Avalonia.Media.Imaging.Bitmap?> GetLeftBitmap()
         {
