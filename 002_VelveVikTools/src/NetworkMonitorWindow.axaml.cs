@@ -6,7 +6,7 @@ using System;
 
 namespace VelveVik.Tools
 {
-    public class NetworkMonitorWindow : Window
+    public partial class NetworkMonitorWindow : Window
     {
         private readonly NetworkMonitorViewModel _viewModel;
 
