@@ -34,8 +34,8 @@ namespace VelveVik.Tools
 
         public Func<string, Task<string?>>? SelectImageFileRequested { get; set; }
 
-        public IRelayCommand SelectLeftImageCommand { get; }
-        public IRelayCommand SelectRightImageCommand { get; }
+        public IAsyncRelayCommand SelectLeftImageCommand { get; }
+        public IAsyncRelayCommand SelectRightImageCommand { get; }
 
         [ObservableProperty]
         public partial string? LeftPath { get; set; }

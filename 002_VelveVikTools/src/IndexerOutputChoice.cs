@@ -1,5 +1,3 @@
-using VelveVik.HelpersLib;
-
 namespace VelveVik.Tools;
 
 /// <summary>
