@@ -74,7 +74,7 @@ namespace VelveVik.Tools
                     return GifEncoder.Encode(ToRgba(bitmap), bitmap.Width, bitmap.Height, 4, new GifEncodeOptions { Dither = settings.GifDither });
             }
 
-            using SKBitmap? wide = settings.Format == SKEncodedImageFormat.Png && settings.Png16Bit ? Convert(bitmap, SKColorType.Rgba16161616) : null;
+            using SKBitmap? wide = settings.Format == SKEncodedImageFormat.Png && settings.Png16Bit ? Convert(bitmap, SKColorType.RgbaF16) : null;
             using SKPixmap pixmap = (wide ?? bitmap).PeekPixels();
             SKData? data = settings.Format switch
             {
@@ -104,7 +104,7 @@ namespace VelveVik.Tools
 
         private static SKBitmap Convert(SKBitmap bitmap, SKColorType colorType)
         {
-            SKBitmap result = new(new SKImageInfo(bitmap.Width, bitmap.Height, colorType, SKAlphaType.Unpremul));
+            SKBitmap result = new(new SKImageInfo(bitmap.Width, bitmap.Height, colorType, SKAlphaType.Premul));
             using SKPixmap pixmap = bitmap.PeekPixels();
             pixmap.ReadPixels(result.Info, result.GetPixels(), result.RowBytes);
             return result;

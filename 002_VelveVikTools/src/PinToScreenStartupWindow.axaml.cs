@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using System.Threading.Tasks;
+using VelveVik.AvaloniaUI.Theming;
 
 namespace VelveVik.Tools;
 
@@ -22,6 +23,16 @@ public partial class PinToScreenStartupWindow : Window
             CopyImage = _ => { }
         }, new PinToScreenOptions())
     {
+    }
+
+    public PinToScreenStartupWindow(PinToScreenServices services, PinToScreenOptions options)
+    {
+        _viewModel = new PinToScreenStartupViewModel(services, options);
+        DataContext = _viewModel;
+        InitializeComponent();
+        RequestedThemeVariant = ThemeManager.GetCurrentTheme();
+        // The pinned image stays on screen on its own; this chooser is done.
+        _viewModel.Pinned = Close;
     }
 
     private void OnKeyUp(object? sender, KeyEventArgs e)
