@@ -17,11 +17,11 @@ public partial class AnimatedGifMakerViewModel : ObservableObject
     private Bitmap? _previewImage;
 
     [ObservableProperty]
-    private bool _hasPreview;
+    private bool _hasPreviewImage;
 
     [ObservableProperty]
-    private IAsyncRelayCommand? _createCommand;
+    private IAsyncRelayCommand? _createGifCommand;
 
     [ObservableProperty]
-    private bool _canCreate;
+    private bool _canCreateGif;
 }

@@ -1,9 +1,11 @@
 using Avalonia.Controls;
+using CommunityToolkit.Mvvm.Messaging;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using VelveVik.AvaloniaUI.Theming;
 using VelveVik.Tools.Localization;
+using VelveVik.Tools.Messages;
 
 namespace VelveVik.Tools;
 
@@ -40,6 +42,20 @@ public partial class AnimatedGifMakerWindow : Window
         // the same add path as picked or dropped files. A null list comes from the parameterless
         // constructor.
         _viewModel.AddFiles(imageFiles);
+
+        // Hotkey pause and resume requests are relayed as clipboard-hotkey messages while this
+        // window is open.
+        WeakReferenceMessenger.Default.Register<PauseHotkeysMessage>(this, (recipient, message) => PauseClipboardHotkeysMessage.Send(this));
+        WeakReferenceMessenger.Default.Register<ResumeHotkeysMessage>(this, (recipient, message) => ResumeClipboardHotkeysMessage.Send(this));
+    }
+
+    protected override void OnClosed(EventArgs e)
+    {
+        // Unregister both message types before the base close; skipping either leaves the
+        // closed window still relaying hotkey messages.
+        WeakReferenceMessenger.Default.Unregister<PauseHotkeysMessage>(this);
+        WeakReferenceMessenger.Default.Unregister<ResumeHotkeysMessage>(this);
+        base.OnClosed(e);
     }
 
     private async Task<IReadOnlyList<string>> SelectFilesAsync()
