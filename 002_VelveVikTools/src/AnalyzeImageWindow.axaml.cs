@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Messaging;
-using VelveVik.Avalonia.Platform;
+using VelveVik.AvaloniaUI.Platform;
 using System;
 using VelveVik.Tools.Messages;
 
