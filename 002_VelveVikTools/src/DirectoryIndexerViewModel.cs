@@ -66,8 +66,8 @@ public partial class DirectoryIndexerViewModel : ObservableObject
     public IAsyncRelayCommand IndexCommand { get; }
     public IRelayCommand SelectFolderCommand { get; }
     public IRelayCommand SelectCSSFileCommand { get; }
-    public IRelayCommand SaveCommand { get; }
-    public IRelayCommand UploadCommand { get; }
+    public IAsyncRelayCommand SaveCommand { get; }
+    public IAsyncRelayCommand UploadCommand { get; }
 
     public IReadOnlyList<IndexerOutputChoice> OutputChoices { get; } =
     [
