@@ -18,7 +18,7 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     /// to the user.
     /// </summary>
     [ObservableProperty]
-    private string _inputDisplay = "Open an animated GIF, MP4, WebM, MKV, or AVI";
+    private string _inputFileName = "Open an animated GIF, MP4, WebM, MKV, or AVI";
 
     [ObservableProperty]
     private string? _inputFilePath;
@@ -33,31 +33,31 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     /// This stays null until a frame has been assigned.
     /// </summary>
     [ObservableProperty]
-    private Bitmap? _preview;
+    private Bitmap? _previewBitmap;
 
     [ObservableProperty]
-    private bool _hasGif;
+    private bool _hasInput;
 
     [ObservableProperty]
-    private IRelayCommand? _stepBackwardCommand;
+    private IRelayCommand? _previousFrameCommand;
 
     [ObservableProperty]
     private bool _canEdit;
 
     [ObservableProperty]
-    private IAsyncRelayCommand? _togglePlayCommand;
+    private IAsyncRelayCommand? _playPauseCommand;
 
     [ObservableProperty]
     private bool _canPlay;
 
     [ObservableProperty]
-    private string _playActionText = "Play";
+    private string _playPauseText = "Play";
 
     [ObservableProperty]
     private bool _isPlaying;
 
     [ObservableProperty]
-    private IRelayCommand? _stepForwardCommand;
+    private IRelayCommand? _nextFrameCommand;
 
     /// <summary>
     /// The initial texts below are what the view shows before any input is loaded. The position and
@@ -65,7 +65,7 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     /// hours:minutes:seconds.milliseconds pattern.
     /// </summary>
     [ObservableProperty]
-    private string _positionText = "Position: 0 ms";
+    private string _currentPositionText = "Position: 0 ms";
 
     [ObservableProperty]
     private string _durationText = "Duration: 0 ms";
@@ -74,10 +74,10 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     private string _frameText = "Frames: none";
 
     [ObservableProperty]
-    private bool _isWorking;
+    private bool _isBusy;
 
     [ObservableProperty]
-    private bool _isLoading;
+    private bool _isProgressIndeterminate;
 
     [ObservableProperty]
     private double _progress;
@@ -86,19 +86,19 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     private string _startTimeText = "Start: 00:00:00.000";
 
     [ObservableProperty]
-    private IRelayCommand? _setStartHereCommand;
+    private IRelayCommand? _setStartCommand;
 
     [ObservableProperty]
     private string _endTimeText = "End: 00:00:00.000";
 
     [ObservableProperty]
-    private IRelayCommand? _setEndHereCommand;
+    private IRelayCommand? _setEndCommand;
 
     [ObservableProperty]
     private string _selectionDurationText = "Selection: 00:00:00.000";
 
     [ObservableProperty]
-    private IRelayCommand? _resetCommand;
+    private IRelayCommand? _resetTrimCommand;
 
     /// <summary>
     /// The output width and height are nullable, so an empty size box reads as null rather than
@@ -114,21 +114,21 @@ public partial class AnimatedGifTrimmerViewModel : ObservableObject
     private IRelayCommand? _resetCropCommand;
 
     [ObservableProperty]
-    private bool _isTransformed;
+    private bool _canResetCrop;
 
     [ObservableProperty]
-    private bool _lossless;
+    private bool _isLosslessMode;
 
     [ObservableProperty]
     private bool _canUseLossless;
 
     [ObservableProperty]
-    private bool _reencode;
+    private bool _isReencodeMode;
 
     /// <summary>
     /// Unlike the other commands, this is typed as the plain ICommand interface, so either a
     /// synchronous or an asynchronous relay command fits it.
     /// </summary>
     [ObservableProperty]
-    private ICommand? _primaryActionCommand;
+    private ICommand? _exportOrCancelCommand;
 }
