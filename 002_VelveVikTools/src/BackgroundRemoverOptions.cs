@@ -1,5 +1,4 @@
-using VelveVik.Avalonia.Controls;
-using VelveVik.OCR;
+using VelveVik.AvaloniaUI.Controls;
 
 namespace VelveVik.Tools
 {
