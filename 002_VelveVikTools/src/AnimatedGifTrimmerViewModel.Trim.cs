@@ -32,6 +32,7 @@ public partial class AnimatedGifTrimmerViewModel : IDisposable
     private int _loopCount;
     private CancellationTokenSource? _exportCancellation;
     private string? _outputFilePath;
+    private readonly Dictionary<int, bool> _independent = [];
 
     public AnimatedGifTrimmerViewModel(Action? playNotificationSound)
     {
@@ -133,6 +134,7 @@ public partial class AnimatedGifTrimmerViewModel : IDisposable
             (byte[] data, GifBlocks gif, List<SKBitmap> frames, int[] durations, int loopCount) = await Task.Run(() => Decode(path));
             DisposeFrames();
             (_data, _gif, _frames, _durations, _loopCount) = (data, gif, frames, durations, loopCount);
+            _independent.Clear();
             _frameBitmaps = frames.Select(frame => frame.ToBitmap()).ToList();
             InputFilePath = path;
             InputFileName = Path.GetFileName(path);
@@ -301,12 +303,35 @@ public partial class AnimatedGifTrimmerViewModel : IDisposable
     private void UpdateModes()
     {
         CanResetCrop = HasInput && IsCropped;
-        CanUseLossless = HasInput && !IsCropped && _gif is not null && _gif.IsIndependent(StartFrame);
+        CanUseLossless = HasInput && !IsCropped && _gif is not null && IsIndependent(StartFrame);
         if (!CanUseLossless && IsLosslessMode)
         {
             IsReencodeMode = true;
             IsLosslessMode = false;
         }
+    }
+
+    /// <summary>
+    /// Whether a file starting with the frame shows it as it is shown here. The block flags answer most
+    /// cases; a frame that only declares transparency is decoded alone and compared.
+    /// </summary>
+    private bool IsIndependent(int frame)
+    {
+        if (_gif!.IsIndependent(frame))
+        {
+            return true;
+        }
+
+        if (!_independent.TryGetValue(frame, out bool independent))
+        {
+            using SKCodec? codec = SKCodec.Create(new MemoryStream(_gif.Trim(_data, frame, frame)));
+            using SKBitmap alone = new(_frames[frame].Info);
+            independent = codec is not null && codec.GetPixels(alone.Info, alone.GetPixels()) == SKCodecResult.Success
+                && alone.GetPixelSpan().SequenceEqual(_frames[frame].GetPixelSpan());
+            _independent[frame] = independent;
+        }
+
+        return independent;
     }
 
     private void SetPlaying(bool playing)
@@ -356,7 +381,7 @@ public partial class AnimatedGifTrimmerViewModel : IDisposable
             return;
         }
 
-        if (IsLosslessMode && !_gif!.IsIndependent(StartFrame))
+        if (IsLosslessMode && !IsIndependent(StartFrame))
         {
             ShowErrorRequested?.Invoke($"{Strings.AnimatedGifTrimmer_DependentFrame} {Strings.AnimatedGifTrimmer_UseReencode}");
             return;
