@@ -74,8 +74,8 @@ public sealed class DocumentState
     {
         if (_composite == null)
         {
-            PhotoDocument document = new PhotoDocument(Width, Height, Resolution);
-            document.RestoreState(this, deepCopy: true);
+            using PhotoDocument document = new PhotoDocument(Width, Height, Resolution);
+            document.RestoreState(this, copySurfaces: true);
             _composite = Compositor.Flatten(document);
         }
         return _composite;
