@@ -40,7 +40,8 @@ public class OCROptions
 
     public bool CloseAfterOpeningService { get; set; }
 
-    public List<OCRServiceLink> ServiceLinks { get; set; } = GetDefaultServiceLinks();
+    /// <summary>Null until the user edits them: the defaults are used then (and a JSON reader fills no list twice).</summary>
+    public List<OCRServiceLink>? ServiceLinks { get; set; }
 
     /// <summary>Index into ServiceLinks of the service chosen last.</summary>
     public int SelectedServiceLinkIndex { get; set; }

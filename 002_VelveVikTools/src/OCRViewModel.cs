@@ -34,7 +34,7 @@ public partial class OCRViewModel : ObservableObject, IDisposable
 		SeparateParagraphs = options.SeparateParagraphs;
 		AutoCopy = options.AutoCopy;
 		CloseAfterOpeningService = options.CloseAfterOpeningService;
-		ServiceLinks = new ObservableCollection<OCRServiceLink>(options.ServiceLinks);
+		ServiceLinks = new ObservableCollection<OCRServiceLink>(options.ServiceLinks ?? OCROptions.GetDefaultServiceLinks());
 		ServiceLinks.CollectionChanged += (_, _) => OnPropertyChanged(nameof(HasServiceLinks));
 		SelectedServiceLink = ServiceLinks.ElementAtOrDefault(options.SelectedServiceLinkIndex) ?? ServiceLinks.FirstOrDefault();
 

@@ -24,7 +24,7 @@ public class PinToScreenOptions
     public int BorderSize { get; set; } = 2;
     public Color BorderColor { get; set; } = Colors.CornflowerBlue;
     public Color BackgroundColor { get; set; } = Colors.White;
-    public Size MinimizeSize { get; set; } = new(100, 100);
+    public System.Drawing.Size MinimizeSize { get; set; } = new(100, 100);
 }
 
 /// <summary>An image to pin, with the screen position it was captured at (null: placed by the options).</summary>

@@ -94,7 +94,7 @@ public partial class PinToScreenOptionsViewModel : ObservableObject
         _options.BorderSize = (int)(RoundedCornersAndBorderSize ?? 0);
         _options.BorderColor = RoundedCornersAndBorderColor;
         _options.BackgroundColor = BackgroundColor;
-        _options.MinimizeSize = new Size((double)(MinimizedImagePreviewWidth ?? 100), (double)(MinimizedImagePreviewHeight ?? 100));
+        _options.MinimizeSize = new System.Drawing.Size((int)(MinimizedImagePreviewWidth ?? 100), (int)(MinimizedImagePreviewHeight ?? 100));
         CloseRequested?.Invoke(true);
     }
 }
