@@ -4,6 +4,7 @@ using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System;
@@ -26,7 +27,8 @@ namespace VelveVik.Tools
         {
             CopyFormatCommand = new AsyncRelayCommand(RefreshAsync);
             DeleteFormatCommand = new AsyncRelayCommand(ClearAsync);
-            _ = RefreshAsync();
+            // The first read waits until the window that owns the clipboard has been shown.
+            Dispatcher.UIThread.Post(() => _ = RefreshAsync(), DispatcherPriority.Background);
         }
 
         /// <summary>The clipboard to read: by default that of the application's active (or last) window.</summary>

@@ -88,7 +88,7 @@ namespace VelveVik.Tools
         public Func<string, Task> CopyTextAsync { get; set; } = async text =>
         {
             if (Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
-                && desktop.Windows.FirstOrDefault(window => window.IsActive)?.Clipboard is { } clipboard)
+                && (desktop.Windows.FirstOrDefault(window => window.IsActive) ?? desktop.Windows.LastOrDefault())?.Clipboard is { } clipboard)
             {
                 await clipboard.SetTextAsync(text);
             }
