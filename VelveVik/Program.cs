@@ -1,16 +1,23 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Newtonsoft.Json;
 using SkiaSharp;
+using System.Text;
+using VelveVik.AvaloniaUI.Helpers;
+using VelveVik.AvaloniaUI.Imaging;
+using VelveVik.CLI;
 using VelveVik.AvaloniaUI.Integration;
 using VelveVik.HelpersLib;
 using VelveVik.HistoryLib;
+using VelveVik.OCR;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Integration;
 using VelveVik.PixelEditor.Integration;
 using VelveVik.Stubs;
+using VelveVik.Tools;
 
 namespace VelveVik;
 
@@ -22,6 +29,73 @@ internal static class Program
     /// <summary>Each verb with its arguments' usage and what it opens; every part that is brought in adds its own.</summary>
     private static readonly SortedDictionary<string, (string Usage, Func<string[], int> Run)> Verbs = new(StringComparer.Ordinal)
     {
+        ["converter"] = ("[FILE...]", args => ShowWindow(() =>
+        {
+            ImageConverterWindow window = new();
+            ((ImageConverterViewModel)window.DataContext!).AddFiles(FullPaths(args));
+            return window;
+        })),
+        ["resizer"] = ("[FILE...]", args => ShowWindow(() => new ImageResizerWindow(FullPaths(args)))),
+        ["thumbnailer"] = ("[FILE...]", args => ShowWindow(() =>
+        {
+            ImageThumbnailerWindow window = new();
+            ((ImageThumbnailerViewModel)window.DataContext!).AddFiles(FullPaths(args));
+            return window;
+        })),
+        ["combiner"] = ("[FILE...]", args => ShowWithSettings<ImageCombinerOptions>("ImageCombinerOptions.json",
+            options => ShowWindow(() => new ImageCombinerWindow(options, new ImageCombinerServices(), FullPaths(args))))),
+        ["comparer"] = ("[FILE1 FILE2]", args => ShowWindow(() =>
+        {
+            ImageComparerWindow window = new();
+            ImageComparerViewModel viewModel = (ImageComparerViewModel)window.DataContext!;
+            viewModel.LeftPath = FullPaths(args).ElementAtOrDefault(0);
+            viewModel.RightPath = FullPaths(args).ElementAtOrDefault(1);
+            return window;
+        })),
+        ["watermark"] = ("[FILE...]", args =>
+        {
+            CLIManager.CLICommand.InputFiles = FullPaths(args).ToArray();
+            return ShowWindow(() => new ImageWatermarkWindow());
+        }),
+        ["metadata"] = ("[FILE]", args => ShowWindow(() => new MetadataWindow(FullPaths(args).FirstOrDefault(), null))),
+        ["indexer"] = ("[FOLDER]", args => ShowWithSettings<IndexerSettings>("IndexerSettings.json", settings =>
+        {
+            settings.FolderPath = FullPaths(args).FirstOrDefault() ?? settings.FolderPath;
+            ShowWindow(() => new DirectoryIndexerWindow(settings, (content, output) =>
+            {
+                Uploader.Upload(AppEnvironment.DataFolderPath, "index." + output.ToString().ToLowerInvariant(), Encoding.UTF8.GetBytes(content));
+                return Task.CompletedTask;
+            }));
+        })),
+        ["clipboard"] = ("", _ => ShowWindow(() => new ClipboardViewerWindow())),
+        ["borderless"] = ("", _ =>
+        {
+            BorderlessWindowViewModel.WindowListProvider = () => DesktopWindows.List().Select(w => new InspectWindowListItem { Handle = w.Handle, Title = w.Title }).ToList();
+            BorderlessWindowSettings settings = LoadSettings<BorderlessWindowSettings>("BorderlessWindowSettings.json");
+            return ShowWindow(() => new BorderlessWindowWindow(settings, DesktopWindows.Toggle, changed => SaveSettings("BorderlessWindowSettings.json", changed)));
+        }),
+        ["pin"] = ("", _ => ShowWithSettings<PinToScreenOptions>("PinToScreenOptions.json",
+            options => ShowWindow(() => new PinToScreenStartupWindow(CreatePinServices(), options)))),
+        ["pin-options"] = ("", _ => ShowWithSettings<PinToScreenOptions>("PinToScreenOptions.json",
+            options => ShowWindow(() => new PinToScreenOptionsWindow(options)))),
+        ["network"] = ("", _ => ShowWindow(() => new NetworkMonitorWindow())),
+        ["ocr"] = ("[FILE]", args =>
+        {
+            OCROptions options = LoadSettings<OCROptions>("OCROptions.json");
+            byte[] image = args.Length > 0 ? File.ReadAllBytes(args[0]) : [];
+            return ShowWindow(() => new OCRWindow(image, options,
+                bytes => Task.Run(() =>
+                {
+                    using SKBitmap bitmap = SKBitmap.Decode(bytes);
+                    return PaddleOCREngine.Shared.Recognize(bitmap);
+                }),
+                () => Task.FromResult(RegionCapture.Capture()), changed => SaveSettings("OCROptions.json", changed)));
+        }),
+        ["analyze"] = ("[FILE]", args => ShowWindow(() => CreateAnalyzeWindow(args.Length > 0 ? File.ReadAllBytes(args[0]) : null))),
+        ["analyze-options"] = ("", _ => ShowWithSettings<AIOptions>("AIOptions.json",
+            options => ShowWindow(() => new AnalyzeImageOptionsWindow(options, new AnalyzeImageService())))),
+        ["gif-maker"] = ("[FILE...]", args => ShowWindow(() => new AnimatedGifMakerWindow(FullPaths(args)))),
+        ["gif-trimmer"] = ("[FILE]", args => ShowWindow(() => new AnimatedGifTrimmerWindow(FullPaths(args).FirstOrDefault()!, null))),
         ["history"] = ("[DB]", args => ShowWithSettings<HistorySettings>("HistorySettings.json",
             settings => HistoryIntegration.ShowHistoryWindow(OpenHistory(args), settings, CreateHistoryServices()))),
         ["image-history"] = ("[DB]", args => ShowWithSettings<ImageHistorySettings>("ImageHistorySettings.json",
@@ -65,6 +139,8 @@ internal static class Program
         }),
     };
 
+    private static ImageAnalysisServer? _analysisServer;
+
     private static int Main(string[] args)
     {
         if (args.Length == 0 || !Verbs.TryGetValue(args[0], out (string Usage, Func<string[], int> Run) verb))
@@ -91,6 +167,64 @@ internal static class Program
         return 0;
     }
 
+    private static IEnumerable<string> FullPaths(string[] args)
+    {
+        return args.Select(Path.GetFullPath);
+    }
+
+    private static AnalyzeImageWindow CreateAnalyzeWindow(byte[]? image)
+    {
+        AnalyzeImageWindow window = new();
+        AnalyzeImageViewModel viewModel = (AnalyzeImageViewModel)window.DataContext!;
+        viewModel.Options = LoadSettings<AIOptions>("AIOptions.json");
+        if (string.IsNullOrWhiteSpace(viewModel.Options.OpenAIKey) &&
+            (string.IsNullOrWhiteSpace(viewModel.Options.OpenAICustomURL) || viewModel.Options.OpenAICustomURL.StartsWith("http://127.0.0.1:", StringComparison.Ordinal)))
+        {
+            // With no key for the real service, the analysis goes to the stand-in on this machine.
+            _analysisServer ??= ImageAnalysisServer.Start();
+            viewModel.Options.OpenAICustomURL = _analysisServer.BaseUrl;
+            viewModel.Options.OpenAIModel = ImageAnalysisServer.ModelName;
+        }
+
+        viewModel.OptionsChanged = changed => SaveSettings("AIOptions.json", changed);
+        if (image is not null)
+        {
+            viewModel.LoadImage(image);
+        }
+
+        return window;
+    }
+
+    /// <summary>Pins an image on the UI thread with the saved pin options.</summary>
+    private static void PinImage(SKBitmap image)
+    {
+        new PinToScreenWindow(new PinToScreenSource(image.ToBitmap()), LoadSettings<PinToScreenOptions>("PinToScreenOptions.json"), CreatePinServices()).Show();
+    }
+
+    private static PinToScreenServices CreatePinServices()
+    {
+        static PinToScreenSource? FromBitmap(SKBitmap? bitmap)
+        {
+            using (bitmap)
+            {
+                return bitmap is null ? null : new PinToScreenSource(bitmap.ToBitmap());
+            }
+        }
+
+        return new PinToScreenServices
+        {
+            CaptureRegionAsync = () => Task.FromResult(RegionCapture.Capture() is { } bytes ? FromBitmap(SkiaImageHelpers.ByteArrayToBitmap(bytes)) : null),
+            GetClipboardImageAsync = () => Task.FromResult(FromBitmap(ClipboardHelpers.TryGetImage())),
+            SelectImageFileAsync = async () => (await BrowseFiles.SelectFilesAsync(FileDialogUtils.CreateBrowseOptions(null, false, false, FileDialogUtils.ImageFilter)))
+                ?.FirstOrDefault()?.TryGetLocalPath() is { } path ? FromBitmap(SkiaImageHelpers.LoadImage(path)) : null,
+            CopyImage = source =>
+            {
+                using SKBitmap bitmap = source.Image.ToSKBitmap();
+                ClipboardHelpers.CopyImage(bitmap);
+            }
+        };
+    }
+
     /// <summary>The history database named on the command line, else History.db in the data folder.</summary>
     private static HistoryManagerSQLite OpenHistory(string[] args)
     {
@@ -103,6 +237,16 @@ internal static class Program
         {
             ShowImage = path => ImageViewerWindowIntegration.ShowImage(File.ReadAllBytes(path), Path.GetFileName(path), null),
             EditImageInPhotoEditor = path => PhotoEditorIntegration.Show(CreatePhotoEditorServices(), [path]),
+            AnalyzeImage = path => CreateAnalyzeWindow(File.ReadAllBytes(path)).Show(),
+            TrimAnimatedGif = path => new AnimatedGifTrimmerWindow(path, null).Show(),
+            PinToScreen = path =>
+            {
+                using SKBitmap? image = SkiaImageHelpers.LoadImage(path);
+                if (image is not null)
+                {
+                    PinImage(image);
+                }
+            },
             UploadFile = path =>
             {
                 using SKBitmap? image = SkiaImageHelpers.LoadImage(path);
@@ -124,8 +268,9 @@ internal static class Program
             UploadImage = image => HostOutputs.Upload(image, data),
             PrintImage = image => HostOutputs.Print(image, data),
             RunImageTask = (image, path) => HostOutputs.RunTasks(image, path, data),
-            CaptureRegion = ScreenCapture.CaptureAsync!,
-            CaptureFullscreen = ScreenCapture.CaptureAsync!
+            PinImage = PinImage,
+            CaptureRegion = RegionCapture.CaptureBitmapAsync!,
+            CaptureFullscreen = RegionCapture.CaptureBitmapAsync!
         };
     }
 

@@ -11,8 +11,8 @@ namespace VelveVik.Stubs;
 /// <summary>Where the stand-ins put what the real services would have received.</summary>
 public static class HostOutputs
 {
-    /// <summary>Upload service: the "uploaded" file's path stands in for its URL.</summary>
-    public static string Upload(SKBitmap image, string dataFolder) => Write(image, dataFolder, "uploads");
+    /// <summary>Upload service (<see cref="Uploader"/>): the "uploaded" file's path stands in for its URL.</summary>
+    public static string Upload(SKBitmap image, string dataFolder) => Uploader.Upload(dataFolder, FileName(), image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
 
     /// <summary>Printer: the page that would have been printed.</summary>
     public static string Print(SKBitmap image, string dataFolder) => Write(image, dataFolder, "prints");
@@ -29,9 +29,11 @@ public static class HostOutputs
     private static string Write(SKBitmap image, string dataFolder, string folder)
     {
         string directory = Directory.CreateDirectory(Path.Combine(dataFolder, folder)).FullName;
-        string path = Path.Combine(directory, $"{DateTime.Now:yyyyMMdd_HHmmss_fff}_{Guid.NewGuid().ToString("N")[..8]}.png");
+        string path = Path.Combine(directory, FileName());
         using FileStream file = File.Create(path);
         image.Encode(file, SKEncodedImageFormat.Png, 100);
         return path;
     }
+
+    private static string FileName() => $"{DateTime.Now:yyyyMMdd_HHmmss_fff}_{Guid.NewGuid().ToString("N")[..8]}.png";
 }
