@@ -205,6 +205,9 @@ public partial class OCRViewModel : ObservableObject, IDisposable
 		IsProcessing = true;
 		try
 		{
+			// The first recognition starts in the constructor: a recognizer that finishes at once must not
+			// reach the result before the window has hooked up its callbacks (auto copy).
+			await Task.Yield();
 			OCRResult result = await Task.Run(() => _recognize(imageData));
 			if (recognition != _recognition)
 			{
