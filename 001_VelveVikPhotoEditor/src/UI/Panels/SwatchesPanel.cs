@@ -8,6 +8,7 @@ using SkiaSharp;
 using VelveVik.Icons;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Localization;
+using VelveVik.PhotoEditor.UI.Dialogs;
 
 namespace VelveVik.PhotoEditor.UI.Panels;
 
@@ -46,7 +47,7 @@ public sealed class SwatchesPanel : EditorPanel
             {
                 Width = 18,
                 Height = 18,
-                Background = new SolidColorBrush(Color.FromArgb(color.Alpha, color.Red, color.Green, color.Blue)),
+                Background = DialogBuilder.ToBrush(color),
                 BorderBrush = Brushes.Gray,
                 BorderThickness = new Thickness(1),
                 Cursor = new Cursor(StandardCursorType.Hand)
