@@ -1,6 +1,5 @@
 using SkiaSharp;
 using System.Threading.Tasks;
-using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
 
 namespace VelveVik.PhotoEditor.UI.Commands;
@@ -44,7 +43,6 @@ public sealed partial class PreviewSession
     {
         if (_layer.Surface.IsDisposed || _backupReleased) return;
         SKBitmap target = _layer.Surface.Bitmap;
-        PixelSurface? selection = _doc.Selection;
         int ox = _layer.Offset.X, oy = _layer.Offset.Y;
         for (int y = _region.Top; y < _region.Bottom; y++)
         {
@@ -52,16 +50,7 @@ public sealed partial class PreviewSession
             uint* src = (uint*)((byte*)result.GetPixels() + (y - _region.Top) * result.RowBytes);
             uint* orig = (uint*)((byte*)_backup.GetPixels() + y * _backup.RowBytes);
             for (int x = _region.Left; x < _region.Right; x++)
-            {
-                uint filtered = src[x - _region.Left];
-                if (selection == null)
-                {
-                    dst[x] = filtered;
-                    continue;
-                }
-                byte coverage = MaskOps.Get(selection, x + ox, y + oy);
-                dst[x] = coverage == 255 ? filtered : coverage == 0 ? orig[x] : ColorMath.LerpPremul(orig[x], filtered, coverage / 255f);
-            }
+                dst[x] = ColorMath.LerpPremul(orig[x], src[x - _region.Left], _doc.SelectionAt(x + ox, y + oy));
         }
         SKRectI dirty = _region;
         dirty.Offset(ox, oy);
