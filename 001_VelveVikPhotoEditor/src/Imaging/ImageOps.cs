@@ -451,13 +451,10 @@ public static class ImageOps
                     ColorMath.Unpack(pixel, out float r, out float g, out float b, out float a);
                     maskPixels[y * mask.RowBytes + x] = (byte)Math.Clamp(ColorMath.Luminance(r, g, b) * a * 255f, 0f, 255f);
                 }
-                if (threshold)
-                {
-                    maskPixels[y * mask.RowBytes + x] = maskPixels[y * mask.RowBytes + x] >= 128 ? (byte)255 : (byte)0;
-                }
             }
         }
 
+        if (threshold) MaskOps.Threshold(mask, 128);
         return mask;
     }
 
