@@ -403,6 +403,27 @@ namespace VelveVik.HistoryLib
         }
 
         /// <summary>
+        /// The items newest first; null, with the error in the status line, when the database
+        /// can't be read.
+        /// </summary>
+        public static async Task<List<HistoryItem>?> LoadItemsAsync(HistoryManagerSQLite manager, TextBlock status)
+        {
+            status.Text = Strings.HistoryWindows_Loading;
+
+            try
+            {
+                List<HistoryItem> items = await manager.GetHistoryItemsAsync();
+                items.Reverse();
+                return items;
+            }
+            catch (Exception e)
+            {
+                status.Text = e.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Asks for a folder and the import options, imports it off the UI thread and reports the
         /// count. True when files were imported, so the window reloads.
         /// </summary>

@@ -84,19 +84,12 @@ namespace VelveVik.HistoryLib
         /// </summary>
         public async Task LoadAsync()
         {
-            StatusText.Text = Strings.HistoryWindows_Loading;
-
-            try
+            if (await HistoryDialogs.LoadItemsAsync(_historyManager, StatusText) is not { } items)
             {
-                _items = await _historyManager.GetHistoryItemsAsync();
-            }
-            catch (Exception e)
-            {
-                StatusText.Text = e.Message;
                 return;
             }
 
-            _items.Reverse();
+            _items = items;
             _suppressFilters = true;
             SetChoices(TypeComboBox, Strings.HistoryWindows_All_types, _items.Select(x => x.Type));
             SetChoices(HostComboBox, Strings.HistoryWindows_All_hosts, _items.Select(x => x.Host));

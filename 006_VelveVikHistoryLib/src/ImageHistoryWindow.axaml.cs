@@ -79,19 +79,12 @@ namespace VelveVik.HistoryLib
 
         public async Task LoadAsync()
         {
-            StatusText.Text = Strings.HistoryWindows_Loading;
-
-            try
+            if (await HistoryDialogs.LoadItemsAsync(_historyManager, StatusText) is not { } items)
             {
-                _items = await _historyManager.GetHistoryItemsAsync();
-            }
-            catch (Exception e)
-            {
-                StatusText.Text = e.Message;
                 return;
             }
 
-            _items.Reverse();
+            _items = items;
             ApplyFilters();
         }
 
