@@ -424,10 +424,30 @@ namespace VelveVik.HistoryLib
         }
 
         /// <summary>
+        /// The windows' Import button: imports a folder, then reloads the window. A failure is
+        /// logged and shown in the status line.
+        /// </summary>
+        public static async Task ImportAndReloadAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, TextBlock status, Func<Task> reload)
+        {
+            try
+            {
+                if (await ImportFolderAsync(owner, manager, imageWindow, text => status.Text = text))
+                {
+                    await reload();
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugHelper.WriteException(ex);
+                status.Text = ex.Message;
+            }
+        }
+
+        /// <summary>
         /// Asks for a folder and the import options, imports it off the UI thread and reports the
         /// count. True when files were imported, so the window reloads.
         /// </summary>
-        public static async Task<bool> ImportFolderAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, Action<string> setStatus)
+        private static async Task<bool> ImportFolderAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, Action<string> setStatus)
         {
             TextBox pathBox = new TextBox { MinWidth = 320 };
             Button browseButton = new Button { Content = Strings.HistoryWindows_Browse };

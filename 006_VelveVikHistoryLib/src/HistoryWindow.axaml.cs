@@ -291,18 +291,7 @@ namespace VelveVik.HistoryLib
 
         private async void OnImportClick(object? sender, RoutedEventArgs e)
         {
-            try
-            {
-                if (await HistoryDialogs.ImportFolderAsync(this, _historyManager, false, text => StatusText.Text = text))
-                {
-                    await LoadAsync();
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.WriteException(ex);
-                StatusText.Text = ex.Message;
-            }
+            await HistoryDialogs.ImportAndReloadAsync(this, _historyManager, false, StatusText, LoadAsync);
         }
 
         private async void OnSettingsClick(object? sender, RoutedEventArgs e)

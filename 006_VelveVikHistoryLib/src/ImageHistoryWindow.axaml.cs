@@ -194,18 +194,7 @@ namespace VelveVik.HistoryLib
 
         private async void OnImportClick(object? sender, RoutedEventArgs e)
         {
-            try
-            {
-                if (await HistoryDialogs.ImportFolderAsync(this, _historyManager, true, text => StatusText.Text = text))
-                {
-                    await LoadAsync();
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.WriteException(ex);
-                StatusText.Text = ex.Message;
-            }
+            await HistoryDialogs.ImportAndReloadAsync(this, _historyManager, true, StatusText, LoadAsync);
         }
 
         private async void OnSettingsClick(object? sender, RoutedEventArgs e)
