@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Reflection;
 using SkiaSharp;
 
@@ -18,11 +17,6 @@ namespace VelveVik.HelpersLib
         /// (transparent) placeholder of the icon's size.
         /// </summary>
         public static byte[] IconBytes => iconBytes.Value;
-
-        /// <summary>
-        /// A count with the current culture's group separators, e.g. 12,345.
-        /// </summary>
-        public static string FormatNumber(long number) => number.ToString("N0", CultureInfo.CurrentCulture);
 
         private static byte[] CreateIcon()
         {
