@@ -117,7 +117,7 @@ namespace VelveVik.HistoryLib
         /// <summary>
         /// The selection when the menu opened; the actions work on it.
         /// </summary>
-        public HistoryItem[] Selected { get; set; } = [];
+        private HistoryItem[] Selected { get; set; } = [];
 
         private ILauncher? Launcher => TopLevel.GetTopLevel(_owner)?.Launcher;
 
@@ -126,7 +126,7 @@ namespace VelveVik.HistoryLib
         /// <summary>
         /// Favourites all selected items, or unfavourites them when all already are.
         /// </summary>
-        public void ToggleFavorite()
+        private void ToggleFavorite()
         {
             bool favorite = !Selected.All(x => x.Favorite);
 
