@@ -150,7 +150,7 @@ namespace VelveVik.HistoryLib
 
         private static bool IsLinkedImage(HistoryItem x) => IsImageUrl(x) && Has(x.ThumbnailURL);
 
-        private void OpenUrl(string? url)
+        public void OpenUrl(string? url)
         {
             if (Uri.TryCreate(url, UriKind.Absolute, out Uri? uri))
             {

@@ -186,9 +186,9 @@ namespace VelveVik.HistoryLib
             {
                 _menu.OpenFile(item.FilePath!);
             }
-            else if (Uri.TryCreate(item.URL, UriKind.Absolute, out Uri? uri))
+            else
             {
-                Launcher.LaunchUriAsync(uri);
+                _menu.OpenUrl(item.URL);
             }
         }
 
