@@ -117,7 +117,7 @@ namespace VelveVik.HistoryLib
         /// <summary>
         /// The selection when the menu opened; the actions work on it.
         /// </summary>
-        public HistoryItem[] Selected { get; set; } = [];
+        private HistoryItem[] Selected { get; set; } = [];
 
         private ILauncher? Launcher => TopLevel.GetTopLevel(_owner)?.Launcher;
 
@@ -126,7 +126,7 @@ namespace VelveVik.HistoryLib
         /// <summary>
         /// Favourites all selected items, or unfavourites them when all already are.
         /// </summary>
-        public void ToggleFavorite()
+        private void ToggleFavorite()
         {
             bool favorite = !Selected.All(x => x.Favorite);
 
@@ -150,7 +150,7 @@ namespace VelveVik.HistoryLib
 
         private static bool IsLinkedImage(HistoryItem x) => IsImageUrl(x) && Has(x.ThumbnailURL);
 
-        private void OpenUrl(string? url)
+        public void OpenUrl(string? url)
         {
             if (Uri.TryCreate(url, UriKind.Absolute, out Uri? uri))
             {
@@ -403,10 +403,51 @@ namespace VelveVik.HistoryLib
         }
 
         /// <summary>
+        /// The items newest first; null, with the error in the status line, when the database
+        /// can't be read.
+        /// </summary>
+        public static async Task<List<HistoryItem>?> LoadItemsAsync(HistoryManagerSQLite manager, TextBlock status)
+        {
+            status.Text = Strings.HistoryWindows_Loading;
+
+            try
+            {
+                List<HistoryItem> items = await manager.GetHistoryItemsAsync();
+                items.Reverse();
+                return items;
+            }
+            catch (Exception e)
+            {
+                status.Text = e.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The windows' Import button: imports a folder, then reloads the window. A failure is
+        /// logged and shown in the status line.
+        /// </summary>
+        public static async Task ImportAndReloadAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, TextBlock status, Func<Task> reload)
+        {
+            try
+            {
+                if (await ImportFolderAsync(owner, manager, imageWindow, text => status.Text = text))
+                {
+                    await reload();
+                }
+            }
+            catch (Exception ex)
+            {
+                DebugHelper.WriteException(ex);
+                status.Text = ex.Message;
+            }
+        }
+
+        /// <summary>
         /// Asks for a folder and the import options, imports it off the UI thread and reports the
         /// count. True when files were imported, so the window reloads.
         /// </summary>
-        public static async Task<bool> ImportFolderAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, Action<string> setStatus)
+        private static async Task<bool> ImportFolderAsync(Window owner, HistoryManagerSQLite manager, bool imageWindow, Action<string> setStatus)
         {
             TextBox pathBox = new TextBox { MinWidth = 320 };
             Button browseButton = new Button { Content = Strings.HistoryWindows_Browse };

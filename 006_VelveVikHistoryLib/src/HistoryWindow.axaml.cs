@@ -84,19 +84,12 @@ namespace VelveVik.HistoryLib
         /// </summary>
         public async Task LoadAsync()
         {
-            StatusText.Text = Strings.HistoryWindows_Loading;
-
-            try
+            if (await HistoryDialogs.LoadItemsAsync(_historyManager, StatusText) is not { } items)
             {
-                _items = await _historyManager.GetHistoryItemsAsync();
-            }
-            catch (Exception e)
-            {
-                StatusText.Text = e.Message;
                 return;
             }
 
-            _items.Reverse();
+            _items = items;
             _suppressFilters = true;
             SetChoices(TypeComboBox, Strings.HistoryWindows_All_types, _items.Select(x => x.Type));
             SetChoices(HostComboBox, Strings.HistoryWindows_All_hosts, _items.Select(x => x.Host));
@@ -193,9 +186,9 @@ namespace VelveVik.HistoryLib
             {
                 _menu.OpenFile(item.FilePath!);
             }
-            else if (Uri.TryCreate(item.URL, UriKind.Absolute, out Uri? uri))
+            else
             {
-                Launcher.LaunchUriAsync(uri);
+                _menu.OpenUrl(item.URL);
             }
         }
 
@@ -298,18 +291,7 @@ namespace VelveVik.HistoryLib
 
         private async void OnImportClick(object? sender, RoutedEventArgs e)
         {
-            try
-            {
-                if (await HistoryDialogs.ImportFolderAsync(this, _historyManager, false, text => StatusText.Text = text))
-                {
-                    await LoadAsync();
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.WriteException(ex);
-                StatusText.Text = ex.Message;
-            }
+            await HistoryDialogs.ImportAndReloadAsync(this, _historyManager, false, StatusText, LoadAsync);
         }
 
         private async void OnSettingsClick(object? sender, RoutedEventArgs e)

@@ -79,19 +79,12 @@ namespace VelveVik.HistoryLib
 
         public async Task LoadAsync()
         {
-            StatusText.Text = Strings.HistoryWindows_Loading;
-
-            try
+            if (await HistoryDialogs.LoadItemsAsync(_historyManager, StatusText) is not { } items)
             {
-                _items = await _historyManager.GetHistoryItemsAsync();
-            }
-            catch (Exception e)
-            {
-                StatusText.Text = e.Message;
                 return;
             }
 
-            _items.Reverse();
+            _items = items;
             ApplyFilters();
         }
 
@@ -201,18 +194,7 @@ namespace VelveVik.HistoryLib
 
         private async void OnImportClick(object? sender, RoutedEventArgs e)
         {
-            try
-            {
-                if (await HistoryDialogs.ImportFolderAsync(this, _historyManager, true, text => StatusText.Text = text))
-                {
-                    await LoadAsync();
-                }
-            }
-            catch (Exception ex)
-            {
-                DebugHelper.WriteException(ex);
-                StatusText.Text = ex.Message;
-            }
+            await HistoryDialogs.ImportAndReloadAsync(this, _historyManager, true, StatusText, LoadAsync);
         }
 
         private async void OnSettingsClick(object? sender, RoutedEventArgs e)
