@@ -100,9 +100,10 @@ namespace VelveVik.Tools
         public partial string AvailabilityText { get; set; } = "—";
 
         [ObservableProperty]
-        public partial string DisconnectsText { get; set; } = "0";
+        [NotifyPropertyChangedFor(nameof(DisconnectsText))]
+        public partial int DisconnectCount { get; private set; }
 
-        public int DisconnectCount { get; private set; }
+        public string DisconnectsText => DisconnectCount.ToString();
 
         /// <summary>A fresh copy after each check, so the chart sees a new value.</summary>
         [ObservableProperty]
@@ -204,7 +205,6 @@ namespace VelveVik.Tools
             if (_lastConnected == true)
             {
                 DisconnectCount++;
-                DisconnectsText = DisconnectCount.ToString();
             }
 
             _lastConnected = result.IsConnected;
