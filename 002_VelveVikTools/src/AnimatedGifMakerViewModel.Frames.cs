@@ -6,7 +6,6 @@ using Sdcb.SimdCodecs.Gif;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -18,10 +17,9 @@ using VelveVik.Tools.Localization;
 namespace VelveVik.Tools;
 
 /// <summary>The frames, timing and output of the GIF maker, its animated preview and the encoding.</summary>
-public partial class AnimatedGifMakerViewModel : IDisposable
+public partial class AnimatedGifMakerViewModel
 {
     private readonly DispatcherTimer _previewTimer = new();
-    private IReadOnlyList<string> _selection = [];
     private List<Bitmap> _previewFrames = [];
     private int _previewIndex;
     private CancellationTokenSource? _previewCancellation;
@@ -29,27 +27,12 @@ public partial class AnimatedGifMakerViewModel : IDisposable
 
     public AnimatedGifMakerViewModel()
     {
-        AddFilesCommand = new AsyncRelayCommand(async () => AddFiles(SelectFilesRequested is null ? null : await SelectFilesRequested()));
-        RemoveSelectedFilesCommand = new RelayCommand(() =>
-        {
-            foreach (string path in _selection.ToList())
-            {
-                Images.Remove(path);
-            }
-
-            SetSelectedImages([]);
-        });
+        AddFilesCommand = new AsyncRelayCommand(AddFromPickerAsync);
+        RemoveSelectedFilesCommand = new RelayCommand(RemoveSelected);
         MoveSelectedFilesUpCommand = new RelayCommand(() => MoveSelection(-1));
         MoveSelectedFilesDownCommand = new RelayCommand(() => MoveSelection(1));
         BrowseOutputFileCommand = new AsyncRelayCommand(async () => await BrowseOutputFileAsync());
         CreateGifCommand = new AsyncRelayCommand(CreateGifAsync);
-        Images.CollectionChanged += (_, _) =>
-        {
-            OnPropertyChanged(nameof(HasImages));
-            OnPropertyChanged(nameof(FilesSummary));
-            UpdateCanCreate();
-            UpdatePreview();
-        };
         _previewTimer.Tick += (_, _) =>
         {
             if (_previewFrames.Count > 0)
@@ -60,8 +43,6 @@ public partial class AnimatedGifMakerViewModel : IDisposable
         };
     }
 
-    public Func<Task<IReadOnlyList<string>>>? SelectFilesRequested { get; set; }
-
     /// <summary>Asks for the output file, given a suggested name; null when cancelled.</summary>
     public Func<string, Task<string?>>? SelectOutputFileRequested { get; set; }
 
@@ -71,21 +52,16 @@ public partial class AnimatedGifMakerViewModel : IDisposable
     public IRelayCommand MoveSelectedFilesDownCommand { get; }
     public IRelayCommand BrowseOutputFileCommand { get; }
 
-    /// <summary>The frames, in order.</summary>
-    public ObservableCollection<string> Images { get; } = [];
-
-    public bool HasImages => Images.Count > 0;
-
-    public string FilesSummary => Images.Count == 1 ? Strings.ImageThumbnailerViewModel_One_image : string.Format(Strings.ImageThumbnailerViewModel_Image_count, Images.Count);
+    public string FilesSummary => ImageCountText;
 
     [ObservableProperty]
     public partial string? SelectedImage { get; set; }
 
-    public bool HasSelection => _selection.Count > 0;
+    public bool HasSelection => HasSelectedImages;
 
-    public bool CanMoveSelectedFilesUp => _selection.Count > 0 && _selection.All(path => Images.IndexOf(path) > 0);
+    public bool CanMoveSelectedFilesUp => SelectedImages.Count > 0 && SelectedImages.All(path => Images.IndexOf(path) > 0);
 
-    public bool CanMoveSelectedFilesDown => _selection.Count > 0 && _selection.All(path => Images.IndexOf(path) is var i && i >= 0 && i < Images.Count - 1);
+    public bool CanMoveSelectedFilesDown => SelectedImages.Count > 0 && SelectedImages.All(path => Images.IndexOf(path) is var i && i >= 0 && i < Images.Count - 1);
 
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(FrameDelaySummary))]
@@ -129,21 +105,15 @@ public partial class AnimatedGifMakerViewModel : IDisposable
 
     partial void OnPreviewImageChanged(Bitmap? value) => HasPreviewImage = value is not null;
 
-    public void AddFiles(IEnumerable<string>? paths)
+    protected override void OnImagesChanged()
     {
-        foreach (string path in paths ?? [])
-        {
-            string fullPath = Path.GetFullPath(path);
-            if (!Images.Contains(fullPath) && ImageFileListViewModel.IsImageFile(fullPath))
-            {
-                Images.Add(fullPath);
-            }
-        }
+        OnPropertyChanged(nameof(FilesSummary));
+        UpdateCanCreate();
+        UpdatePreview();
     }
 
-    public void SetSelectedImages(IEnumerable<string> paths)
+    protected override void OnSelectionChanged()
     {
-        _selection = paths.ToList();
         OnPropertyChanged(nameof(HasSelection));
         OnPropertyChanged(nameof(CanMoveSelectedFilesUp));
         OnPropertyChanged(nameof(CanMoveSelectedFilesDown));
@@ -151,13 +121,13 @@ public partial class AnimatedGifMakerViewModel : IDisposable
 
     private void MoveSelection(int step)
     {
-        List<int> indices = _selection.Select(Images.IndexOf).Where(i => i >= 0).OrderBy(i => step < 0 ? i : -i).ToList();
+        List<int> indices = SelectedImages.Select(Images.IndexOf).Where(i => i >= 0).OrderBy(i => step < 0 ? i : -i).ToList();
         if (indices.Count == 0 || indices.Any(i => i + step < 0 || i + step >= Images.Count))
         {
             return;
         }
 
-        IReadOnlyList<string> selection = _selection;
+        IReadOnlyList<string> selection = SelectedImages;
         foreach (int index in indices)
         {
             Images.Move(index, index + step);
@@ -329,11 +299,11 @@ public partial class AnimatedGifMakerViewModel : IDisposable
         }
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         _previewCancellation?.Cancel();
         _previewTimer.Stop();
         SetPreviewFrames([]);
-        GC.SuppressFinalize(this);
+        base.Dispose();
     }
 }

@@ -7,7 +7,7 @@ using VelveVik.HelpersLib;
 
 namespace VelveVik.Tools;
 
-public partial class AnimatedGifMakerViewModel : ObservableObject
+public partial class AnimatedGifMakerViewModel : ImageFileListViewModel
 {
     /// <summary>
     /// The source generator turns each underscored field into a public property that raises change

@@ -35,6 +35,8 @@ namespace VelveVik.Tools
 
         public bool HasSelectedImages => _selectedImages.Count > 0;
 
+        protected IReadOnlyList<string> SelectedImages => _selectedImages;
+
         public string ImageCountText => Images.Count == 1
             ? Strings.ImageThumbnailerViewModel_One_image
             : string.Format(Strings.ImageThumbnailerViewModel_Image_count, Images.Count);
