@@ -199,7 +199,7 @@ namespace VelveVik.Tools
                 int quality = (int)Math.Round(JpegQuality);
                 SKColor background = new(BackgroundColor.R, BackgroundColor.G, BackgroundColor.B);
                 string folder = OutputFolderPath, template = FileNameTemplate;
-                string extension = format == SKEncodedImageFormat.Jpeg ? ".jpg" : "." + format.ToString().ToLowerInvariant();
+                string extension = new ImageConversionSettings { Format = format }.Extension;
                 List<string> files = Images.ToList();
                 int count = await Task.Run(() =>
                 {
