@@ -7,16 +7,13 @@ using System;
 
 namespace VelveVik.Tools
 {
-    /// <summary>Drawn over the trimmer's preview: the crop rectangle, which a drag on the preview sets.</summary>
-    public class AnimatedGifTrimmerCropOverlay : Control
+    /// <summary>What the trimmer's drawn controls share: the accent brush, and a redraw whenever the view model changes.</summary>
+    public abstract class AnimatedGifTrimmerControl : Control
     {
         public static readonly StyledProperty<IBrush?> AccentProperty =
-            AvaloniaProperty.Register<AnimatedGifTrimmerCropOverlay, IBrush?>(nameof(Accent), Brushes.DodgerBlue);
+            AvaloniaProperty.Register<AnimatedGifTrimmerControl, IBrush?>(nameof(Accent), Brushes.DodgerBlue);
 
-        private static readonly IBrush Dim = new SolidColorBrush(Color.FromArgb(140, 0, 0, 0));
-        private AnimatedGifTrimmerViewModel? _viewModel;
-        private Point? _dragStart;
-        private Rect? _dragRect;
+        protected AnimatedGifTrimmerViewModel? ViewModel { get; private set; }
 
         public IBrush? Accent
         {
@@ -27,26 +24,34 @@ namespace VelveVik.Tools
         protected override void OnDataContextChanged(EventArgs e)
         {
             base.OnDataContextChanged(e);
-            if (_viewModel is not null)
+            if (ViewModel is not null)
             {
-                _viewModel.Changed -= OnViewModelChanged;
+                ViewModel.Changed -= OnViewModelChanged;
             }
 
-            _viewModel = DataContext as AnimatedGifTrimmerViewModel;
-            if (_viewModel is not null)
+            ViewModel = DataContext as AnimatedGifTrimmerViewModel;
+            if (ViewModel is not null)
             {
-                _viewModel.Changed += OnViewModelChanged;
+                ViewModel.Changed += OnViewModelChanged;
             }
         }
 
         private void OnViewModelChanged(object? sender, EventArgs e) => InvalidateVisual();
+    }
+
+    /// <summary>Drawn over the trimmer's preview: the crop rectangle, which a drag on the preview sets.</summary>
+    public class AnimatedGifTrimmerCropOverlay : AnimatedGifTrimmerControl
+    {
+        private static readonly IBrush Dim = new SolidColorBrush(Color.FromArgb(140, 0, 0, 0));
+        private Point? _dragStart;
+        private Rect? _dragRect;
 
         /// <summary>Where the preview image is drawn: fitted like the Image beside it (Uniform, down only).</summary>
         private Rect ImageRect
         {
             get
             {
-                if (_viewModel is not { CanvasWidth: > 0 } viewModel)
+                if (ViewModel is not { CanvasWidth: > 0 } viewModel)
                 {
                     return default;
                 }
@@ -62,7 +67,7 @@ namespace VelveVik.Tools
             // A transparent fill makes the whole overlay take pointer input.
             context.FillRectangle(Brushes.Transparent, new Rect(Bounds.Size));
             Rect image = ImageRect;
-            if (_viewModel is not { HasInput: true } viewModel || image.Width <= 0)
+            if (ViewModel is not { HasInput: true } viewModel || image.Width <= 0)
             {
                 return;
             }
@@ -86,7 +91,7 @@ namespace VelveVik.Tools
         protected override void OnPointerPressed(PointerPressedEventArgs e)
         {
             base.OnPointerPressed(e);
-            if (_viewModel is { CanEdit: true } && e.GetCurrentPoint(this).Properties.IsLeftButtonPressed && ImageRect.Contains(e.GetPosition(this)))
+            if (ViewModel is { CanEdit: true } && e.GetCurrentPoint(this).Properties.IsLeftButtonPressed && ImageRect.Contains(e.GetPosition(this)))
             {
                 _dragStart = e.GetPosition(this);
                 e.Pointer.Capture(this);
@@ -110,11 +115,11 @@ namespace VelveVik.Tools
         protected override void OnPointerReleased(PointerReleasedEventArgs e)
         {
             base.OnPointerReleased(e);
-            if (_dragRect is { } rect && _viewModel is not null)
+            if (_dragRect is { } rect && ViewModel is not null)
             {
                 Rect image = ImageRect;
-                double scale = image.Width / _viewModel.CanvasWidth;
-                _viewModel.SetCrop(new SKRectI((int)Math.Round((rect.Left - image.X) / scale), (int)Math.Round((rect.Top - image.Y) / scale),
+                double scale = image.Width / ViewModel.CanvasWidth;
+                ViewModel.SetCrop(new SKRectI((int)Math.Round((rect.Left - image.X) / scale), (int)Math.Round((rect.Top - image.Y) / scale),
                     (int)Math.Round((rect.Right - image.X) / scale), (int)Math.Round((rect.Bottom - image.Y) / scale)));
             }
 
@@ -126,23 +131,13 @@ namespace VelveVik.Tools
     }
 
     /// <summary>The trimmer's timeline: the kept range between two handles, and the playhead; dragging moves them.</summary>
-    public class AnimatedGifTrimmerTimeline : Control
+    public class AnimatedGifTrimmerTimeline : AnimatedGifTrimmerControl
     {
-        public static readonly StyledProperty<IBrush?> AccentProperty =
-            AvaloniaProperty.Register<AnimatedGifTrimmerTimeline, IBrush?>(nameof(Accent), Brushes.DodgerBlue);
-
         public static readonly StyledProperty<IBrush?> TrackBackgroundProperty =
             AvaloniaProperty.Register<AnimatedGifTrimmerTimeline, IBrush?>(nameof(TrackBackground), Brushes.DimGray);
 
         private const double Margin = 8, HandleReach = 8;
-        private AnimatedGifTrimmerViewModel? _viewModel;
         private int _dragging; // 0 none, 1 playhead, 2 start, 3 end
-
-        public IBrush? Accent
-        {
-            get => GetValue(AccentProperty);
-            set => SetValue(AccentProperty, value);
-        }
 
         public IBrush? TrackBackground
         {
@@ -150,34 +145,17 @@ namespace VelveVik.Tools
             set => SetValue(TrackBackgroundProperty, value);
         }
 
-        protected override void OnDataContextChanged(EventArgs e)
-        {
-            base.OnDataContextChanged(e);
-            if (_viewModel is not null)
-            {
-                _viewModel.Changed -= OnViewModelChanged;
-            }
-
-            _viewModel = DataContext as AnimatedGifTrimmerViewModel;
-            if (_viewModel is not null)
-            {
-                _viewModel.Changed += OnViewModelChanged;
-            }
-        }
-
-        private void OnViewModelChanged(object? sender, EventArgs e) => InvalidateVisual();
-
         private double Width0 => Math.Max(1, Bounds.Width - 2 * Margin);
 
-        private double XOf(int ms) => Margin + Width0 * ms / Math.Max(1, _viewModel!.DurationMs);
+        private double XOf(int ms) => Margin + Width0 * ms / Math.Max(1, ViewModel!.DurationMs);
 
-        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Margin) / Width0, 0, 1) * _viewModel!.DurationMs);
+        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Margin) / Width0, 0, 1) * ViewModel!.DurationMs);
 
         public override void Render(DrawingContext context)
         {
             Rect track = new(Margin, Bounds.Height / 2 - 12, Width0, 24);
             context.DrawRectangle(TrackBackground, null, track, 4, 4);
-            if (_viewModel is not { HasInput: true } viewModel)
+            if (ViewModel is not { HasInput: true } viewModel)
             {
                 return;
             }
@@ -198,7 +176,7 @@ namespace VelveVik.Tools
         protected override void OnPointerPressed(PointerPressedEventArgs e)
         {
             base.OnPointerPressed(e);
-            if (_viewModel is not { HasInput: true } viewModel || !e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
+            if (ViewModel is not { HasInput: true } viewModel || !e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
             {
                 return;
             }
@@ -229,7 +207,7 @@ namespace VelveVik.Tools
 
         private void Drag(double x)
         {
-            AnimatedGifTrimmerViewModel viewModel = _viewModel!;
+            AnimatedGifTrimmerViewModel viewModel = ViewModel!;
             int ms = MsAt(x);
             switch (_dragging)
             {
