@@ -144,6 +144,34 @@ namespace VelveVik.Tools
             return result;
         }
 
+        /// <summary>
+        /// Writes each file that loads, resized by the mode, into the folder in the format (JPEG laid on the
+        /// background first); returns how many were written.
+        /// </summary>
+        public static int ResizeFiles(IReadOnlyList<string> files, string folder, string template, int width, int height, ImageResizeMode mode,
+            SKEncodedImageFormat format, int quality, SKColor background)
+        {
+            string extension = new ImageConversionSettings { Format = format }.Extension;
+            Directory.CreateDirectory(folder);
+            int done = 0;
+            foreach (string path in files)
+            {
+                using SKBitmap? source = SkiaImageHelpers.LoadImage(path);
+                if (source is null)
+                {
+                    continue;
+                }
+
+                using SKBitmap resized = Resize(source, width, height, mode);
+                using SKBitmap? flat = format == SKEncodedImageFormat.Jpeg ? ImageConverterService.Flatten(resized, background) : null;
+                using FileStream stream = File.Create(GetOutputPath(folder, template, path, extension));
+                SkiaImageHelpers.Save(flat ?? resized, stream, format, quality);
+                done++;
+            }
+
+            return done;
+        }
+
         protected override void OnImagesChanged()
         {
             OnPropertyChanged(nameof(CanResize));
@@ -199,29 +227,8 @@ namespace VelveVik.Tools
                 int quality = (int)Math.Round(JpegQuality);
                 SKColor background = new(BackgroundColor.R, BackgroundColor.G, BackgroundColor.B);
                 string folder = OutputFolderPath, template = FileNameTemplate;
-                string extension = new ImageConversionSettings { Format = format }.Extension;
                 List<string> files = Images.ToList();
-                int count = await Task.Run(() =>
-                {
-                    Directory.CreateDirectory(folder);
-                    int done = 0;
-                    foreach (string path in files)
-                    {
-                        using SKBitmap? source = SkiaImageHelpers.LoadImage(path);
-                        if (source is null)
-                        {
-                            continue;
-                        }
-
-                        using SKBitmap resized = Resize(source, width, height, mode);
-                        using SKBitmap? flat = format == SKEncodedImageFormat.Jpeg ? ImageConverterService.Flatten(resized, background) : null;
-                        using FileStream stream = File.Create(GetOutputPath(folder, template, path, extension));
-                        SkiaImageHelpers.Save(flat ?? resized, stream, format, quality);
-                        done++;
-                    }
-
-                    return done;
-                });
+                int count = await Task.Run(() => ResizeFiles(files, folder, template, width, height, mode, format, quality, background));
                 StatusText = count == 1 ? "Resized 1 image." : $"Resized {count} images.";
             }
             catch (Exception e)

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using VelveVik.HelpersLib;
@@ -68,27 +67,8 @@ namespace VelveVik.Tools
                 int quality = (int)Math.Round(JpegQuality);
                 string folder = OutputFolderPath, template = FileNameTemplate;
                 List<string> files = Images.ToList();
-                int count = await Task.Run(() =>
-                {
-                    Directory.CreateDirectory(folder);
-                    int done = 0;
-                    foreach (string path in files)
-                    {
-                        using SKBitmap? source = SkiaImageHelpers.LoadImage(path);
-                        if (source is null)
-                        {
-                            continue;
-                        }
-
-                        using SKBitmap thumbnail = ImageResizerViewModel.Resize(source, width, height, ImageResizeMode.Fit);
-                        using SKBitmap flat = ImageConverterService.Flatten(thumbnail, SKColors.White);
-                        using FileStream stream = File.Create(GetOutputPath(folder, template, path, ".jpg"));
-                        SkiaImageHelpers.Save(flat, stream, SKEncodedImageFormat.Jpeg, quality);
-                        done++;
-                    }
-
-                    return done;
-                });
+                int count = await Task.Run(() => ImageResizerViewModel.ResizeFiles(files, folder, template, width, height, ImageResizeMode.Fit,
+                    SKEncodedImageFormat.Jpeg, quality, SKColors.White));
                 StatusMessage = count == 1 ? Strings.ImageThumbnailerViewModel_Generated_one : string.Format(Strings.ImageThumbnailerViewModel_Generated_many, count);
             }
             catch (Exception e)
