@@ -109,6 +109,7 @@ namespace VelveVik.Tools
         public partial string FileNameTemplate { get; set; } = "%f";
 
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(HasPreviewImage))]
         public partial Bitmap? PreviewImage { get; set; }
 
         [ObservableProperty]
@@ -172,9 +173,6 @@ namespace VelveVik.Tools
                     or nameof(PngFilterModeIndex) or nameof(GifQualityIndex) or nameof(JpegSubsamplingIndex) or nameof(BackgroundColor)
                     or nameof(SelectedImagePath):
                     UpdatePreview();
-                    break;
-                case nameof(PreviewImage):
-                    OnPropertyChanged(nameof(HasPreviewImage));
                     break;
                 case nameof(ImageCountText):
                     OnPropertyChanged(nameof(ImageCount));
