@@ -136,7 +136,7 @@ namespace VelveVik.Tools
         public static readonly StyledProperty<IBrush?> TrackBackgroundProperty =
             AvaloniaProperty.Register<AnimatedGifTrimmerTimeline, IBrush?>(nameof(TrackBackground), Brushes.DimGray);
 
-        private const double Margin = 8, HandleReach = 8;
+        private const double Inset = 8, HandleReach = 8;
         private int _dragging; // 0 none, 1 playhead, 2 start, 3 end
 
         public IBrush? TrackBackground
@@ -145,15 +145,15 @@ namespace VelveVik.Tools
             set => SetValue(TrackBackgroundProperty, value);
         }
 
-        private double Width0 => Math.Max(1, Bounds.Width - 2 * Margin);
+        private double Width0 => Math.Max(1, Bounds.Width - 2 * Inset);
 
-        private double XOf(int ms) => Margin + Width0 * ms / Math.Max(1, ViewModel!.DurationMs);
+        private double XOf(int ms) => Inset + Width0 * ms / Math.Max(1, ViewModel!.DurationMs);
 
-        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Margin) / Width0, 0, 1) * ViewModel!.DurationMs);
+        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Inset) / Width0, 0, 1) * ViewModel!.DurationMs);
 
         public override void Render(DrawingContext context)
         {
-            Rect track = new(Margin, Bounds.Height / 2 - 12, Width0, 24);
+            Rect track = new(Inset, Bounds.Height / 2 - 12, Width0, 24);
             context.DrawRectangle(TrackBackground, null, track, 4, 4);
             if (ViewModel is not { HasInput: true } viewModel)
             {
