@@ -420,7 +420,6 @@ public partial class AnimatedGifTrimmerViewModel : IDisposable
     private byte[] Reencode(int start, int end, SKRectI crop, int width, int height, CancellationToken cancellationToken)
     {
         List<GifAnimationFrame> frames = [];
-        using SKImage dummy = SKImage.Create(new SKImageInfo(1, 1));
         for (int i = start; i <= end; i++)
         {
             cancellationToken.ThrowIfCancellationRequested();
