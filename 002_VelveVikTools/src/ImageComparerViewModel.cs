@@ -65,10 +65,10 @@ namespace VelveVik.Tools
         [ObservableProperty]
         public partial IBrush? ResultBrush { get; set; }
 
-        [ObservableProperty]
-        public partial bool HasResults { get; set; }
+        public bool HasResults => OriginalBitmap is not null;
 
         [ObservableProperty]
+        [NotifyPropertyChangedFor(nameof(HasResults))]
         public partial Bitmap? OriginalBitmap { get; set; }
 
         [ObservableProperty]
@@ -149,7 +149,6 @@ namespace VelveVik.Tools
                 }
 
                 ReplaceBitmaps(original, modified, diff);
-                HasResults = true;
                 SetResult(comparison.DifferentPixels == 0
                     ? Strings.ImageComparerViewModel_Pixels_match
                     : string.Format(Strings.ImageComparerViewModel_Similarity_value, Math.Round(comparison.Similarity, 2)), comparison.DifferentPixels == 0);
@@ -158,7 +157,6 @@ namespace VelveVik.Tools
             {
                 DebugHelper.WriteException(e, "Image comparison failed");
                 ReplaceBitmaps(null, null, null);
-                HasResults = false;
                 SetResult(Strings.ImageComparerViewModel_Image_load_failed, false);
             }
         }
