@@ -35,7 +35,7 @@ namespace VelveVik.Tools
 
         public bool HasSelectedImages => _selectedImages.Count > 0;
 
-        public IReadOnlyList<string> SelectedImages => _selectedImages;
+        protected IReadOnlyList<string> SelectedImages => _selectedImages;
 
         public string ImageCountText => Images.Count == 1
             ? Strings.ImageThumbnailerViewModel_One_image
