@@ -94,7 +94,10 @@ public partial class ImageCombinerViewModel : ImageFileListViewModel
     [ObservableProperty]
     public partial Bitmap? Image { get; set; }
 
-    public bool CanCombine => Images.Count >= 2 && !CombineCommand.IsRunning;
+    // Not CombineCommand.IsRunning: the command still counts as running while its finally block notifies.
+    private bool _combining;
+
+    public bool CanCombine => Images.Count >= 2 && !_combining;
 
     public new string ImageCountText => Images.Count == 1
         ? Strings.ImageCombinerViewModel_One_image
@@ -184,6 +187,7 @@ public partial class ImageCombinerViewModel : ImageFileListViewModel
 
     private async Task CombineAsync()
     {
+        _combining = true;
         OnPropertyChanged(nameof(CanCombine));
         try
         {
@@ -195,6 +199,7 @@ public partial class ImageCombinerViewModel : ImageFileListViewModel
         }
         finally
         {
+            _combining = false;
             OnPropertyChanged(nameof(CanCombine));
         }
     }

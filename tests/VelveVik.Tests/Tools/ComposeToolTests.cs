@@ -14,7 +14,7 @@ public class ComposeToolTests
         using ToolFiles files = new();
         string red = files.Solid("red.png", 10, 10, SKColors.Red), blue = files.Solid("blue.png", 20, 4, SKColors.Blue);
         ImageCombinerRequest? processed = null;
-        ImageCombinerServices services = new() { ProcessAsync = request => { processed = request; return Task.CompletedTask; } };
+        ImageCombinerServices services = new() { ProcessAsync = async request => { await Task.Yield(); processed = request; } };
         ImageCombinerOptions options = new();
         ImageCombinerWindow window = new(options, services, [red, blue]);
         ImageCombinerViewModel viewModel = (ImageCombinerViewModel)window.DataContext!;
@@ -24,9 +24,13 @@ public class ComposeToolTests
         viewModel.IsLayoutHorizontal = true;
         viewModel.Spacing = 2;
         await ToolFiles.Until(() => viewModel.Image is { PixelSize.Width: 32 });
+        bool? canCombineShown = null;
+        viewModel.PropertyChanged += (_, e) => canCombineShown = e.PropertyName == nameof(viewModel.CanCombine) ? viewModel.CanCombine : canCombineShown;
         await viewModel.CombineCommand.ExecuteAsync(null);
 
         Assert.Equal([blue, red], processed!.Files);
+        // The button comes back once the run is over.
+        Assert.True(canCombineShown);
         Assert.Equal((Orientation.Horizontal, 2), (options.Orientation, options.Space));
     }
 
