@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Threading;
 using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
@@ -127,7 +128,7 @@ public class EditorLayerAndToolJobTests
         w.Tools.Select(ToolId.HorizontalType);
 
         Click(w, 10, 60);
-        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Dispatcher.UIThread.RunJobs();
         w.KeyTextInput("Sale");
         w.KeyPress(Key.Enter, RawInputModifiers.Control, PhysicalKey.Enter, null);
 
