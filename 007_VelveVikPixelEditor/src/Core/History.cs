@@ -138,14 +138,20 @@ public sealed class History
     }
 
     /// <summary>
-    /// Throws away changes made since the last push by restoring the current snapshot. It does not
-    /// raise Changed.
+    /// Throws away changes made since the last push by restoring the current snapshot, keeping the
+    /// chosen layer, frame and range. It does not raise Changed.
     /// </summary>
     public void Revert()
     {
         if (Index >= 0)
         {
+            // Choosing a layer or frame makes no history step, so the choice is put back after the
+            // snapshot's own.
+            int layer = _sprite.ActiveLayer?.Id ?? 0, frame = _sprite.ActiveFrame;
+            int from = _sprite.RangeFrom, to = _sprite.RangeTo;
             _sprite.Restore(_entries[Index].State);
+            _sprite.ActiveLayer = _sprite.FindLayer(layer) ?? _sprite.ActiveLayer;
+            _sprite.SetRange(from, to, frame);
         }
     }
 }

@@ -250,6 +250,28 @@ public class PixelEditorWindowTests
     }
 
     [AvaloniaFact]
+    public void DialogEffect_LandsOnTheLayerChosenSinceTheLastStep()
+    {
+        const uint grey = 0xFF646464, posterized = 0xFF555555;
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer", grey));
+        Sprite sprite = w.Sprite!;
+        w.Execute("layer.new");
+        w.ForegroundColor = grey;
+        w.Tools.Select(ToolId.Pencil);
+        Drag(w, (0, 0));
+
+        // Choosing a layer makes no history step; the effect's preview must not undo the choice.
+        w.Execute("layer.below");
+        w.Execute("fx.posterize");
+        Click(w.OwnedWindows.Single(), b => b.IsDefault);
+
+        Assert.Equal("layer", sprite.ActiveLayer!.Name);
+        Assert.All(sprite.GetBuffer(sprite.ActivePixelLayer!, 0)!.Pixels, p => Assert.Equal(posterized, p));
+        Assert.Equal(grey, sprite.GetBuffer(sprite.PixelLayers.First(l => l.Name != "layer"), 0)![0, 0]);
+        w.Close();
+    }
+
+    [AvaloniaFact]
     public void CutThenPasteNewLayer_MovesTheSelectedPixelsToANewLayerInPlace()
     {
         PixelEditorWindow w = Open(TempDir(), Sprite.Create(8, 8, "t", "layer"));
