@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
@@ -9,9 +10,11 @@ using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.PixelEditor.Core;
 using VelveVik.PixelEditor.Integration;
+using VelveVik.PixelEditor.Localization;
 using VelveVik.PixelEditor.Tools;
 using VelveVik.PixelEditor.UI;
 using VelveVik.PixelEditor.UI.Commands;
+using VelveVik.PixelEditor.UI.Panels;
 using Xunit;
 
 namespace VelveVik.Tests.PixelEditor.UI;
@@ -45,7 +48,7 @@ public class PixelEditorWindowTests
         sprite.GetBuffer(sprite.ActivePixelLayer!, frame)?[x, y] ?? 0;
 
     [AvaloniaFact]
-    public void Window_StartsOnTheStartScreen_InTheEditorTheme_AndATabReplacesIt()
+    public void Window_StartsOnTheStartScreen_InTheEditorTheme_AndATemplateOpensATab()
     {
         PixelEditorWindow w = Open(TempDir());
         StartScreen start = w.GetVisualDescendants().OfType<StartScreen>().Single();
@@ -59,9 +62,9 @@ public class PixelEditorWindowTests
         Button icon = w.GetVisualDescendants().OfType<Button>().First(b => b.Classes.Contains("icon"));
         Assert.Equal(Colors.Transparent, ((ISolidColorBrush)icon.Background!).Color);
 
-        w.OpenSprite(Sprite.Create(8, 8, "t", "layer"));
+        Click(w, b => b.Content as string == "320×180");
 
-        Assert.Single(w.Views);
+        Assert.Equal((320, 180), (Assert.Single(w.Views).Sprite.Width, w.Sprite!.Height));
         Assert.False(start.IsVisible);
         w.Close();
     }
@@ -195,10 +198,11 @@ public class PixelEditorWindowTests
     public void Commands_WhoseCanExecuteFails_DoNothing_AndCloseReturnsToTheStartScreen()
     {
         PixelEditorWindow w = Open(TempDir());
-        // With no sprite every sprite command is disabled and silently ignored.
+        // With no sprite every sprite command is disabled and silently ignored; run, it would
+        // fail and show an error message.
         w.Execute("layer.new");
         w.Execute("frame.new");
-        Assert.Empty(w.Views);
+        Assert.Empty(w.OwnedWindows);
 
         w.OpenSprite(Sprite.Create(2, 2, "t", "layer"));
         w.Execute("file.close");
@@ -310,5 +314,180 @@ public class PixelEditorWindowTests
         w.KeyPressQwerty(PhysicalKey.L, RawInputModifiers.Control | RawInputModifiers.Alt);
         Assert.Equal(2, sprite.PixelLayers.Count());
         w.Close();
+    }
+
+    [AvaloniaFact]
+    public void Show_TwiceWithFiles_OpensOneWindowWithATabPerExistingFile()
+    {
+        string dir = TempDir();
+        string[] files = [Path.Combine(dir, "a.png"), Path.Combine(dir, "b.png")];
+        foreach (string path in files)
+        {
+            using SKBitmap bitmap = new(2, 2);
+            using FileStream file = File.Create(path);
+            bitmap.Encode(file, SKEncodedImageFormat.Png, 100);
+        }
+        List<PixelEditorWindow> opened = [];
+        using IDisposable watch = Window.WindowOpenedEvent.AddClassHandler<PixelEditorWindow>((w, _) => opened.Add(w));
+        PixelEditorServices services = new() { SettingsFilePath = Path.Combine(dir, "settings.json") };
+
+        PixelEditorIntegration.Show(services, [files[0], Path.Combine(dir, "missing.png")]);
+        Dispatcher.UIThread.RunJobs();
+        PixelEditorIntegration.Show(services, [files[1]]);
+        Dispatcher.UIThread.RunJobs();
+
+        PixelEditorWindow w = Assert.Single(opened);
+        Assert.Equal(files, w.Views.Select(v => v.Sprite.FilePath));
+        // The missing file was left out rather than reported.
+        Assert.Empty(w.OwnedWindows);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void ClosingAChangedTab_AsksFirst_CancelKeepsIt()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+        w.Execute("layer.new");
+
+        w.Execute("file.close");
+        Click(w.OwnedWindows.Single(), b => b.IsCancel);
+        Assert.Single(w.Views);
+
+        w.Execute("file.close");
+        Click(w.OwnedWindows.Single(), b => b.Content as string == Strings.Message_DontSave);
+        Assert.Empty(w.Views);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void ColorAndPaletteCommands_SwapAndResetColors_CollectThePalette()
+    {
+        const uint blue = 0xFF0000FF;
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(2, 2, "t", "layer", Red));
+        w.ForegroundColor = blue;
+
+        w.Execute("palette.fromSprite");
+        w.Execute("palette.addForeground");
+        Assert.Equal([Red, blue], w.Sprite!.Palette);
+
+        w.Execute("color.swap");
+        Assert.Equal((0xFFFFFFFFu, blue), (w.ForegroundColor, w.BackgroundColor));
+        w.Execute("color.default");
+        Assert.Equal((0xFF000000u, 0xFFFFFFFFu), (w.ForegroundColor, w.BackgroundColor));
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void LayersPanelEye_HidesItsRowsLayer_InOneHistoryStep()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+        Sprite sprite = w.Sprite!;
+        w.Execute("layer.new");
+        int steps = sprite.History.Count;
+        Grid row = w.GetVisualDescendants().OfType<LayersPanel>().Single().GetVisualDescendants().OfType<Grid>()
+            .First(g => g.Children.OfType<TextBlock>().Any(t => t.Text == "layer"));
+
+        row.Children.OfType<Button>().First(b => ToolTip.GetTip(b) as string == Strings.Layers_ToggleVisibility)
+            .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.False(sprite.PixelLayers.Single(l => l.Name == "layer").Visible);
+        Assert.True(sprite.ActiveLayer!.Visible);
+        Assert.Equal(steps + 1, sprite.History.Count);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void TimelineCellClick_GoesToItsFrame()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+        w.Execute("frame.new");
+        w.Execute("frame.new");
+        w.Execute("frame.first");
+        Dispatcher.UIThread.RunJobs();
+        TimelineGrid grid = w.GetVisualDescendants().OfType<TimelineGrid>().Single();
+        int cell = w.Settings.TimelineCellSize;
+        Point at = grid.TranslatePoint(new Point(TimelineGrid.HeaderWidth + cell * 1.5, TimelineGrid.TopHeight + cell / 2.0), w)!.Value;
+
+        w.MouseDown(at, MouseButton.Left);
+        w.MouseUp(at, MouseButton.Left);
+
+        Assert.Equal(1, w.Sprite!.ActiveFrame);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void CommandPalette_RunsTheTypedCommand_AndRemembersIt()
+    {
+        PixelEditorWindow w = Open(TempDir(), Sprite.Create(4, 4, "t", "layer"));
+
+        w.Execute("help.commandPalette");
+        Dispatcher.UIThread.RunJobs();
+        w.KeyTextInput("new layer");
+        w.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+
+        Assert.Equal(2, w.Sprite!.PixelLayers.Count());
+        Assert.Equal("layer.new", w.Settings.RecentCommands[0]);
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void GuideDraggedOutOfTheTopRuler_StaysOnTheRowItIsDroppedOn()
+    {
+        string dir = TempDir();
+        PixelEditorWindow w = Open(dir, Sprite.Create(16, 16, "t", "layer"));
+        w.Execute("view.rulers");
+        Dispatcher.UIThread.RunJobs();
+        SpriteView view = w.View!;
+        Ruler top = w.GetVisualDescendants().OfType<Ruler>().Single(r => r.IsVisible && r.Bounds.Width > r.Bounds.Height);
+        Point from = top.TranslatePoint(new Point(top.Bounds.Width / 2, Ruler.Thickness / 2), w)!.Value;
+        Point to = w.Canvas.TranslatePoint(view.ToScreen(8, 3), w)!.Value;
+
+        w.MouseDown(from, MouseButton.Left);
+        w.MouseMove(to);
+        w.MouseUp(to, MouseButton.Left);
+
+        Guide guide = Assert.Single(view.Guides);
+        Assert.Equal((false, 3), (guide.Vertical, guide.Position));
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void AbandonedBackup_IsOfferedAtStart_RestoredAsChanged_AndBackedUpAgain()
+    {
+        string dir = TempDir(), root = Path.Combine(dir, "PixelEditorRecovery"), abandoned = Path.Combine(root, "old");
+        Directory.CreateDirectory(abandoned);
+        // An unlocked lock file marks the folder of an editor that went away without closing.
+        File.Create(Path.Combine(abandoned, "session.lock")).Dispose();
+        SpriteFile.SaveProject(Sprite.Create(3, 3, "t", "layer", Red), Path.Combine(abandoned, "001.sxpixel"));
+
+        PixelEditorWindow w = Open(dir);
+        Dispatcher.UIThread.RunJobs();
+        Click(w.OwnedWindows.Single(), b => b.IsDefault);
+
+        Assert.Equal(Red, Pixel(w.Sprite!, 2, 2));
+        Assert.True(w.Sprite!.IsDirty);
+        Assert.False(Directory.Exists(abandoned));
+        Assert.True(SpinWait.SpinUntil(() => Directory.EnumerateFiles(root, "*.sxpixel", SearchOption.AllDirectories).Any(), 5000));
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void WindowPlacement_IsSavedOnClose_AndRestoredByTheNextWindow()
+    {
+        string dir = TempDir();
+        PixelEditorWindow w = Open(dir);
+        w.Width = 1000;
+        w.Height = 700;
+        w.Position = new PixelPoint(40, 30);
+        Dispatcher.UIThread.RunJobs();
+        w.Close();
+
+        PixelEditorWindow next = Open(dir);
+        Assert.Equal((1000d, 700d, new PixelPoint(40, 30)), (next.Width, next.Height, next.Position));
+        next.WindowState = WindowState.Maximized;
+        next.Close();
+        PixelEditorWindow last = Open(dir);
+        Assert.Equal(WindowState.Maximized, last.WindowState);
+        last.Close();
     }
 }
