@@ -37,7 +37,8 @@ public static class ColorMath
     /// <summary>sRGB transfer curve: encoded 0..1 to linear light.</summary>
     public static float ToLinear(float v) => v <= 0.04045f ? v / 12.92f : MathF.Pow((v + 0.055f) / 1.055f, 2.4f);
 
-    public static float FromLinear(float v) => v <= 0.0031308f ? v * 12.92f : 1.055f * MathF.Pow(v, 1f / 2.4f) - 0.055f;
+    /// <summary>sRGB transfer curve: linear light to encoded 0..1; light past white stays white.</summary>
+    public static float FromLinear(float v) => Math.Clamp(v <= 0.0031308f ? v * 12.92f : 1.055f * MathF.Pow(v, 1f / 2.4f) - 0.055f, 0, 1);
 
     public static void HslToRgb(float h, float s, float l, out float r, out float g, out float b)
     {

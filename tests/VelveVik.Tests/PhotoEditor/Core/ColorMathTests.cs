@@ -41,6 +41,8 @@ public class ColorMathTests
         ColorMath.HslToRgb(350 + 370, 1, 0.5f, out float r, out float g, out _);
         Assert.Equal((1f, 0f), (r, g));
         Assert.Equal(0.4f, ColorMath.Luminance(0.4f, 0.4f, 0.4f));
+        // Light pushed past white or below black by a tone mapping stays in range.
+        Assert.Equal((1f, 0f), (ColorMath.FromLinear(1.5f), ColorMath.FromLinear(-0.1f)));
     }
 
     [Fact]
