@@ -102,13 +102,24 @@ namespace VelveVik.PhotoEditor.Imaging
 
         public static SKBitmap GaussianBlur(SKBitmap source, float radius)
         {
+            // The slider radius is treated as about two sigmas. Sigma is floored at 0.01, so a
+            // radius of 0 still yields a valid filter.
+            float sigma = Math.Max(0.01f, radius / 2f);
+            // Skia's raster blur leaves the image as it is below a sigma of about 0.8, so a small
+            // blur is an explicit normalised kernel out to three sigmas (the 0.5 bias rounds).
+            if (sigma < 1)
+            {
+                int half = (int)MathF.Ceiling(sigma * 3), size = half * 2 + 1;
+                float[] kernel = new float[size * size];
+                for (int i = 0; i < kernel.Length; i++)
+                    kernel[i] = MathF.Exp(-((i % size - half) * (i % size - half) + (i / size - half) * (i / size - half)) / (2 * sigma * sigma));
+                return Convolve(source, kernel, size, kernel.Sum(), 0.5f);
+            }
+
             SKBitmap destination = ImageOps.CreateBitmap(source.Width, source.Height);
             destination.Erase(SKColors.Transparent);
 
             using SKCanvas canvas = new(destination);
-            // The slider radius is treated as about two sigmas. Sigma is floored at 0.01, so a
-            // radius of 0 still yields a valid filter.
-            float sigma = Math.Max(0.01f, radius / 2f);
             using SKImageFilter filter = SKImageFilter.CreateBlur(sigma, sigma, SKShaderTileMode.Clamp);
             using SKPaint paint = new() { ImageFilter = filter };
             // Clamp tiling repeats edge pixels into the blur, so borders do not darken toward

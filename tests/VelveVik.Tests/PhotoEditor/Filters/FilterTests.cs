@@ -70,6 +70,22 @@ public class FilterTests
     }
 
     [Fact]
+    public void SmallRadiusBlurAndTheSharpenFilters_ChangeAnEdgeAtTheirDefaults()
+    {
+        using SKBitmap edge = Image(8, 8, (x, _) => Grey(x < 4 ? 60 : 220));
+
+        // Sigma 0.5: each side takes 0.1353 / 1.2713 of the 160 step from the other.
+        using SKBitmap blur = Run("Blur", "Gaussian Blur", edge, ("radius", 1));
+        Assert.Equal(new byte[] { 60, 77, 203, 220 }, new[] { 1, 3, 4, 6 }.Select(x => blur.GetPixel(x, 4).Red));
+        foreach (string name in new[] { "Unsharp Mask", "Smart Sharpen", "Sharpen Edges" })
+        {
+            using SKBitmap sharp = Run("Sharpen", name, edge);
+            Assert.True(sharp.GetPixel(3, 4).Red < 55 && sharp.GetPixel(4, 4).Red > 225, name);
+            Assert.Equal(60, sharp.GetPixel(0, 4).Red);
+        }
+    }
+
+    [Fact]
     public void EveryFilter_AppliesItsDefaultsToASmallImage()
     {
         using SKBitmap image = Image(12, 10, (x, y) => new SKColor((byte)(x * 20), (byte)(y * 25), 90));
