@@ -198,9 +198,10 @@ public sealed class BrushStroke : IDisposable
                     {
                         coverage = d <= radius ? 1 : 0;
                         // A tiny hard dot can land fully between pixel centres;
-                        // treat it as the pixel it overlaps instead.
+                        // treat it as the pixel it overlaps instead. The test is half-open, so a
+                        // point on a pixel corner hits the pixel below and right of it and no other.
                         if (size <= 1.5f)
-                            coverage = MathF.Abs(dx) < 0.5f && MathF.Abs(dy) < 0.5f ? 1 : 0;
+                            coverage = dx > -0.5f && dx <= 0.5f && dy > -0.5f && dy <= 0.5f ? 1 : 0;
                     }
                     else
                     {
