@@ -210,9 +210,16 @@ public sealed class HealingBrushTool : SourceBrushToolBase
         // surface's local coordinates, which the mask and bitmaps use.
         SKRectI region = stroke.Dirty;
         region.Offset(-stroke.Offset.X, -stroke.Offset.Y);
+        // The sampled texture is laid out over the whole region, the ring just outside the mask
+        // included: the blend takes its boundary colours as base minus texture there, and the
+        // painted layer, which still holds the base on that ring, would leave a plain clone.
+        using SKBitmap texture = ImageOps.CreateBitmap(source.Width, source.Height);
+        for (int y = region.Top; y < region.Bottom; y++)
+            for (int x = region.Left; x < region.Right; x++)
+                texture.SetPixel(x, y, ColorMath.ToColor(stroke.Source!(x + stroke.Offset.X, y + stroke.Offset.Y)));
         // The blend writes its result into source, the copy of the stroke's base, keeping the
         // source texture while matching colour to the surrounding pixels.
-        PoissonBlend.Blend(source, target.Surface.Bitmap, localMask, region);
+        PoissonBlend.Blend(source, texture, localMask, region);
         using (SKCanvas canvas = new SKCanvas(target.Surface.Bitmap))
         {
             SKPaint paint = new SKPaint { BlendMode = SKBlendMode.Src };
