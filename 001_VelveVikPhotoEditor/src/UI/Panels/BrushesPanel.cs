@@ -16,6 +16,9 @@ namespace VelveVik.PhotoEditor.UI.Panels
         public override string Title => Strings.EditorCommands_Brushes;
 
         private readonly StackPanel _root;
+        // Set while the Size control's own change refreshes the options bar, whose refresh would
+        // otherwise rebuild this panel and replace the box being typed into.
+        private bool _sizing;
 
         public BrushesPanel(PhotoEditorWindow editor) : base(editor)
         {
@@ -27,6 +30,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
         {
             // Rebuilds the whole panel from scratch, so every call drops the old controls and
             // their handlers along with them.
+            if (_sizing) return;
             _root.Children.Clear();
             ToolBase? tool = Editor.Tools.Active;
 
@@ -44,7 +48,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             Grid form = DialogBuilder.Form();
             // Size changes also refresh the options bar and the overlay, because both show the
             // brush size.
-            DialogBuilder.AddRow(form, Strings.BrushesPanel_Size, DialogBuilder.SliderNumber(1, 2500, brush.Size, v => { brush.Size = (float)v; Editor.RefreshOptions(); Editor.InvalidateOverlay(); }, format: "0"));
+            DialogBuilder.AddRow(form, Strings.BrushesPanel_Size, DialogBuilder.SliderNumber(1, 2500, brush.Size, v => { brush.Size = (float)v; _sizing = true; Editor.RefreshOptions(); _sizing = false; Editor.InvalidateOverlay(); }, format: "0"));
             // Tip fractions are shown as percentages: a stored hardness of 0.5 shows as 50, and
             // moving the slider to 50 stores 0.5.
             DialogBuilder.AddRow(form, Strings.BrushesPanel_Hardness, DialogBuilder.SliderNumber(0, 100, brush.Tip.Hardness * 100, v => brush.Tip.Hardness = (float)v / 100f, format: "0"));
