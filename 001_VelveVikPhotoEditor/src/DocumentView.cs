@@ -64,7 +64,7 @@ public sealed class DocumentView : IDisposable
         }
     }
 
-    /// <summary>What the canvas draws: the composite, or the viewed channel, with the quick-mask tint.</summary>
+    /// <summary>What the canvas draws: the composite, or the viewed channel, with the quick-mask and visible alpha-channel tints.</summary>
     public IImage? Display => _display;
 
     public Matrix DocToScreenMatrix =>
@@ -122,6 +122,8 @@ public sealed class DocumentView : IDisposable
 
         ChannelView channel = doc.ChannelView;
         PixelSurface? quickMask = doc.QuickMask ? doc.Selection : null;
+        // Each alpha channel whose eye is on in the Channels panel is tinted like the quick mask.
+        PixelSurface[] overlays = doc.Channels.Where(c => c.Visible).Select(c => c.Mask).ToArray();
         using ILockedFramebuffer locked = _display.Lock();
         for (int y = area.Top; y < area.Bottom; y++)
         {
@@ -142,18 +144,25 @@ public sealed class DocumentView : IDisposable
                 {
                     // Quick mask: a half-opaque red over what is not selected (everything when
                     // there is no selection is selected, so nothing is tinted).
-                    uint unselected = quickMask == null ? 0u : 255u - ((byte*)quickMask.Pixels)[y * quickMask.RowBytes + x];
-                    uint t = unselected / 2;
-                    uint inv = 255 - t;
-                    uint a = ((p >> 24) * inv + 255 * t) / 255;
-                    uint r = (((p >> 16) & 0xFF) * inv + 255 * t) / 255;
-                    uint g = ((p >> 8) & 0xFF) * inv / 255;
-                    uint b = (p & 0xFF) * inv / 255;
-                    p = (a << 24) | (r << 16) | (g << 8) | b;
+                    p = Tint(p, quickMask == null ? 0u : 255u - ((byte*)quickMask.Pixels)[y * quickMask.RowBytes + x]);
                 }
+                foreach (PixelSurface overlay in overlays)
+                    p = Tint(p, 255u - ((byte*)overlay.Pixels)[y * overlay.RowBytes + x]);
                 dst[x] = p;
             }
         }
+    }
+
+    /// <summary>Lays half-opaque red over a premultiplied pixel, in proportion to how unselected (0..255) it is.</summary>
+    private static uint Tint(uint p, uint unselected)
+    {
+        uint t = unselected / 2;
+        uint inv = 255 - t;
+        uint a = ((p >> 24) * inv + 255 * t) / 255;
+        uint r = (((p >> 16) & 0xFF) * inv + 255 * t) / 255;
+        uint g = ((p >> 8) & 0xFF) * inv / 255;
+        uint b = (p & 0xFF) * inv / 255;
+        return (a << 24) | (r << 16) | (g << 8) | b;
     }
 
     /// <summary>The first layout fits the document to the viewport.</summary>
