@@ -1220,6 +1220,9 @@ namespace VelveVik.PhotoEditor.UI
                 Padding = new Thickness(0),
                 MinWidth = 20
             };
+            // Fluent gives a focused or hovered box its own background, which would hide the text
+            // in place; the box keeps the background set above in every state.
+            _textEditor.Resources["TextControlBackgroundFocused"] = _textEditor.Resources["TextControlBackgroundPointerOver"] = _textEditor.Background;
             _textEditor.TextChanged += (_, _) =>
             {
                 // TextChanged can still fire after EndTextEditing has cleared the session; such
