@@ -5,10 +5,12 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
+using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
+using VelveVik.PhotoEditor.Tools;
 using VelveVik.PhotoEditor.UI;
 using Xunit;
 
@@ -197,5 +199,120 @@ public class EditorRuleTests
         w.Document.IsDirty = false;
         w.Execute("file.close");
         await Editor.Until(() => w.Views.Count == 0);
+    }
+
+    [AvaloniaFact]
+    public async Task HdrToning_WithTheDefaultPreset_TonesTheImage()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, new SKColor(40, 60, 90), new SKColor(240, 230, 200)));
+
+        w.Execute("image.adjust.HdrToning");
+        await e.Answer(Key.Enter);
+
+        Assert.NotEqual(new SKColor(40, 60, 90), Editor.Pixel(w.Document, 5, 10));
+    }
+
+    [AvaloniaFact]
+    public void HealingBrush_TakesTheColourAroundTheSpot_NotTheSourceColour()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 80, 40, Red, Blue));
+        w.Tools.Select(ToolId.HealingBrush);
+
+        Click(w, new SKPoint(20, 20), RawInputModifiers.Alt);
+        w.MouseDown(At(w, new SKPoint(56, 20)), MouseButton.Left);
+        w.MouseMove(At(w, new SKPoint(64, 20)));
+        w.MouseUp(At(w, new SKPoint(64, 20)), MouseButton.Left);
+
+        // Cloning would leave red here; healing keeps the flat red's texture and the blue around.
+        SKColor healed = Editor.Pixel(w.Document, 60, 20);
+        Assert.True(healed.Red < 8 && healed.Blue > 247, healed.ToString());
+        Assert.Equal("Healing Brush", w.Document.History.Current.Name);
+    }
+
+    [AvaloniaFact]
+    public void PencilAtSizeOne_OnAWholeDocumentPoint_PaintsExactlyThatPixel()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 20, SKColors.White, SKColors.White));
+        w.Execute("view.100");
+        w.Execute("layer.new");
+        w.Tools.Select(ToolId.Pencil);
+        ((BrushToolBase)w.Tools.Active).Size = 1;
+
+        Click(w, new SKPoint(10, 10));
+
+        SKBitmap pixels = ((RasterLayer)w.Document.ActiveLayer).Surface.Bitmap;
+        Assert.Equal(new SKPoint(10, 10), w.View.ScreenToDoc(w.View.DocToScreen(new SKPoint(10, 10))));
+        Assert.Equal([(10, 10)], Enumerable.Range(0, 400).Where(i => pixels.GetPixel(i % 20, i / 20).Alpha > 0).Select(i => (i % 20, i / 20)));
+    }
+
+    [AvaloniaFact]
+    public void BrushesPanel_TypingASize_KeepsTheBoxAndGivesTheWholeNumber()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 20, Red, Red));
+        w.Tools.Select(ToolId.Brush);
+        w.Execute("window.panel.brushes");
+        w.UpdateLayout();
+        var panel = w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.BrushesPanel>().Single();
+        TextBox size = panel.GetVisualDescendants().OfType<NumericUpDown>().First().GetVisualDescendants().OfType<TextBox>().Single();
+
+        size.Focus();
+        size.SelectAll();
+        w.KeyTextInput("1");
+        w.KeyTextInput("0");
+
+        Assert.Equal(10, ((BrushToolBase)w.Tools.Active).Size);
+        Assert.True(size.IsFocused);
+    }
+
+    [AvaloniaFact]
+    public unsafe void AlphaChannelEye_TintsWhatTheChannelLeavesOut()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, SKColors.White, SKColors.White));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(0, 0, 10, 10), 20, 10));
+        w.Execute("select.save");
+        w.Execute("select.deselect");
+        w.Execute("window.panel.channels");
+        w.UpdateLayout();
+
+        w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.ChannelsPanel>().Single()
+            .GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
+        w.View.Update();
+
+        using var locked = ((WriteableBitmap)w.View.Display!).Lock();
+        uint* row = (uint*)locked.Address;
+        Assert.Equal((0xFFFFFFFFu, 0xFFFF8080u), (row[5], row[15]));
+    }
+
+    [AvaloniaFact]
+    public void TypeTool_BoxStaysSeeThroughWhileFocused_AndTheHintMatchesEscape()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 200, 100, SKColors.White, SKColors.White));
+        w.Tools.Select(ToolId.HorizontalType);
+        Click(w, new SKPoint(20, 60));
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        TextBox box = w.GetVisualDescendants().OfType<TextBox>().Single(t => t.AcceptsReturn);
+        w.MouseMove(box.TranslatePoint(new Point(5, 5), w)!.Value);
+        w.KeyTextInput("Hi");
+        w.UpdateLayout();
+
+        Assert.True(box.IsFocused);
+        Assert.Equal(Colors.Transparent, ((ISolidColorBrush)box.GetVisualDescendants().OfType<Border>().First(b => b.Name == "PART_BorderElement").Background!).Color);
+        Assert.Contains(w.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Type the text. Press Ctrl+Enter to commit or Escape to cancel");
+        w.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
+        Assert.DoesNotContain(w.Document.AllLayers, l => l is TextLayer);
+    }
+
+    private static Point At(PhotoEditorWindow w, SKPoint doc) => w.Canvas.TranslatePoint(w.View.DocToScreen(doc), w)!.Value;
+
+    private static void Click(PhotoEditorWindow w, SKPoint doc, RawInputModifiers modifiers = RawInputModifiers.None)
+    {
+        w.MouseDown(At(w, doc), MouseButton.Left, modifiers);
+        w.MouseUp(At(w, doc), MouseButton.Left, modifiers);
     }
 }
