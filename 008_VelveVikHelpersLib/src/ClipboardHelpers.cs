@@ -27,7 +27,8 @@ namespace VelveVik.HelpersLib
         [ModuleInitializer]
         internal static void TrackWindows()
         {
-            Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (sender, _) => OpenWindows.Add((Window)sender!));
+            // A window shown again after Hide opens again; it is listed once, so closing it removes it.
+            Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (sender, _) => { if (!OpenWindows.Contains((Window)sender!)) OpenWindows.Add((Window)sender!); });
             Window.WindowClosedEvent.AddClassHandler(typeof(Window), (sender, _) => OpenWindows.Remove((Window)sender!));
         }
 #pragma warning restore CA2255

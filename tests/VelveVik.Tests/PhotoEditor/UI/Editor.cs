@@ -1,6 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
@@ -62,15 +64,26 @@ internal sealed class Editor : IDisposable
         Assert.True(done(), what);
     }
 
+    /// <summary>Waits for the dialog the editor has open and returns it.</summary>
+    public async Task<Window> Dialog()
+    {
+        Window? Open() => Opened.LastOrDefault(w => w is not PhotoEditorWindow && w.IsVisible);
+        await Until(() => Open() != null, "no dialog");
+        return Open()!;
+    }
+
     /// <summary>Waits for the dialog the editor has open and presses a key in it (Enter confirms, Escape cancels).</summary>
     public async Task Answer(Key key)
     {
-        Window? Dialog() => Opened.LastOrDefault(w => w is not PhotoEditorWindow && w.IsVisible);
-        await Until(() => Dialog() != null, "no dialog");
-        Window dialog = Dialog()!;
+        Window dialog = await Dialog();
         dialog.KeyPress(key, RawInputModifiers.None, key == Key.Enter ? PhysicalKey.Enter : PhysicalKey.Escape, null);
         await Until(() => !dialog.IsVisible, "dialog stays");
     }
+
+    /// <summary>Clicks the button in the window whose text or tooltip is the given one.</summary>
+    public static void Click(Window window, string text) => window.GetLogicalDescendants().OfType<Button>()
+        .First(b => ToolTip.GetTip(b) as string == text || b.Content as string == text || b.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text))
+        .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     public static SKColor Pixel(PhotoDocument document, int x, int y)
     {

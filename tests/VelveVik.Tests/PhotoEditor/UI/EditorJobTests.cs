@@ -1,13 +1,17 @@
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Integration;
 using VelveVik.PhotoEditor.Tools;
 using VelveVik.PhotoEditor.UI;
+using VelveVik.PhotoEditor.UI.Commands;
 using Xunit;
 
 namespace VelveVik.Tests.PhotoEditor.UI;
@@ -155,5 +159,309 @@ public class EditorJobTests
         using SKBitmap output = await result;
         Assert.Equal((6, 4), (output.Width, output.Height));
         Assert.Equal(new SKColor(0, 255, 255), output.GetPixel(5, 3));
+    }
+
+    [AvaloniaFact]
+    public async Task StartScreen_ARecentRowOpensItsFile_AndClearEmptiesTheList()
+    {
+        using Editor e = new();
+        string png = e.Png("recent.png", 8, 6, Red, Blue);
+        File.WriteAllText(e.SettingsPath, $$"""{ "RecentFiles": ["{{png}}"] }""");
+        PhotoEditorWindow w = e.Open();
+        Point row = w.GetVisualDescendants().OfType<Border>().Single(b => ToolTip.GetTip(b) as string == png).TranslatePoint(new Point(20, 20), w)!.Value;
+
+        w.MouseDown(row, MouseButton.Left);
+        w.MouseUp(row, MouseButton.Left);
+        Assert.Equal(png, w.Document.FilePath);
+        w.Execute("file.close");
+        await Editor.Until(() => w.Views.Count == 0);
+        Editor.Click(w, "Clear recent files");
+
+        Assert.Empty(EditorSettings.Load(e.SettingsPath).RecentFiles);
+    }
+
+    [AvaloniaFact]
+    public void Duplicate_OpensAnIndependentCopyInANewTab_AndNextDocumentSwitchesBack()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        PhotoDocument original = w.Document;
+
+        w.Execute("image.duplicate");
+        w.Execute("select.all");
+        w.Execute("edit.fillForeground");
+        Assert.Equal(("in.png copy", SKColors.Black), (w.Document.Title, Editor.Pixel(w.Document, 0, 0)));
+        w.Execute("window.nextDocument");
+
+        Assert.Same(original, w.Document);
+        Assert.Equal(Red, Editor.Pixel(original, 0, 0));
+    }
+
+    [AvaloniaFact]
+    public void CopyPaste_AddsALayerWithTheSamePixels_AndNewFromClipboardOpensThem()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(8, 2, 14, 6), 20, 10));
+
+        w.Execute("edit.copy");
+        w.Execute("edit.paste");
+        RasterLayer pasted = Assert.IsType<RasterLayer>(w.Document.ActiveLayer);
+        Assert.Equal(2, w.Document.AllLayers.Count());
+        Assert.Equal((new SKPointI(8, 2), Red, Blue), (pasted.Offset, pasted.Surface.Bitmap.GetPixel(1, 0), pasted.Surface.Bitmap.GetPixel(5, 3)));
+        w.Execute("file.newFromClipboard");
+
+        Assert.Equal(("Clipboard", 6, 4), (w.Document.Title, w.Document.Width, w.Document.Height));
+        Assert.Equal(Blue, Editor.Pixel(w.Document, 5, 3));
+    }
+
+    [AvaloniaFact]
+    public async Task NewFromRegion_OpensTheCapturedImage_AsAScreenshot_AndTheClipboardStillWorksAfter()
+    {
+        using Editor e = new();
+        SKBitmap shot = new(7, 5);
+        shot.Erase(Blue);
+        PhotoEditorWindow w = e.Open(services: new() { SettingsFilePath = e.SettingsPath, CaptureRegion = () => Task.FromResult(shot) });
+
+        w.Execute("file.newFromRegion");
+        await Editor.Until(() => w.Document != null && w.IsVisible);
+
+        Assert.Equal(("Screenshot", 7, 5), (w.Document.Title, w.Document.Width, w.Document.Height));
+        Assert.Equal(Blue, Editor.Pixel(w.Document, 6, 4));
+        // The window was hidden and shown again; once closed it must not stay the clipboard's owner.
+        w.Document.IsDirty = false;
+        w.Close();
+        PhotoEditorWindow next = e.Open(e.Png("in.png", 4, 4, Red, Red));
+        next.Execute("edit.copy");
+        next.Execute("file.newFromClipboard");
+        Assert.Equal("Clipboard", next.Document.Title);
+    }
+
+    [AvaloniaFact]
+    public void Revert_ReloadsTheFile_AsAHistoryStep()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Execute("image.adjust.Invert");
+
+        w.Execute("file.revert");
+
+        Assert.Equal((Red, Blue), (Editor.Pixel(w.Document, 0, 0), Editor.Pixel(w.Document, 19, 0)));
+        Assert.Equal("Revert", w.Document.History.Current.Name);
+    }
+
+    // The headless platform answers no save or folder picker, so the two export tests run the writers under them.
+    [AvaloniaFact]
+    public void QuickExport_WriterUnderTheSavePicker_WritesTheFlatPng()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Execute("layer.new");
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(2, 2, 6, 6), 20, 10));
+        w.Execute("edit.fillForeground");
+
+        using (SKBitmap flat = Compositor.Flatten(w.Document))
+            ImageIO.SaveBitmap(flat, e.Path("out.png"));
+
+        using SKBitmap saved = SKBitmap.Decode(e.Path("out.png"));
+        Assert.Equal((SKColors.Black, Red, Blue), (saved.GetPixel(3, 3), saved.GetPixel(7, 3), saved.GetPixel(15, 3)));
+    }
+
+    [AvaloniaFact]
+    public void ExportLayers_WriterUnderTheFolderPicker_WritesEachLayerAlone()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Execute("layer.new");
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(2, 2, 6, 6), 20, 10));
+        w.Execute("edit.fillForeground");
+
+        foreach (Layer layer in w.Document.AllLayers)
+            using (SKBitmap bitmap = Compositor.RenderLayer(w.Document, layer, true))
+                ImageIO.SaveBitmap(bitmap, e.Path(layer.Name + ".png"));
+
+        using SKBitmap background = SKBitmap.Decode(e.Path("Background.png")), top = SKBitmap.Decode(e.Path("Layer 2.png"));
+        Assert.Equal((Red, Blue), (background.GetPixel(3, 3), background.GetPixel(15, 3)));
+        Assert.Equal((SKColors.Black, 0), (top.GetPixel(3, 3), top.GetPixel(15, 3).Alpha));
+    }
+
+    [AvaloniaFact]
+    public void PlaceFile_AddsTheImageAsASmartObject_CentredOnTheCanvas()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Red));
+
+        EditorCommands.PlaceFile(w, e.Png("logo.png", 4, 2, Blue, Blue));
+
+        Assert.Equal("logo", Assert.IsType<SmartObjectLayer>(w.Document.ActiveLayer).Name);
+        Assert.Equal((Blue, Blue), (Editor.Pixel(w.Document, 8, 4), Editor.Pixel(w.Document, 11, 5)));
+        Assert.Equal((Red, Red), (Editor.Pixel(w.Document, 7, 4), Editor.Pixel(w.Document, 12, 5)));
+    }
+
+    [AvaloniaFact]
+    public async Task Fade_AtHalfOpacity_BlendsTheLastStepHalfWayBack()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+        w.Execute("image.adjust.Invert");
+
+        w.Execute("edit.fade");
+        (await e.Dialog()).GetLogicalDescendants().OfType<Slider>().First().Value = 50;
+        await e.Answer(Key.Enter);
+
+        SKColor half = Editor.Pixel(w.Document, 0, 0);
+        Assert.All(new[] { half.Red, half.Green, half.Blue }, c => Assert.InRange(c, 126, 129));
+        Assert.Equal("Fade", w.Document.History.Current.Name);
+    }
+
+    [AvaloniaFact]
+    public async Task Stroke_PaintsTheSelectionEdge_AndLeavesTheCentre()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 20, SKColors.White, SKColors.White));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(5, 5, 15, 15), 20, 20));
+
+        w.Execute("edit.stroke");
+        await e.Answer(Key.Enter);
+
+        Assert.Equal((SKColors.Black, SKColors.Black), (Editor.Pixel(w.Document, 5, 10), Editor.Pixel(w.Document, 14, 10)));
+        Assert.Equal((SKColors.White, SKColors.White), (Editor.Pixel(w.Document, 10, 10), Editor.Pixel(w.Document, 1, 1)));
+    }
+
+    [AvaloniaFact]
+    public async Task ContentAwareFill_OverADot_GivesBackTheFlatColour()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 30, 30, Blue, Blue));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(13, 13, 17, 17), 30, 30));
+        w.Execute("edit.fillForeground");
+        Assert.Equal(SKColors.Black, Editor.Pixel(w.Document, 15, 15));
+
+        w.Execute("edit.contentAwareFill");
+
+        await Editor.Until(() => Editor.Pixel(w.Document, 15, 15) == Blue, "the dot stays");
+    }
+
+    [AvaloniaFact]
+    public void FlipHorizontal_MirrorsTheLayer()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Execute("layer.newViaCopy");
+
+        w.Execute("edit.transform.flipH");
+
+        Assert.Equal((Blue, Red), (Editor.Pixel(w.Document, 0, 5), Editor.Pixel(w.Document, 19, 5)));
+    }
+
+    [AvaloniaFact]
+    public async Task DefinePattern_MakesTheSelectionTheCurrentPattern()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(12, 2, 16, 6), 20, 10));
+        int count = w.Patterns.Count;
+
+        w.Execute("edit.definePattern");
+        await e.Answer(Key.Enter);
+
+        Assert.Equal(count + 1, w.Patterns.Count);
+        Assert.Same(w.Patterns[^1], w.Pattern);
+        Assert.Equal((4, 4, Blue), (w.Pattern.Tile.Width, w.Pattern.Tile.Height, w.Pattern.Tile.GetPixel(0, 0)));
+    }
+
+    [AvaloniaFact]
+    public async Task Preferences_HistoryStates_AreSavedAndAppliedToTheOpenDocument()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+
+        w.Execute("edit.preferences");
+        (await e.Dialog()).GetLogicalDescendants().OfType<Slider>().First().Value = 7;
+        await e.Answer(Key.Enter);
+
+        Assert.Equal(7, w.Document.History.MaxStates);
+        Assert.Equal(7, EditorSettings.Load(e.SettingsPath).HistoryStates);
+    }
+
+    [AvaloniaFact]
+    public async Task ShortcutsDialog_OneGestureSet_IsTheOnlySavedShortcut()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open();
+
+        w.Execute("edit.shortcuts");
+        Window dialog = await e.Dialog();
+        Grid row = dialog.GetLogicalDescendants().OfType<Grid>().First(g => g.Children.OfType<TextBlock>().Any(t => t.Text!.EndsWith("(layer.new)")));
+        row.Children.OfType<TextBox>().Single().Focus();
+        dialog.KeyPress(Key.F9, RawInputModifiers.None, PhysicalKey.F9, null);
+        // Enter in a gesture box would be recorded; in the search box it reaches the OK button.
+        dialog.GetLogicalDescendants().OfType<TextBox>().First().Focus();
+        await e.Answer(Key.Enter);
+
+        Assert.Equal(new Dictionary<string, string> { ["layer.new"] = "F9" }, EditorSettings.Load(e.SettingsPath).Shortcuts);
+    }
+
+    [AvaloniaFact]
+    public async Task ToolbarDialog_HidingATool_TakesAwayItsLetter()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 4, 4, Red, Red));
+
+        w.Execute("edit.toolbar");
+        Window dialog = await e.Dialog();
+        Editor.Click(dialog, "Frame");
+        Editor.Click(dialog, "Hide Tool");
+        await e.Answer(Key.Enter);
+        w.KeyPress(Key.K, RawInputModifiers.None, PhysicalKey.K, null);
+
+        Assert.NotEqual(ToolId.Frame, w.Tools.Active.Id);
+        Assert.Equal(["Frame"], w.Settings.HiddenTools);
+    }
+
+    [AvaloniaFact]
+    public void Grayscale_ThenAutoTone_GivesGreysStretchedToBlackAndWhite()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, new SKColor(130, 100, 100), new SKColor(120, 150, 170)));
+
+        w.Execute("image.mode.grayscale");
+        SKColor grey = Editor.Pixel(w.Document, 0, 0);
+        Assert.Equal((grey.Red, grey.Red), (grey.Green, grey.Blue));
+        w.Execute("image.autoTone");
+
+        Assert.Equal((SKColors.Black, SKColors.White), (Editor.Pixel(w.Document, 0, 0), Editor.Pixel(w.Document, 19, 0)));
+    }
+
+    [AvaloniaFact]
+    public async Task AdjustmentDialog_ConfirmedThreshold_SplitsLightFromDark()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, new SKColor(200, 200, 200), new SKColor(60, 60, 60)));
+
+        w.Execute("image.adjust.Threshold");
+        await e.Answer(Key.Enter);
+        await Editor.Until(() => w.Document.History.Current.Name == "Threshold");
+
+        Assert.Equal((SKColors.White, SKColors.Black), (Editor.Pixel(w.Document, 0, 0), Editor.Pixel(w.Document, 19, 0)));
+    }
+
+    [AvaloniaFact]
+    public async Task RotateCropAndCanvasSize_ReshapeTheDocument()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+
+        w.Execute("image.rotate90cw");
+        Assert.Equal((10, 20, Red, Blue), (w.Document.Width, w.Document.Height, Editor.Pixel(w.Document, 5, 0), Editor.Pixel(w.Document, 5, 19)));
+        w.Document.SetSelection(MaskOps.FromRect(new SKRectI(0, 10, 10, 20), 10, 20));
+        w.Execute("image.crop");
+        Assert.Equal((10, 10, Blue), (w.Document.Width, w.Document.Height, Editor.Pixel(w.Document, 0, 0)));
+        w.Execute("image.canvasSize");
+        (await e.Dialog()).GetLogicalDescendants().OfType<NumericUpDown>().First().Value = 14;
+        await e.Answer(Key.Enter);
+
+        Assert.Equal((14, 10), (w.Document.Width, w.Document.Height));
+        Assert.Equal((SKColors.White, Blue), (Editor.Pixel(w.Document, 1, 5), Editor.Pixel(w.Document, 2, 5)));
     }
 }
