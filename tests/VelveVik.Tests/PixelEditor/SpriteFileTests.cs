@@ -2,6 +2,7 @@ using System.Buffers.Binary;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
+using VelveVik.HelpersLib;
 using VelveVik.PixelEditor.Core;
 using Xunit;
 
@@ -239,6 +240,55 @@ public class SpriteFileTests : IDisposable
         Assert.ThrowsAny<InvalidDataException>(() => SpriteFile.Load(project, "layer"));
         Assert.True(SpriteFile.IsProject("A.SXPIXEL") && SpriteFile.IsSupported("b.Gif"));
         Assert.False(SpriteFile.IsSupported("c.txt"));
+    }
+
+    [Fact]
+    public void PaletteFiles_RoundTripThroughSaveAndLoad()
+    {
+        uint[] colours = [0xFF102030, 0xFFFFFFFF, 0xFF000000, 0xFFAB00CD];
+        foreach (string extension in new[] { ".gpl", ".pal", ".hex", ".png" })
+        {
+            string path = PathOf("palette" + extension);
+            Palettes.Save(path, colours, "palette");
+            Assert.Equal(colours, Palettes.Load(path));
+        }
+    }
+
+    [Fact]
+    public void LoadBmp_ReadsItsPixels()
+    {
+        string path = PathOf("a.bmp");
+        using (SKBitmap image = new(new SKImageInfo(3, 2, SKColorType.Rgba8888, SKAlphaType.Unpremul)))
+        using (FileStream file = File.Create(path))
+        {
+            image.Erase(new SKColor(0x20, 0x40, 0x60));
+            image.SetPixel(2, 1, SKColors.Transparent);
+            SkiaImageHelpers.SaveBMP(image, file);
+        }
+
+        Assert.True(SpriteFile.IsSupported(path));
+        PixelBuffer loaded = SpriteFile.Load(path, "layer").PixelLayers.Single().Cels[0]!.Buffer;
+        Assert.Equal((3, 2, 0xFF204060u, 0u), (loaded.Width, loaded.Height, loaded[0, 0], loaded[2, 1]));
+    }
+
+    [Fact]
+    public void TilesetAtlas_ItsPickerHasNoHeadlessAnswer_SoTheAtlasWriterItCallsIsTested()
+    {
+        var set = new Tileset(2, 1);
+        for (uint c = 1; c <= 3; c++)
+        {
+            var tile = new PixelBuffer(2, 1);
+            tile[0, 0] = 0xFF000000 | c;
+            set.Tiles.Add(tile);
+        }
+        string path = PathOf("tiles.png");
+
+        // As file.exportTilemap does: tile 0 (empty) left out, about √n columns.
+        File.WriteAllBytes(path, SpriteFile.EncodeImage(Tilemaps.RenderTileset(set, 2), ".png", 100));
+
+        PixelBuffer atlas = Compositor.Flatten(SpriteFile.Load(path, "layer"), 0);
+        Assert.Equal((4, 2), (atlas.Width, atlas.Height));
+        Assert.Equal([0xFF000001u, 0xFF000002u, 0xFF000003u], new[] { atlas[0, 0], atlas[2, 0], atlas[0, 1] });
     }
 
     private sealed class SyncProgress(Action<float> report) : IProgress<float>
