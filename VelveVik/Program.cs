@@ -93,7 +93,7 @@ internal static class Program
         }),
         ["analyze"] = ("[FILE]", args => ShowWindow(() => CreateAnalyzeWindow(args.Length > 0 ? File.ReadAllBytes(args[0]) : null))),
         ["analyze-options"] = ("", _ => ShowWithSettings<AIOptions>("AIOptions.json",
-            options => ShowWindow(() => new AnalyzeImageOptionsWindow(options, new AnalyzeImageService())))),
+            options => ShowWindow(() => new AnalyzeImageOptionsWindow(UseAnalysisStandIn(options), new AnalyzeImageService())))),
         ["gif-maker"] = ("[FILE...]", args => ShowWindow(() => new AnimatedGifMakerWindow(FullPaths(args)))),
         ["gif-trimmer"] = ("[FILE]", args => ShowWindow(() => new AnimatedGifTrimmerWindow(FullPaths(args).FirstOrDefault()!, null))),
         ["history"] = ("[DB]", args => ShowWithSettings<HistorySettings>("HistorySettings.json",
@@ -113,7 +113,13 @@ internal static class Program
                 return 1;
             }
 
-            using SKBitmap input = ImageIO.DecodeImage(args[0]);
+            using SKBitmap? input = ImageIO.DecodeImage(args[0]);
+            if (input is null)
+            {
+                Console.Error.WriteLine($"Can't open {args[0]} as an image.");
+                return 1;
+            }
+
             using SKBitmap? result = PhotoEditorIntegration.ShowTaskDialog(CreatePhotoEditorServices(), input, Path.GetFileName(args[0]));
             if (result is null)
             {
@@ -155,7 +161,18 @@ internal static class Program
         }
 
         AvaloniaBootstrapper.EnsureInitialized();
-        int result = verb.Run(args[1..]);
+        int result;
+        try
+        {
+            result = verb.Run(args[1..]);
+        }
+        catch (IOException e)
+        {
+            // A file named on the command line that can't be read, or a damaged history: its message names the file.
+            Console.Error.WriteLine(e.Message);
+            return 1;
+        }
+
         WaitForWindowsToClose();
         return result;
     }
@@ -176,23 +193,33 @@ internal static class Program
     {
         AnalyzeImageWindow window = new();
         AnalyzeImageViewModel viewModel = (AnalyzeImageViewModel)window.DataContext!;
-        viewModel.Options = LoadSettings<AIOptions>("AIOptions.json");
-        if (string.IsNullOrWhiteSpace(viewModel.Options.OpenAIKey) &&
-            (string.IsNullOrWhiteSpace(viewModel.Options.OpenAICustomURL) || viewModel.Options.OpenAICustomURL.StartsWith("http://127.0.0.1:", StringComparison.Ordinal)))
+        viewModel.Options = UseAnalysisStandIn(LoadSettings<AIOptions>("AIOptions.json"));
+        viewModel.OptionsChanged = changed => SaveSettings("AIOptions.json", changed);
+        if (image is null && viewModel.Options.CaptureRegionIfImageNull)
         {
-            // With no key for the real service, the analysis goes to the stand-in on this machine.
-            _analysisServer ??= ImageAnalysisServer.Start();
-            viewModel.Options.OpenAICustomURL = _analysisServer.BaseUrl;
-            viewModel.Options.OpenAIModel = ImageAnalysisServer.ModelName;
+            image = RegionCapture.Capture();
         }
 
-        viewModel.OptionsChanged = changed => SaveSettings("AIOptions.json", changed);
         if (image is not null)
         {
             viewModel.LoadImage(image);
         }
 
         return window;
+    }
+
+    /// <summary>With no key for the real service, the analysis goes to the stand-in on this machine.</summary>
+    private static AIOptions UseAnalysisStandIn(AIOptions options)
+    {
+        if (string.IsNullOrWhiteSpace(options.OpenAIKey) &&
+            (string.IsNullOrWhiteSpace(options.OpenAICustomURL) || options.OpenAICustomURL.StartsWith("http://127.0.0.1:", StringComparison.Ordinal)))
+        {
+            _analysisServer ??= ImageAnalysisServer.Start();
+            options.OpenAICustomURL = _analysisServer.BaseUrl;
+            options.OpenAIModel = ImageAnalysisServer.ModelName;
+        }
+
+        return options;
     }
 
     /// <summary>Pins an image on the UI thread with the saved pin options.</summary>
@@ -228,7 +255,19 @@ internal static class Program
     /// <summary>The history database named on the command line, else History.db in the data folder.</summary>
     private static HistoryManagerSQLite OpenHistory(string[] args)
     {
-        return new HistoryManagerSQLite(args.Length > 0 ? args[0] : Path.Combine(AppEnvironment.DataFolderPath, "History.db"));
+        string path = args.Length > 0 ? args[0] : Path.Combine(AppEnvironment.DataFolderPath, "History.db");
+        bool isNewFile = !File.Exists(path);
+        try
+        {
+            return new HistoryManagerSQLite(path);
+        }
+        catch (IOException) when (isNewFile)
+        {
+            // A failed import of the JSON history beside it leaves the table uncreated, so it runs again on the
+            // next start; the empty database it was to go in is not kept.
+            File.Delete(path);
+            throw;
+        }
     }
 
     private static HistoryWindowServices CreateHistoryServices()
@@ -247,14 +286,7 @@ internal static class Program
                     PinImage(image);
                 }
             },
-            UploadFile = path =>
-            {
-                using SKBitmap? image = SkiaImageHelpers.LoadImage(path);
-                if (image is not null)
-                {
-                    HostOutputs.Upload(image, AppEnvironment.DataFolderPath);
-                }
-            }
+            UploadFile = path => Uploader.Upload(AppEnvironment.DataFolderPath, Path.GetFileName(path), File.ReadAllBytes(path))
         };
     }
 
