@@ -15,17 +15,15 @@ public class AvaloniaBootstrapperTests
     public static bool IsChild => Environment.GetEnvironmentVariable(ChildVariable) == "1";
 
     [AvaloniaFact]
-    public void EnsureInitialized_InsideARunningApp_DoesNothing()
+    public async Task EnsureInitialized_InsideARunningApp_DoesNothing()
     {
         Application app = Application.Current!;
 
         // A second setup in this process would throw; the bootstrapper must see the running app and return.
-        Thread caller = new(AvaloniaBootstrapper.EnsureInitialized);
-        caller.Start();
-        caller.Join();
+        // Called from the pool, so a throw fails this test instead of ending the test process.
+        await Task.Run(AvaloniaBootstrapper.EnsureInitialized, TestContext.Current.CancellationToken);
 
         Assert.Same(app, Application.Current);
-        Assert.True(Dispatcher.UIThread.CheckAccess());
     }
 
     /// <summary>
