@@ -202,7 +202,9 @@ namespace VelveVik.HistoryLib
 
             foreach (HistoryColumn column in HistoryColumnLayout.ConfigurableColumns)
             {
-                Thumb grip = new Thumb { Width = 6, HorizontalAlignment = HorizontalAlignment.Right, Cursor = new Cursor(StandardCursorType.SizeWestEast), Background = Brushes.Transparent };
+                // The theme has no template for a bare Thumb; without one it draws nothing and gets no pointer input.
+                Thumb grip = new Thumb { Width = 6, HorizontalAlignment = HorizontalAlignment.Right, Cursor = new Cursor(StandardCursorType.SizeWestEast),
+                    Template = new FuncControlTemplate<Thumb>((_, _) => new Border { Background = Brushes.Transparent }) };
                 grip.DragDelta += (_, e) => _layout.Resize(column, e.Vector.X);
                 Grid cell = new Grid { Children = { new TextBlock { Text = GetHeader(column), FontWeight = FontWeight.SemiBold, TextTrimming = TextTrimming.CharacterEllipsis }, grip } };
                 HistoryColumnsPanel.SetColumn(cell, column);

@@ -58,15 +58,24 @@ namespace VelveVik.HistoryLib
             SearchTextBox.TextChanged += (_, _) => ApplyFilters();
             FavoritesToggle.IsCheckedChanged += (_, _) => ApplyFilters();
             ImageList.DoubleTapped += async (_, _) => await OpenSelectedAsync();
-            ImageList.KeyDown += async (_, e) =>
+            // Tunnelling, as the ListBox handles Enter itself before a KeyDown handler would see it.
+            ImageList.AddHandler(KeyDownEvent, async (_, e) =>
             {
                 if (e.Key == Key.Enter)
                 {
                     e.Handled = true;
                     await OpenSelectedAsync();
                 }
-            };
+            }, RoutingStrategies.Tunnel);
             ImageList.AddHandler(ScrollViewer.ScrollChangedEvent, (_, e) => OnScrollChanged(e));
+            // A batch that doesn't fill the view leaves nothing to scroll, so the next one comes after layout.
+            ImageList.LayoutUpdated += (_, _) =>
+            {
+                if (ImageList.Scroll is { } scroll && scroll.Extent.Height <= scroll.Viewport.Height && _shown.Count < _filtered.Length)
+                {
+                    LoadNextBatch();
+                }
+            };
 
             Opened += async (_, _) => await LoadAsync();
             Closing += (_, _) => SaveSettings();

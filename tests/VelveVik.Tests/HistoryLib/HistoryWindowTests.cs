@@ -1,8 +1,13 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.HistoryLib;
 using Xunit;
@@ -52,6 +57,19 @@ public class HistoryWindowTests
             Dispatcher.UIThread.RunJobs();
             Thread.Sleep(10);
         }
+    }
+
+    /// <summary>
+    /// Shows the window and waits for the two image tiles, laid out so pointer and focus find them
+    /// (keys go only to a window once it is active).
+    /// </summary>
+    private static ListBox ShowTiles(ImageHistoryWindow window)
+    {
+        window.Show();
+        ListBox list = window.FindControl<ListBox>("ImageList")!;
+        WaitFor(() => list.ItemCount == 2 && window.IsActive);
+        window.UpdateLayout();
+        return list;
     }
 
     [AvaloniaFact]
@@ -104,15 +122,78 @@ public class HistoryWindowTests
     }
 
     [AvaloniaFact]
-    public void ImageHistoryWindow_ShowsTheImageFilesThatExist()
+    public void HistoryWindow_DraggingAColumnGripResizesTheColumn_AndTheWidthIsSaved()
     {
-        ImageHistoryWindow window = new(SeedFiles(), new ImageHistorySettings(), new HistoryWindowServices());
+        HistorySettings settings = new();
+        HistoryWindow window = new(SeedFiles(), settings, new HistoryWindowServices());
         window.Show();
-        ListBox list = window.FindControl<ListBox>("ImageList")!;
+        WaitFor(() => window.ShownItems.Count == 4);
 
-        WaitFor(() => list.ItemCount == 2);
+        // The first grip is the Date column's (105 wide by default).
+        Thumb grip = window.FindControl<HistoryColumnsPanel>("HeaderPanel")!.GetVisualDescendants().OfType<Thumb>().First();
+        Point start = grip.TranslatePoint(new Point(3, grip.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(start, MouseButton.Left);
+        window.MouseMove(start + new Point(25, 0));
+        window.MouseMove(start + new Point(50, 0));
+        window.MouseUp(start + new Point(50, 0), MouseButton.Left);
+
+        window.Close();
+        Assert.Contains(settings.Columns, x => x.Name == "Date" && x.Width == 155);
+    }
+
+    [AvaloniaFact]
+    public void ImageHistoryWindow_ShowsTheImageFilesThatExist_LoadingBatchesUntilTheViewIsFull()
+    {
+        ImageHistoryWindow window = new(SeedFiles(), new ImageHistorySettings { ItemsPerBatch = 1 }, new HistoryWindowServices());
+        ShowTiles(window);
 
         Assert.Equal(["b.png", "a.png"], window.FilteredItems.Select(x => x.FileName));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void ImageHistoryWindow_EnterWithSeveralTilesSelectedAsksBeforeOpeningThem()
+    {
+        ImageHistoryWindow window = new(SeedFiles(), new ImageHistorySettings(), new HistoryWindowServices());
+        ListBox list = ShowTiles(window);
+
+        list.SelectAll();
+        list.ContainerFromIndex(0)!.Focus();
+        window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
+        WaitFor(() => window.OwnedWindows.Count == 1);
+
+        // Cancel, so nothing is opened.
+        window.OwnedWindows[0].Close();
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void ContextMenu_HidesEntriesWithoutAServiceAndSeparatorsThatWouldLeadTrailOrRepeat()
+    {
+        ImageHistoryWindow window = new(SeedFiles(), new ImageHistorySettings(), new HistoryWindowServices { PinToScreen = _ => { } });
+        ListBox list = ShowTiles(window);
+
+        list.SelectedItem = window.FilteredItems[0];
+        Control tile = list.ContainerFromIndex(0)!;
+        Point centre = tile.TranslatePoint(new Point(tile.Bounds.Width / 2, tile.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(centre, MouseButton.Right);
+        window.MouseUp(centre, MouseButton.Right);
+        Assert.True(list.ContextMenu!.IsOpen);
+
+        Control[] shown = Shown(list.ContextMenu.Items);
+        Assert.Contains(shown, x => x.Name == "PinMenu");
+        Assert.DoesNotContain(shown, x => x.Name == "EditImageMenu");
+
+        // The Copy submenu's URL entries are hidden for this item, on both sides of its separators.
+        foreach (Control[] entries in list.ContextMenu.Items.OfType<MenuItem>().Where(x => x.ItemCount > 0).Select(x => Shown(x.Items)).Append(shown))
+        {
+            Assert.IsNotType<Separator>(entries[0]);
+            Assert.IsNotType<Separator>(entries[^1]);
+            Assert.DoesNotContain(entries.Zip(entries.Skip(1)), x => x.First is Separator && x.Second is Separator);
+        }
+
+        static Control[] Shown(ItemCollection items) => items.OfType<Control>().Where(x => x.IsVisible).ToArray();
+        list.ContextMenu.Close();
         window.Close();
     }
 }
