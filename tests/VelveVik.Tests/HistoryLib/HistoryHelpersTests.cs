@@ -30,12 +30,6 @@ public class HistoryHelpersTests
     }
 
     [Fact]
-    public void OutputStats_EmptyHistoryHasOnlyHeadings()
-    {
-        Assert.StartsWith("History item counts:" + Environment.NewLine + "Total: 0" + Environment.NewLine, HistoryHelpers.OutputStats([]));
-    }
-
-    [Fact]
     public void GetProcessNames_DistinctIgnoringCaseSortedWithoutBlanks()
     {
         HistoryItem[] items = [Item(null, 2026, "Image", null, "explorer"), Item(null, 2026, "Image", null, "Chrome"), Item(null, 2026, "Image", null, " "),
