@@ -75,7 +75,7 @@ namespace VelveVik.Tools
 
         public bool HasPreview => IsPreviewText || IsPreviewBitmap;
 
-        /// <summary>The previewed image as PNG, for the image viewer.</summary>
+        /// <summary>The previewed image, encoded (a bitmap as PNG), for the image viewer.</summary>
         public byte[]? PreviewImageData { get; private set; }
 
         [ObservableProperty]
@@ -142,12 +142,20 @@ namespace VelveVik.Tools
                 else if (await clipboard.TryGetDataAsync() is { } data && data.Items.FirstOrDefault(item => item.Formats.Contains(format)) is { } item)
                 {
                     object? raw = await item.TryGetRawAsync(format);
-                    SetPreview(raw switch
+                    // Image formats (image/png and the like) come as encoded bytes: those preview as the image.
+                    if (raw is byte[] encoded && DecodeImage(encoded) is { } image)
                     {
-                        string text => text,
-                        byte[] bytes => Encoding.UTF8.GetString(bytes),
-                        _ => null
-                    }, null, null);
+                        SetPreview(null, image, encoded);
+                    }
+                    else
+                    {
+                        SetPreview(raw switch
+                        {
+                            string text => text,
+                            byte[] bytes => Encoding.UTF8.GetString(bytes),
+                            _ => null
+                        }, null, null);
+                    }
                 }
 
                 if (!HasPreview)
@@ -159,6 +167,19 @@ namespace VelveVik.Tools
             {
                 ToolsDiagnostics.ReportWarning(nameof(ClipboardViewerViewModel), "Clipboard preview failed.", e);
                 PreviewHint = Strings.ClipboardViewerViewModel_Preview_failed;
+            }
+        }
+
+        /// <summary>The bytes as an image, or null when they are no image.</summary>
+        private static Bitmap? DecodeImage(byte[] bytes)
+        {
+            try
+            {
+                return new Bitmap(new MemoryStream(bytes));
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
 

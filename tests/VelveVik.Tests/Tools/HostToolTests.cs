@@ -1,4 +1,5 @@
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Media.Imaging;
 using SkiaSharp;
@@ -27,6 +28,32 @@ public class HostToolTests
         await viewModel.DeleteFormatCommand.ExecuteAsync(null);
         Assert.False(viewModel.HasFormats);
         Assert.Equal("The clipboard is empty.", viewModel.PreviewHint);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task ClipboardViewer_PreviewsImageBytesAsTheImageAndOtherBytesAsText()
+    {
+        ClipboardViewerWindow window = new();
+        window.Show();
+        using SKBitmap image = new(30, 20);
+        image.Erase(SKColors.Red);
+        DataTransferItem item = new();
+        item.Set(DataFormat.CreateBytesPlatformFormat("image/png"), image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        item.Set(DataFormat.CreateBytesPlatformFormat("text/x-note"), "a note"u8.ToArray());
+        DataTransfer data = new();
+        data.Add(item);
+        await window.Clipboard!.SetDataAsync(data);
+        ClipboardViewerViewModel viewModel = (ClipboardViewerViewModel)window.DataContext!;
+        viewModel.GetClipboard = () => window.Clipboard;
+
+        await viewModel.CopyFormatCommand.ExecuteAsync(null);
+        viewModel.SelectedFormat = "image/png";
+        await ToolFiles.Until(() => viewModel.HasPreview);
+        Assert.Equal(new Avalonia.PixelSize(30, 20), viewModel.PreviewImage!.PixelSize);
+        viewModel.SelectedFormat = "text/x-note";
+        await ToolFiles.Until(() => viewModel.HasPreview);
+        Assert.Equal("a note", viewModel.PreviewText);
         window.Close();
     }
 
