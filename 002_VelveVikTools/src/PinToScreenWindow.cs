@@ -11,7 +11,8 @@ namespace VelveVik.Tools;
 
 /// <summary>
 /// A pinned image: a borderless window showing only the image, dragged to move; the wheel scales it,
-/// Ctrl+wheel changes its opacity; the context menu copies it, edits the options, resets or closes.
+/// Ctrl+wheel changes its opacity, a double-click minimizes it to a preview; the context menu copies it,
+/// edits the options, resets or closes.
 /// </summary>
 public class PinToScreenWindow : Window
 {
@@ -20,8 +21,11 @@ public class PinToScreenWindow : Window
     private readonly PinToScreenServices _services;
     private readonly Image _image = new();
     private readonly Border _border = new();
+    // Draws the shadow around the border, whose clip to its rounded corners would cut the shadow off.
+    private readonly Border _shadow = new();
     private int _scale;
     private int _opacity;
+    private bool _minimized;
 
     public PinToScreenWindow(PinToScreenSource source, PinToScreenOptions options, PinToScreenServices services)
     {
@@ -33,10 +37,13 @@ public class PinToScreenWindow : Window
         CanResize = false;
         ShowInTaskbar = true;
         SizeToContent = SizeToContent.WidthAndHeight;
+        // The shadow is drawn in a margin around the image, where the window lets the screen show through.
+        TransparencyLevelHint = [WindowTransparencyLevel.Transparent];
         _image.Source = source.Image;
         _image.Stretch = Stretch.Fill;
         _border.Child = _image;
-        Content = _border;
+        _shadow.Child = _border;
+        Content = _shadow;
         ContextMenu = CreateContextMenu();
         ApplyOptions();
         ResetScaleAndOpacity();
@@ -78,10 +85,13 @@ public class PinToScreenWindow : Window
     private void ApplyOptions()
     {
         Topmost = _options.TopMost;
-        Background = new SolidColorBrush(_options.BackgroundColor);
+        Background = _options.Shadow ? Brushes.Transparent : new SolidColorBrush(_options.BackgroundColor);
+        _border.Background = new SolidColorBrush(_options.BackgroundColor);
+        _shadow.Margin = new Thickness(_options.Shadow ? 10 : 0);
+        _shadow.BoxShadow = _options.Shadow ? new BoxShadows(new BoxShadow { Blur = 10, Color = Color.FromArgb(120, 0, 0, 0) }) : default;
         _border.BorderThickness = new Thickness(_options.Border ? _options.BorderSize : 0);
         _border.BorderBrush = new SolidColorBrush(_options.BorderColor);
-        _border.CornerRadius = new CornerRadius(_options.Border ? 6 : 0);
+        _border.CornerRadius = _shadow.CornerRadius = new CornerRadius(_options.Border ? 6 : 0);
         _border.ClipToBounds = true;
         RenderOptions.SetBitmapInterpolationMode(_image, _options.HighQualityScaling ? BitmapInterpolationMode.HighQuality : BitmapInterpolationMode.None);
     }
@@ -97,8 +107,8 @@ public class PinToScreenWindow : Window
         Size before = new(_image.Width, _image.Height);
         _scale = Math.Clamp(percent, 10, 1000);
         PixelSize size = ((Bitmap)_source.Image).PixelSize;
-        _image.Width = Math.Max(1, size.Width * _scale / 100.0);
-        _image.Height = Math.Max(1, size.Height * _scale / 100.0);
+        _image.Width = _minimized ? _options.MinimizeSize.Width : Math.Max(1, size.Width * _scale / 100.0);
+        _image.Height = _minimized ? _options.MinimizeSize.Height : Math.Max(1, size.Height * _scale / 100.0);
         if (_options.KeepCenterLocation && IsVisible && !double.IsNaN(before.Width))
         {
             Position += new PixelPoint((int)((before.Width - _image.Width) / 2), (int)((before.Height - _image.Height) / 2));
@@ -126,7 +136,9 @@ public class PinToScreenWindow : Window
         }
 
         PixelRect area = screen.WorkingArea;
-        PixelSize size = PixelSize.FromSize(Bounds.Size, screen.Scaling);
+        // Opened comes before size-to-content has run, so the size is the one the content asks for.
+        _shadow.Measure(Size.Infinity);
+        PixelSize size = PixelSize.FromSize(_shadow.DesiredSize, screen.Scaling);
         int column = (int)_options.Placement % 3, row = (int)_options.Placement / 3, offset = _options.PlacementOffset;
         int x = column switch { 0 => area.X + offset, 1 => area.X + (area.Width - size.Width) / 2, _ => area.Right - size.Width - offset };
         int y = row switch { 0 => area.Y + offset, 1 => area.Y + (area.Height - size.Height) / 2, _ => area.Bottom - size.Height - offset };
@@ -140,6 +152,15 @@ public class PinToScreenWindow : Window
         {
             BeginMoveDrag(e);
         }
+    }
+
+    protected override void OnDoubleTapped(TappedEventArgs e)
+    {
+        base.OnDoubleTapped(e);
+        // Switches between the image at its scale and a preview of the minimized size.
+        _minimized = !_minimized;
+        _image.Stretch = _minimized ? Stretch.Uniform : Stretch.Fill;
+        SetScale(_scale);
     }
 
     protected override void OnPointerWheelChanged(PointerWheelEventArgs e)

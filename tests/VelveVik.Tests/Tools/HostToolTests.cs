@@ -1,9 +1,14 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using SkiaSharp;
 using VelveVik.AvaloniaUI.Helpers;
+using VelveVik.AvaloniaUI.Imaging;
 using VelveVik.Stubs;
 using VelveVik.Tools;
 using Xunit;
@@ -97,7 +102,7 @@ public class HostToolTests
         PinToScreenStartupWindow startup = new(services, options);
         PinToScreenStartupViewModel viewModel = (PinToScreenStartupViewModel)startup.DataContext!;
         PinToScreenWindow? pinned = null;
-        viewModel.PinRequested = source => (pinned = new PinToScreenWindow(source, options, services)).Show();
+        using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<PinToScreenWindow>((window, _) => pinned = window);
 
         await viewModel.CaptureRegionCommand.ExecuteAsync(null);
         Assert.Equal("No region selected.", viewModel.ErrorMessage);
@@ -106,8 +111,39 @@ public class HostToolTests
         Assert.False(viewModel.HasError);
         Assert.Equal((50, 80), (pinned!.ScalePercent, pinned.OpacityPercent));
         Assert.Equal(0.8, pinned.Opacity, 3);
+        // Bottom right, 10 px in: the 20×10 image with its 2 px border and 10 px shadow margin is 44×34.
+        PixelRect area = pinned.Screens.ScreenFromWindow(pinned)!.WorkingArea;
+        Assert.Equal(new PixelPoint(area.Right - 44 - 10, area.Bottom - 34 - 10), pinned.Position);
         pinned.SetScale(1000000);
         Assert.Equal(1000, pinned.ScalePercent);
+        pinned.Close();
+    }
+
+    [AvaloniaFact]
+    public void PinnedWindow_DrawsTheShadowAndDoubleClickShowsTheMinimizedPreview()
+    {
+        using SKBitmap image = new(40, 20);
+        image.Erase(SKColors.Red);
+        PinToScreenOptions options = new() { Border = false, MinimizeSize = new System.Drawing.Size(16, 12) };
+        PinToScreenWindow pinned = new(new PinToScreenSource(image.ToBitmap()), options, new PinToScreenServices());
+        pinned.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        // The 10 px margin holds the shadow: beside the image it is partly opaque.
+        using (SKBitmap frame = pinned.CaptureRenderedFrame()!.ToSKBitmap())
+        {
+            Assert.Equal((60, 40), (frame.Width, frame.Height));
+            Assert.InRange(frame.GetPixel(8, 20).Alpha, 1, 254);
+        }
+
+        for (int click = 0; click < 2; click++)
+        {
+            pinned.MouseDown(new Point(30, 20), MouseButton.Left);
+            pinned.MouseUp(new Point(30, 20), MouseButton.Left);
+        }
+
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(new Size(36, 32), pinned.ClientSize);
         pinned.Close();
     }
 
