@@ -98,8 +98,8 @@ public partial class AnimatedGifMakerViewModel
     [ObservableProperty]
     public partial bool IsPreviewing { get; set; }
 
-    /// <summary>The GIF's loop count as the encoder takes it: how often it plays, 0 forever.</summary>
-    public int LoopCount => LoopForever || (RepeatCount ?? 0) <= 0 ? 0 : (int)RepeatCount! + 1;
+    /// <summary>The GIF's loop count as the encoder takes it: how often it plays, 0 forever; without looping once.</summary>
+    public int LoopCount => !LoopForever ? 1 : (RepeatCount ?? 0) <= 0 ? 0 : (int)RepeatCount! + 1;
 
     partial void OnFrameDelayMsChanged(decimal? value) => _previewTimer.Interval = TimeSpan.FromMilliseconds(FrameDelay);
 

@@ -174,7 +174,6 @@ public class HostToolTests
         AnimatedGifMakerViewModel viewModel = (AnimatedGifMakerViewModel)window.DataContext!;
         viewModel.SelectOutputFileRequested = name => Task.FromResult<string?>(files.Path(name));
         viewModel.FrameDelayMs = 250;
-        viewModel.LoopForever = false;
         viewModel.RepeatCount = 2;
         viewModel.SetSelectedImages([blue]);
         viewModel.MoveSelectedFilesUpCommand.Execute(null);
@@ -186,6 +185,19 @@ public class HostToolTests
         Assert.Equal((2, 40, 20, 250, 2), (codec.FrameCount, codec.Info.Width, codec.Info.Height, codec.FrameInfo[0].Duration, codec.RepetitionCount));
         using SKBitmap first = SKBitmap.Decode(files.Path("2.gif"));
         Assert.Equal(SKColors.Blue, first.GetPixel(20, 10));
+    }
+
+    [AvaloniaFact]
+    public void AnimatedGifMaker_PlaysOnceWithoutLoopAndForeverWithZeroRepeats()
+    {
+        AnimatedGifMakerViewModel viewModel = (AnimatedGifMakerViewModel)new AnimatedGifMakerWindow().DataContext!;
+        viewModel.LoopForever = false;
+        viewModel.RepeatCount = 3;
+        int once = viewModel.LoopCount;
+        viewModel.LoopForever = true;
+        viewModel.RepeatCount = 0;
+
+        Assert.Equal((1, 0), (once, viewModel.LoopCount));
     }
 
     [AvaloniaFact]
