@@ -58,7 +58,8 @@ public sealed class IndexedFolder
 /// <summary>Walks a folder tree and writes it as an HTML, text, XML or JSON index.</summary>
 public static class DirectoryIndexer
 {
-    public static IndexedFolder Walk(string folderPath, IndexerSettings settings) => Walk(new DirectoryInfo(folderPath), settings, 0);
+    // A picked folder's path can end in a separator, which would make the root its own parent.
+    public static IndexedFolder Walk(string folderPath, IndexerSettings settings) => Walk(new DirectoryInfo(Path.TrimEndingDirectorySeparator(folderPath)), settings, 0);
 
     private static IndexedFolder Walk(DirectoryInfo directory, IndexerSettings settings, int depth)
     {
@@ -203,8 +204,9 @@ public static class DirectoryIndexer
 
     private static string ToXml(IndexedFolder root, IndexerSettings settings)
     {
-        StringBuilder xml = new();
-        using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false }))
+        // Written as UTF-8 bytes, so the declaration names the encoding the saved and uploaded file has.
+        using MemoryStream xml = new();
+        using (XmlWriter writer = XmlWriter.Create(xml, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = false, Encoding = new UTF8Encoding(false) }))
         {
             void Value(string name, string value)
             {
@@ -246,7 +248,7 @@ public static class DirectoryIndexer
             Write(root);
         }
 
-        return xml.ToString();
+        return Encoding.UTF8.GetString(xml.ToArray());
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using System.Text;
 using System.Text.Json;
 using System.Xml.Linq;
 using Avalonia.Headless.XUnit;
@@ -114,7 +115,8 @@ public class FileInfoToolTests
         Directory.CreateDirectory(files.Path("r/s/t"));
         File.WriteAllText(files.Path("r/s/x.bin"), "12");
 
-        XElement xml = XElement.Parse(DirectoryIndexer.Index(files.Path("r"), new IndexerSettings { Output = IndexerOutput.Xml, MaxDepthLevel = 1 }));
+        // Read from the UTF-8 bytes that Save as and Upload write, as an XML reader gets them.
+        XElement xml = XElement.Load(new MemoryStream(Encoding.UTF8.GetBytes(DirectoryIndexer.Index(files.Path("r"), new IndexerSettings { Output = IndexerOutput.Xml, MaxDepthLevel = 1 }))));
         using JsonDocument json = JsonDocument.Parse(DirectoryIndexer.Index(files.Path("r"), new IndexerSettings { Output = IndexerOutput.Json }));
         string html = DirectoryIndexer.Index(files.Path("r"), new IndexerSettings { Output = IndexerOutput.Html, FoldersOnly = true });
 
@@ -124,5 +126,16 @@ public class FileInfoToolTests
         Assert.Equal(2, json.RootElement.GetProperty("size").GetInt32());
         Assert.Contains("Index for r", html);
         Assert.DoesNotContain("x.bin", html);
+    }
+
+    [Fact]
+    public void DirectoryIndexer_FolderPickedWithATrailingSeparatorKeepsItsName()
+    {
+        using ToolFiles files = new();
+        Directory.CreateDirectory(files.Path("r"));
+
+        string html = DirectoryIndexer.Index(files.Path("r") + Path.DirectorySeparatorChar, new IndexerSettings { DisplayPath = true, DisplayPathLimited = true });
+
+        Assert.Contains("<h1>Index for r</h1>", html);
     }
 }
