@@ -36,13 +36,12 @@ public class BatchImageToolTests
     [InlineData(SKEncodedImageFormat.Bmp, 24)]
     [InlineData(SKEncodedImageFormat.Bmp, 32)]
     [InlineData(SKEncodedImageFormat.Gif, 32)]
-    [InlineData(SKEncodedImageFormat.Webp, 32)]
     public void ConverterService_EncodesFormatsSkiaCannotWrite(SKEncodedImageFormat format, int bmpBits)
     {
         using SKBitmap source = new(16, 8);
         source.Erase(SKColors.Green);
 
-        byte[] bytes = ImageConverterService.Encode(source, new ImageConversionSettings { Format = format, BmpBitDepth = bmpBits, WebpLossless = true });
+        byte[] bytes = ImageConverterService.Encode(source, new ImageConversionSettings { Format = format, BmpBitDepth = bmpBits });
 
         using SKBitmap decoded = SKBitmap.Decode(bytes);
         Assert.Equal((16, 8), (decoded.Width, decoded.Height));

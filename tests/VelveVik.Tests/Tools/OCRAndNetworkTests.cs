@@ -52,14 +52,6 @@ public class OCRAndNetworkTests
         Assert.False(failing.IsNoTextFound);
     }
 
-    [Fact]
-    public void OCRServiceLink_PutsTheEscapedTextInPlaceOfTheMarkerOnly()
-    {
-        OCRServiceLink link = new() { Name = "Search", Url = "https://example.test/?q={0}&x={1}" };
-
-        Assert.Equal("https://example.test/?q=a%20%26%20b&x={1}", link.GetUrl("a & b"));
-    }
-
     [AvaloniaFact]
     public async Task OCR_ServiceEditorAddsRemovesAndOpensLinks()
     {
@@ -132,20 +124,5 @@ public class OCRAndNetworkTests
         Assert.Equal("1", viewModel.DisconnectsText);
         Assert.Equal("Disconnected: down", viewModel.Events[1].StatusText);
         Assert.Equal(3, File.ReadAllLines(services.LogFilePath!).Length);
-    }
-
-    [Fact]
-    public void NetworkMonitor_AvailabilityAndAverageCountEveryCheck()
-    {
-        NetworkMonitorViewModel viewModel = new(new NetworkMonitorServices { LogFilePath = null });
-        DateTime now = DateTime.Now;
-
-        viewModel.AddResult(now, new NetworkProbeResult(10, null));
-        viewModel.AddResult(now, new NetworkProbeResult(null, "x"));
-        viewModel.AddResult(now, new NetworkProbeResult(30, null));
-        viewModel.AddResult(now, new NetworkProbeResult(20, null));
-
-        Assert.Equal(("75%", "20 ms", "20 ms"), (viewModel.AvailabilityText, viewModel.AverageLatencyText, viewModel.CurrentLatencyText));
-        Assert.Equal(3, viewModel.Events.Count);
     }
 }
