@@ -55,7 +55,7 @@ public class HostToolTests
         await viewModel.CopyFormatCommand.ExecuteAsync(null);
         viewModel.SelectedFormat = "image/png";
         await ToolFiles.Until(() => viewModel.HasPreview);
-        Assert.Equal(new Avalonia.PixelSize(30, 20), viewModel.PreviewImage!.PixelSize);
+        Assert.Equal(new PixelSize(30, 20), viewModel.PreviewImage!.PixelSize);
         viewModel.SelectedFormat = "text/x-note";
         await ToolFiles.Until(() => viewModel.HasPreview);
         Assert.Equal("a note", viewModel.PreviewText);
