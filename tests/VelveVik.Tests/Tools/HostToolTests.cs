@@ -1,8 +1,14 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Input.Platform;
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using SkiaSharp;
 using VelveVik.AvaloniaUI.Helpers;
+using VelveVik.AvaloniaUI.Imaging;
 using VelveVik.Stubs;
 using VelveVik.Tools;
 using Xunit;
@@ -27,6 +33,32 @@ public class HostToolTests
         await viewModel.DeleteFormatCommand.ExecuteAsync(null);
         Assert.False(viewModel.HasFormats);
         Assert.Equal("The clipboard is empty.", viewModel.PreviewHint);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task ClipboardViewer_PreviewsImageBytesAsTheImageAndOtherBytesAsText()
+    {
+        ClipboardViewerWindow window = new();
+        window.Show();
+        using SKBitmap image = new(30, 20);
+        image.Erase(SKColors.Red);
+        DataTransferItem item = new();
+        item.Set(DataFormat.CreateBytesPlatformFormat("image/png"), image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+        item.Set(DataFormat.CreateBytesPlatformFormat("text/x-note"), "a note"u8.ToArray());
+        DataTransfer data = new();
+        data.Add(item);
+        await window.Clipboard!.SetDataAsync(data);
+        ClipboardViewerViewModel viewModel = (ClipboardViewerViewModel)window.DataContext!;
+        viewModel.GetClipboard = () => window.Clipboard;
+
+        await viewModel.CopyFormatCommand.ExecuteAsync(null);
+        viewModel.SelectedFormat = "image/png";
+        await ToolFiles.Until(() => viewModel.HasPreview);
+        Assert.Equal(new PixelSize(30, 20), viewModel.PreviewImage!.PixelSize);
+        viewModel.SelectedFormat = "text/x-note";
+        await ToolFiles.Until(() => viewModel.HasPreview);
+        Assert.Equal("a note", viewModel.PreviewText);
         window.Close();
     }
 
@@ -70,7 +102,7 @@ public class HostToolTests
         PinToScreenStartupWindow startup = new(services, options);
         PinToScreenStartupViewModel viewModel = (PinToScreenStartupViewModel)startup.DataContext!;
         PinToScreenWindow? pinned = null;
-        viewModel.PinRequested = source => (pinned = new PinToScreenWindow(source, options, services)).Show();
+        using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<PinToScreenWindow>((window, _) => pinned = window);
 
         await viewModel.CaptureRegionCommand.ExecuteAsync(null);
         Assert.Equal("No region selected.", viewModel.ErrorMessage);
@@ -79,8 +111,39 @@ public class HostToolTests
         Assert.False(viewModel.HasError);
         Assert.Equal((50, 80), (pinned!.ScalePercent, pinned.OpacityPercent));
         Assert.Equal(0.8, pinned.Opacity, 3);
+        // Bottom right, 10 px in: the 20×10 image with its 2 px border and 10 px shadow margin is 44×34.
+        PixelRect area = pinned.Screens.ScreenFromWindow(pinned)!.WorkingArea;
+        Assert.Equal(new PixelPoint(area.Right - 44 - 10, area.Bottom - 34 - 10), pinned.Position);
         pinned.SetScale(1000000);
         Assert.Equal(1000, pinned.ScalePercent);
+        pinned.Close();
+    }
+
+    [AvaloniaFact]
+    public void PinnedWindow_DrawsTheShadowAndDoubleClickShowsTheMinimizedPreview()
+    {
+        using SKBitmap image = new(40, 20);
+        image.Erase(SKColors.Red);
+        PinToScreenOptions options = new() { Border = false, MinimizeSize = new System.Drawing.Size(16, 12) };
+        PinToScreenWindow pinned = new(new PinToScreenSource(image.ToBitmap()), options, new PinToScreenServices());
+        pinned.Show();
+        Dispatcher.UIThread.RunJobs();
+
+        // The 10 px margin holds the shadow: beside the image it is partly opaque.
+        using (SKBitmap frame = pinned.CaptureRenderedFrame()!.ToSKBitmap())
+        {
+            Assert.Equal((60, 40), (frame.Width, frame.Height));
+            Assert.InRange(frame.GetPixel(8, 20).Alpha, 1, 254);
+        }
+
+        for (int click = 0; click < 2; click++)
+        {
+            pinned.MouseDown(new Point(30, 20), MouseButton.Left);
+            pinned.MouseUp(new Point(30, 20), MouseButton.Left);
+        }
+
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(new Size(36, 32), pinned.ClientSize);
         pinned.Close();
     }
 
@@ -111,7 +174,6 @@ public class HostToolTests
         AnimatedGifMakerViewModel viewModel = (AnimatedGifMakerViewModel)window.DataContext!;
         viewModel.SelectOutputFileRequested = name => Task.FromResult<string?>(files.Path(name));
         viewModel.FrameDelayMs = 250;
-        viewModel.LoopForever = false;
         viewModel.RepeatCount = 2;
         viewModel.SetSelectedImages([blue]);
         viewModel.MoveSelectedFilesUpCommand.Execute(null);
@@ -123,6 +185,19 @@ public class HostToolTests
         Assert.Equal((2, 40, 20, 250, 2), (codec.FrameCount, codec.Info.Width, codec.Info.Height, codec.FrameInfo[0].Duration, codec.RepetitionCount));
         using SKBitmap first = SKBitmap.Decode(files.Path("2.gif"));
         Assert.Equal(SKColors.Blue, first.GetPixel(20, 10));
+    }
+
+    [AvaloniaFact]
+    public void AnimatedGifMaker_PlaysOnceWithoutLoopAndForeverWithZeroRepeats()
+    {
+        AnimatedGifMakerViewModel viewModel = (AnimatedGifMakerViewModel)new AnimatedGifMakerWindow().DataContext!;
+        viewModel.LoopForever = false;
+        viewModel.RepeatCount = 3;
+        int once = viewModel.LoopCount;
+        viewModel.LoopForever = true;
+        viewModel.RepeatCount = 0;
+
+        Assert.Equal((1, 0), (once, viewModel.LoopCount));
     }
 
     [AvaloniaFact]
