@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Input;
@@ -84,6 +85,22 @@ internal sealed class Editor : IDisposable
     public static void Click(Window window, string text) => window.GetLogicalDescendants().OfType<Button>()
         .First(b => ToolTip.GetTip(b) as string == text || b.Content as string == text || b.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text))
         .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    /// <summary>The window point over a document point.</summary>
+    public static Point At(PhotoEditorWindow w, float x, float y) => w.Canvas.TranslatePoint(w.View.DocToScreen(new SKPoint(x, y)), w)!.Value;
+
+    public static void Click(PhotoEditorWindow w, float x, float y, RawInputModifiers modifiers = RawInputModifiers.None)
+    {
+        w.MouseDown(At(w, x, y), MouseButton.Left, modifiers);
+        w.MouseUp(At(w, x, y), MouseButton.Left, modifiers);
+    }
+
+    public static void Drag(PhotoEditorWindow w, params (float X, float Y)[] points)
+    {
+        w.MouseDown(At(w, points[0].X, points[0].Y), MouseButton.Left);
+        foreach ((float x, float y) in points.Skip(1)) w.MouseMove(At(w, x, y));
+        w.MouseUp(At(w, points[^1].X, points[^1].Y), MouseButton.Left);
+    }
 
     public static SKColor Pixel(PhotoDocument document, int x, int y)
     {

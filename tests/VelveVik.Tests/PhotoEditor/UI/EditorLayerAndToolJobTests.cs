@@ -127,7 +127,7 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 200, 80, SKColors.White, SKColors.White));
         w.Tools.Select(ToolId.HorizontalType);
 
-        Click(w, 10, 60);
+        Editor.Click(w, 10, 60);
         Dispatcher.UIThread.RunJobs();
         w.KeyTextInput("Sale");
         w.KeyPress(Key.Enter, RawInputModifiers.Control, PhysicalKey.Enter, null);
@@ -145,10 +145,10 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 80, 40, Red, Blue));
         w.Tools.Select(ToolId.RectangularMarquee);
 
-        Drag(w, (10, 8), (20, 14), (30, 20));
+        Editor.Drag(w, (10, 8), (20, 14), (30, 20));
         Assert.Equal(new SKRectI(10, 8, 30, 20), w.Document.SelectionBounds);
         w.Tools.Select(ToolId.MagicWand);
-        Click(w, 60.5f, 20.5f);
+        Editor.Click(w, 60.5f, 20.5f);
 
         Assert.Equal(new SKRectI(40, 0, 80, 40), w.Document.SelectionBounds);
     }
@@ -189,7 +189,7 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, Red, Blue));
         w.Execute("window.panel.info");
 
-        w.MouseMove(At(w, 30.2f, 10.6f));
+        w.MouseMove(Editor.At(w, 30.2f, 10.6f));
 
         IEnumerable<string?> Texts(Visual v) => v.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text);
         Assert.Contains("X: 30  Y: 11", Texts(w));
@@ -206,7 +206,7 @@ public class EditorLayerAndToolJobTests
         w.Execute("layer.newViaCopy");
         w.Tools.Select(ToolId.Move);
 
-        Drag(w, (15, 10), (20, 10), (25, 10));
+        Editor.Drag(w, (15, 10), (20, 10), (25, 10));
 
         Assert.Equal(new SKPointI(10, 0), ((RasterLayer)w.Document.ActiveLayer).Offset);
         Assert.Equal(Red, Editor.Pixel(w.Document, 25, 10));
@@ -219,7 +219,7 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, Red, Blue));
         w.Tools.Select(ToolId.Crop);
 
-        Drag(w, (0, 0), (10, 0), (20, 0));
+        Editor.Drag(w, (0, 0), (10, 0), (20, 0));
         w.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
 
         Assert.Equal((20, 20), (w.Document.Width, w.Document.Height));
@@ -233,8 +233,8 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, Red, Blue));
         w.Tools.Select(ToolId.Eyedropper);
 
-        Click(w, 30.5f, 5.5f);
-        Click(w, 5.5f, 5.5f, RawInputModifiers.Alt);
+        Editor.Click(w, 30.5f, 5.5f);
+        Editor.Click(w, 5.5f, 5.5f, RawInputModifiers.Alt);
 
         Assert.Equal((Blue, Red), (w.Foreground, w.Background));
     }
@@ -249,7 +249,7 @@ public class EditorLayerAndToolJobTests
         w.Execute("select.deselect");
         w.Tools.Select(ToolId.SpotHealingBrush);
 
-        Drag(w, (39, 30), (40, 30), (41, 30));
+        Editor.Drag(w, (39, 30), (40, 30), (41, 30));
 
         await Editor.Until(() => Editor.Pixel(w.Document, 40, 30).Red > 200, "the dot stays");
         Assert.Equal("Spot Healing Brush", w.Document.History.Current.Name);
@@ -262,8 +262,8 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 100, 40, Red, Blue));
         w.Tools.Select(ToolId.CloneStamp);
 
-        Click(w, 20, 20, RawInputModifiers.Alt);
-        Drag(w, (70, 20), (71, 20), (72, 20));
+        Editor.Click(w, 20, 20, RawInputModifiers.Alt);
+        Editor.Drag(w, (70, 20), (71, 20), (72, 20));
 
         SKColor cloned = Editor.Pixel(w.Document, 71, 20);
         Assert.True(cloned.Red > 240 && cloned.Blue < 16, cloned.ToString());
@@ -278,7 +278,7 @@ public class EditorLayerAndToolJobTests
         w.Execute("layer.fromBackground");
         w.Tools.Select(ToolId.Eraser);
 
-        Drag(w, (10, 20), (20, 20), (30, 20));
+        Editor.Drag(w, (10, 20), (20, 20), (30, 20));
 
         Assert.Equal(0, Editor.Pixel(w.Document, 20, 20).Alpha);
         Assert.Equal(Red, Editor.Pixel(w.Document, 20, 2));
@@ -291,7 +291,7 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, Red, Blue));
         w.Tools.Select(ToolId.PaintBucket);
 
-        Click(w, 5.5f, 5.5f);
+        Editor.Click(w, 5.5f, 5.5f);
 
         Assert.Equal((SKColors.Black, Blue), (Editor.Pixel(w.Document, 19, 19), Editor.Pixel(w.Document, 20, 0)));
     }
@@ -304,7 +304,7 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 120, 80, grey, grey));
         w.Tools.Select(ToolId.Dodge);
 
-        Drag(w, (30, 40), (60, 40), (90, 40));
+        Editor.Drag(w, (30, 40), (60, 40), (90, 40));
 
         Assert.True(Editor.Pixel(w.Document, 60, 40).Red > 110);
         Assert.Equal(grey, Editor.Pixel(w.Document, 60, 2));
@@ -317,9 +317,9 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 60, 40, Red, Blue));
         w.Tools.Select(ToolId.Pen);
 
-        Click(w, 10, 10);
-        Click(w, 50, 10);
-        Click(w, 50, 30);
+        Editor.Click(w, 10, 10);
+        Editor.Click(w, 50, 10);
+        Editor.Click(w, 50, 30);
 
         SubPath path = Assert.Single(w.Document.WorkPath.SubPaths);
         Assert.Equal([new(10, 10), new(50, 10), new(50, 30)], path.Anchors.Select(a => new SKPoint(MathF.Round(a.Point.X), MathF.Round(a.Point.Y))));
@@ -332,25 +332,9 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 60, 40, SKColors.White, SKColors.White));
         w.Tools.Select(ToolId.Rectangle);
 
-        Drag(w, (10, 10), (20, 15), (30, 20));
+        Editor.Drag(w, (10, 10), (20, 15), (30, 20));
 
         Assert.IsType<ShapeLayer>(w.Document.ActiveLayer);
         Assert.Equal((SKColors.Black, SKColors.White), (Editor.Pixel(w.Document, 20, 15), Editor.Pixel(w.Document, 40, 15)));
-    }
-
-    /// <summary>The window point over a document point.</summary>
-    private static Point At(PhotoEditorWindow w, float x, float y) => w.Canvas.TranslatePoint(w.View.DocToScreen(new SKPoint(x, y)), w)!.Value;
-
-    private static void Click(PhotoEditorWindow w, float x, float y, RawInputModifiers modifiers = RawInputModifiers.None)
-    {
-        w.MouseDown(At(w, x, y), MouseButton.Left, modifiers);
-        w.MouseUp(At(w, x, y), MouseButton.Left, modifiers);
-    }
-
-    private static void Drag(PhotoEditorWindow w, params (float X, float Y)[] points)
-    {
-        w.MouseDown(At(w, points[0].X, points[0].Y), MouseButton.Left);
-        foreach ((float x, float y) in points.Skip(1)) w.MouseMove(At(w, x, y));
-        w.MouseUp(At(w, points[^1].X, points[^1].Y), MouseButton.Left);
     }
 }

@@ -220,10 +220,8 @@ public class EditorRuleTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 80, 40, Red, Blue));
         w.Tools.Select(ToolId.HealingBrush);
 
-        Click(w, new SKPoint(20, 20), RawInputModifiers.Alt);
-        w.MouseDown(At(w, new SKPoint(56, 20)), MouseButton.Left);
-        w.MouseMove(At(w, new SKPoint(64, 20)));
-        w.MouseUp(At(w, new SKPoint(64, 20)), MouseButton.Left);
+        Editor.Click(w, 20, 20, RawInputModifiers.Alt);
+        Editor.Drag(w, (56, 20), (64, 20));
 
         // Cloning would leave red here; healing keeps the flat red's texture and the blue around.
         SKColor healed = Editor.Pixel(w.Document, 60, 20);
@@ -241,7 +239,7 @@ public class EditorRuleTests
         w.Tools.Select(ToolId.Pencil);
         ((BrushToolBase)w.Tools.Active).Size = 1;
 
-        Click(w, new SKPoint(10, 10));
+        Editor.Click(w, 10, 10);
 
         SKBitmap pixels = ((RasterLayer)w.Document.ActiveLayer).Surface.Bitmap;
         Assert.Equal(new SKPoint(10, 10), w.View.ScreenToDoc(w.View.DocToScreen(new SKPoint(10, 10))));
@@ -294,7 +292,7 @@ public class EditorRuleTests
         using Editor e = new();
         PhotoEditorWindow w = e.Open(e.Png("in.png", 200, 100, SKColors.White, SKColors.White));
         w.Tools.Select(ToolId.HorizontalType);
-        Click(w, new SKPoint(20, 60));
+        Editor.Click(w, 20, 60);
         Avalonia.Threading.Dispatcher.UIThread.RunJobs();
         TextBox box = w.GetVisualDescendants().OfType<TextBox>().Single(t => t.AcceptsReturn);
         w.MouseMove(box.TranslatePoint(new Point(5, 5), w)!.Value);
@@ -306,13 +304,5 @@ public class EditorRuleTests
         Assert.Contains(w.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == "Type the text. Press Ctrl+Enter to commit or Escape to cancel");
         w.KeyPress(Key.Escape, RawInputModifiers.None, PhysicalKey.Escape, null);
         Assert.DoesNotContain(w.Document.AllLayers, l => l is TextLayer);
-    }
-
-    private static Point At(PhotoEditorWindow w, SKPoint doc) => w.Canvas.TranslatePoint(w.View.DocToScreen(doc), w)!.Value;
-
-    private static void Click(PhotoEditorWindow w, SKPoint doc, RawInputModifiers modifiers = RawInputModifiers.None)
-    {
-        w.MouseDown(At(w, doc), MouseButton.Left, modifiers);
-        w.MouseUp(At(w, doc), MouseButton.Left, modifiers);
     }
 }
