@@ -37,6 +37,14 @@ public partial class ImageCombinerViewModel : ImageFileListViewModel
         CombineCommand = new AsyncRelayCommand(CombineAsync);
         PropertyChanged += (_, e) =>
         {
+            if (e.PropertyName is nameof(IsLayoutHorizontal))
+            {
+                // The alignment box loses its selection (-1) when its list of names is replaced; the alignment stays.
+                int alignment = Alignment;
+                OnPropertyChanged(nameof(Alignments));
+                Alignment = alignment;
+            }
+
             if (e.PropertyName is nameof(IsLayoutHorizontal) or nameof(Alignment) or nameof(Spacing) or nameof(WrapCount) or nameof(AutoFillBackground))
             {
                 SaveOptions();
@@ -65,7 +73,7 @@ public partial class ImageCombinerViewModel : ImageFileListViewModel
     public bool CanMoveDown => SelectedImage is { } path && Images.IndexOf(path) is >= 0 and var index && index < Images.Count - 1;
 
     [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsLayoutVertical), nameof(Alignments))]
+    [NotifyPropertyChangedFor(nameof(IsLayoutVertical))]
     public partial bool IsLayoutHorizontal { get; set; }
 
     public bool IsLayoutVertical

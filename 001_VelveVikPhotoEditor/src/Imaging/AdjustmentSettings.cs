@@ -129,10 +129,9 @@ public sealed class AdjustmentSettings
     public static readonly string[] LevelsChannels = ["rgb", "r", "g", "b"];
 
     /// <summary>
-    /// A kind with no localized name falls back to its enum name. The strings end in the menu
-    /// ellipsis, which callers add themselves where they want one, so it is trimmed here.
+    /// A kind with no localized name falls back to its enum name.
     /// </summary>
-    public static string GetName(AdjustmentKind kind) => (kind switch
+    public static string GetName(AdjustmentKind kind) => kind switch
     {
         AdjustmentKind.BrightnessContrast => Strings.Adjustments_BrightnessContrast,
         AdjustmentKind.Levels => Strings.Adjustments_Levels,
@@ -155,5 +154,5 @@ public sealed class AdjustmentSettings
         AdjustmentKind.MatchColor => Strings.Adjustments_MatchColor,
         AdjustmentKind.ReplaceColor => Strings.Adjustments_ReplaceColor,
         _ => kind.ToString()
-    }).TrimEnd('.');
+    };
 }

@@ -1,6 +1,8 @@
 using Xunit;
 using Avalonia.Headless.XUnit;
+using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.Tools;
 
@@ -32,6 +34,25 @@ public class ComposeToolTests
         // The button comes back once the run is over.
         Assert.True(canCombineShown);
         Assert.Equal((Orientation.Horizontal, 2), (options.Orientation, options.Space));
+    }
+
+    [AvaloniaFact]
+    public void Combiner_SwitchingOrientationInTheWindow_KeepsTheAlignment()
+    {
+        using ToolFiles files = new();
+        string red = files.Solid("red.png", 10, 10, SKColors.Red), blue = files.Solid("blue.png", 20, 4, SKColors.Blue);
+        ImageCombinerOptions options = new();
+        ImageCombinerWindow window = new(options, new ImageCombinerServices(), [red, blue]);
+        window.Show();
+        ComboBox alignment = window.GetVisualDescendants().OfType<ComboBox>().First();
+        RadioButton horizontal = window.GetVisualDescendants().OfType<RadioButton>().First();
+
+        alignment.SelectedIndex = 2;
+        horizontal.IsChecked = true;
+
+        // Right across a column becomes bottom across a row.
+        Assert.Equal((2, Orientation.Horizontal, ImageCombinerAlignment.End), (alignment.SelectedIndex, options.Orientation, options.Alignment));
+        window.Close();
     }
 
     [Theory]
