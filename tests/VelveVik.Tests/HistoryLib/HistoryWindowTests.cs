@@ -160,7 +160,7 @@ public class HistoryWindowTests
         list.SelectAll();
         list.ContainerFromIndex(0)!.Focus();
         window.KeyPress(Key.Enter, RawInputModifiers.None, PhysicalKey.Enter, null);
-        WaitFor(() => window.OwnedWindows.Count == 1);
+        WaitFor(() => window.OwnedWindows.Count == 1 && window.OwnedWindows[0].GetVisualDescendants().OfType<TextBlock>().Any(t => t.Text == "Do you want to open these 2 files?"));
 
         // Cancel, so nothing is opened.
         window.OwnedWindows[0].Close();

@@ -1,7 +1,9 @@
 using Xunit;
 using System.Net;
 using System.Net.Sockets;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.OCR;
 using VelveVik.Tools;
@@ -109,7 +111,12 @@ public class OCRAndNetworkTests
         Queue<NetworkProbeResult> results = new([new(12, null), new(null, "down"), new(null, "down"), new(30, null)]);
         NetworkMonitorServices services = new()
         {
-            ProbeAsync = (_, _) => Task.FromResult(results.Count > 0 ? results.Dequeue() : new NetworkProbeResult(30, null)),
+            // After the four results the probe waits until the window closes, so the figures are of those four.
+            ProbeAsync = async (_, token) =>
+            {
+                if (results.Count == 0) await Task.Delay(Timeout.Infinite, token);
+                return results.Dequeue();
+            },
             LogFilePath = files.Path("network.log")
         };
         NetworkMonitorWindow window = new(services);
@@ -118,8 +125,12 @@ public class OCRAndNetworkTests
         window.Show();
 
         await ToolFiles.Until(() => viewModel.Samples.Count >= 4);
+        string[] metrics = window.GetVisualDescendants().OfType<TextBlock>().Where(t => t.Classes.Contains("metric-value")).Select(t => t.Text!).ToArray();
         window.Close();
 
+        // Latency is averaged over the samples that connected; availability is their share of all samples.
+        Assert.Contains("21 ms", metrics);
+        Assert.Contains("50%", metrics);
         Assert.Equal(3, viewModel.Events.Count);
         Assert.Equal("1", viewModel.DisconnectsText);
         Assert.Equal("Disconnected: down", viewModel.Events[1].StatusText);

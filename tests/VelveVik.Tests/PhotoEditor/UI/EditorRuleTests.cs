@@ -267,7 +267,7 @@ public class EditorRuleTests
     }
 
     [AvaloniaFact]
-    public unsafe void AlphaChannelEye_TintsWhatTheChannelLeavesOut()
+    public unsafe void AlphaChannelEye_TintsWhatTheChannelLeavesOut_OnlyWhileOn()
     {
         using Editor e = new();
         PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, SKColors.White, SKColors.White));
@@ -277,13 +277,19 @@ public class EditorRuleTests
         w.Execute("window.panel.channels");
         w.UpdateLayout();
 
-        w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.ChannelsPanel>().Single()
-            .GetVisualDescendants().OfType<CheckBox>().Single().IsChecked = true;
+        CheckBox eye = w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.ChannelsPanel>().Single()
+            .GetVisualDescendants().OfType<CheckBox>().Single();
+        uint Pixel(int x)
+        {
+            using var locked = ((WriteableBitmap)w.View.Display!).Lock();
+            return ((uint*)locked.Address)[x];
+        }
+        w.View.Update();
+        uint hidden = Pixel(15);
+        eye.IsChecked = true;
         w.View.Update();
 
-        using var locked = ((WriteableBitmap)w.View.Display!).Lock();
-        uint* row = (uint*)locked.Address;
-        Assert.Equal((0xFFFFFFFFu, 0xFFFF8080u), (row[5], row[15]));
+        Assert.Equal((0xFFFFFFFFu, 0xFFFF8080u, 0xFFFFFFFFu), (Pixel(5), Pixel(15), hidden));
     }
 
     [AvaloniaFact]
