@@ -1,9 +1,12 @@
 using System.Buffers.Binary;
 using System.Text;
+using Avalonia.Headless.XUnit;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using VelveVik.HelpersLib;
 using VelveVik.PixelEditor.Core;
+using VelveVik.PixelEditor.Integration;
+using VelveVik.PixelEditor.UI;
 using Xunit;
 
 namespace VelveVik.Tests.PixelEditor;
@@ -271,24 +274,36 @@ public class SpriteFileTests : IDisposable
         Assert.Equal((3, 2, 0xFF204060u, 0u), (loaded.Width, loaded.Height, loaded[0, 0], loaded[2, 1]));
     }
 
-    [Fact]
-    public void TilesetAtlas_ItsPickerHasNoHeadlessAnswer_SoTheAtlasWriterItCallsIsTested()
+    [AvaloniaFact]
+    public async Task ExportTilemap_ToThePickedFile_WritesTheAtlasAndTheMapsBesideIt()
     {
-        var set = new Tileset(2, 1);
-        for (uint c = 1; c <= 3; c++)
-        {
-            var tile = new PixelBuffer(2, 1);
-            tile[0, 0] = 0xFF000000 | c;
-            set.Tiles.Add(tile);
-        }
-        string path = PathOf("tiles.png");
+        // A 6×2 tilemap layer of 2×1 tiles: three tiles in the top row; the first, an empty cell and the first below.
+        Sprite sprite = Sprite.Create(6, 2, "map", "layer");
+        PixelLayer layer = sprite.PixelLayers.Single();
+        uint[] pixels = [1, 1, 2, 2, 3, 3, 1, 1, 0, 0, 1, 1];
+        pixels.Select(p => p == 0 ? 0 : 0xFF000000 | p).ToArray().CopyTo(sprite.GetWritable(layer, 0).Pixels, 0);
+        sprite.InsertFrame(1);
+        sprite.Frames[1].Duration = 250;
+        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = PathOf("settings.json"), DefaultFolder = _folder });
+        w.Show();
+        w.OpenSprite(sprite);
+        layer.Tileset = new Tileset(2, 1);
+        w.Commit("tilemap");
+        string path = Path.Combine(Directory.CreateDirectory(PathOf("export")).FullName, "tiles.png"), json = Path.ChangeExtension(path, ".json");
 
-        // As file.exportTilemap does: tile 0 (empty) left out, about √n columns.
-        File.WriteAllBytes(path, SpriteFile.EncodeImage(Tilemaps.RenderTileset(set, 2), ".png", 100));
+        w.Execute("file.exportTilemap");
+        await Pickers.Answer(w, path, () => File.Exists(json));
+        w.Close();
 
+        // Tile 0 (empty) is left out, the atlas is about √3 = 2 tiles wide.
         PixelBuffer atlas = Compositor.Flatten(SpriteFile.Load(path, "layer"), 0);
         Assert.Equal((4, 2), (atlas.Width, atlas.Height));
-        Assert.Equal([0xFF000001u, 0xFF000002u, 0xFF000003u], new[] { atlas[0, 0], atlas[2, 0], atlas[0, 1] });
+        Assert.Equal([0xFF000001u, 0xFF000002u, 0xFF000003u, 0u], new[] { atlas[0, 0], atlas[2, 0], atlas[0, 1], atlas[2, 1] });
+        JObject meta = JObject.Parse(File.ReadAllText(json));
+        Assert.Equal(("tiles.png", 2, 1, 3, 2, 3, 2), ((string)meta["image"]!, (int)meta["tileWidth"]!, (int)meta["tileHeight"]!,
+            (int)meta["tiles"]!, (int)meta["atlasColumns"]!, (int)meta["mapColumns"]!, (int)meta["mapRows"]!));
+        Assert.Equal([(0, 100, "1,2,3,1,0,1"), (1, 250, "0,0,0,0,0,0")], meta["frames"]!.Select(f =>
+            ((int)f["frame"]!, (int)f["duration"]!, string.Join(",", f["map"]!.Values<int>()))));
     }
 
     private sealed class SyncProgress(Action<float> report) : IProgress<float>

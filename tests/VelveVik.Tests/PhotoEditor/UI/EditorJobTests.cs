@@ -250,9 +250,8 @@ public class EditorJobTests
         Assert.Equal("Revert", w.Document.History.Current.Name);
     }
 
-    // The headless platform answers no save or folder picker, so the two export tests run the writers under them.
     [AvaloniaFact]
-    public void QuickExport_WriterUnderTheSavePicker_WritesTheFlatPng()
+    public async Task QuickExport_ToThePickedFile_WritesTheFlatPng()
     {
         using Editor e = new();
         PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
@@ -260,27 +259,31 @@ public class EditorJobTests
         w.Document.SetSelection(MaskOps.FromRect(new SKRectI(2, 2, 6, 6), 20, 10));
         w.Execute("edit.fillForeground");
 
-        using (SKBitmap flat = Compositor.Flatten(w.Document))
-            ImageIO.SaveBitmap(flat, e.Path("out.png"));
+        w.Execute("file.quickExport");
+        await Pickers.Answer(w, e.Path("out.png"), () => File.Exists(e.Path("out.png")));
 
         using SKBitmap saved = SKBitmap.Decode(e.Path("out.png"));
         Assert.Equal((SKColors.Black, Red, Blue), (saved.GetPixel(3, 3), saved.GetPixel(7, 3), saved.GetPixel(15, 3)));
     }
 
     [AvaloniaFact]
-    public void ExportLayers_WriterUnderTheFolderPicker_WritesEachLayerAlone()
+    public async Task ExportLayers_ToThePickedFolder_WritesEachPixelLayerAlone_InLayerOrder()
     {
         using Editor e = new();
         PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
         w.Execute("layer.new");
         w.Document.SetSelection(MaskOps.FromRect(new SKRectI(2, 2, 6, 6), 20, 10));
         w.Execute("edit.fillForeground");
+        w.Execute("layer.newGroup");
+        w.Execute("layer.adjust.Invert");
+        string folder = Directory.CreateDirectory(e.Path("layers")).FullName;
 
-        foreach (Layer layer in w.Document.AllLayers)
-            using (SKBitmap bitmap = Compositor.RenderLayer(w.Document, layer, true))
-                ImageIO.SaveBitmap(bitmap, e.Path(layer.Name + ".png"));
+        w.Execute("file.exportLayers");
+        await Pickers.Answer(w, folder, () => Directory.EnumerateFiles(folder).Any());
 
-        using SKBitmap background = SKBitmap.Decode(e.Path("Background.png")), top = SKBitmap.Decode(e.Path("Layer 2.png"));
+        // The group and the adjustment layer have no pixels of their own and are left out.
+        Assert.Equal(["000_Background.png", "001_Layer 2.png"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+        using SKBitmap background = SKBitmap.Decode(Path.Combine(folder, "000_Background.png")), top = SKBitmap.Decode(Path.Combine(folder, "001_Layer 2.png"));
         Assert.Equal((Red, Blue), (background.GetPixel(3, 3), background.GetPixel(15, 3)));
         Assert.Equal((SKColors.Black, 0), (top.GetPixel(3, 3), top.GetPixel(15, 3).Alpha));
     }
