@@ -22,7 +22,7 @@ public static class Pickers
     public static async Task Answer(Window owner, string path, Func<bool> done)
     {
         Window? Open() => owner.OwnedWindows.FirstOrDefault(w => w.Content is ManagedFileChooser && w.IsVisible);
-        await Until(() => Open() != null, "no picker");
+        await PhotoEditor.UI.Editor.Until(() => Open() != null, "no picker");
         Window picker = Open()!;
         TextBox[] boxes = [.. picker.GetVisualDescendants().OfType<TextBox>()];
         TextBox location = boxes.Single(b => b.Name == "Location");
@@ -38,8 +38,8 @@ public static class Pickers
         picker.MouseDown(centre, MouseButton.Left);
         picker.MouseUp(centre, MouseButton.Left);
 
-        await Until(() => !picker.IsVisible, "picker stays");
-        await Until(done, "the command did not finish after its picker");
+        await PhotoEditor.UI.Editor.Until(() => !picker.IsVisible, "picker stays");
+        await PhotoEditor.UI.Editor.Until(done, "the command did not finish after its picker");
     }
 
     private static void Type(Window window, TextBox box, string text)
@@ -49,15 +49,5 @@ public static class Pickers
         window.KeyTextInput(text);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(text, box.Text);
-    }
-
-    private static async Task Until(Func<bool> done, string what)
-    {
-        for (int i = 0; i < 500 && !done(); i++)
-        {
-            Dispatcher.UIThread.RunJobs();
-            await Task.Delay(10);
-        }
-        Assert.True(done(), what);
     }
 }

@@ -5,8 +5,8 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using VelveVik.HelpersLib;
 using VelveVik.PixelEditor.Core;
-using VelveVik.PixelEditor.Integration;
 using VelveVik.PixelEditor.UI;
+using VelveVik.Tests.PixelEditor.UI;
 using Xunit;
 
 namespace VelveVik.Tests.PixelEditor;
@@ -284,9 +284,7 @@ public class SpriteFileTests : IDisposable
         pixels.Select(p => p == 0 ? 0 : 0xFF000000 | p).ToArray().CopyTo(sprite.GetWritable(layer, 0).Pixels, 0);
         sprite.InsertFrame(1);
         sprite.Frames[1].Duration = 250;
-        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = PathOf("settings.json"), DefaultFolder = _folder });
-        w.Show();
-        w.OpenSprite(sprite);
+        PixelEditorWindow w = PixelEditorWindowTests.Open(_folder, sprite);
         layer.Tileset = new Tileset(2, 1);
         w.Commit("tilemap");
         string path = Path.Combine(Directory.CreateDirectory(PathOf("export")).FullName, "tiles.png"), json = Path.ChangeExtension(path, ".json");

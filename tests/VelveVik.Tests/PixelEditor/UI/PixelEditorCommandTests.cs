@@ -7,7 +7,6 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.PixelEditor.Core;
-using VelveVik.PixelEditor.Integration;
 using VelveVik.PixelEditor.Tools;
 using VelveVik.PixelEditor.UI;
 using VelveVik.PixelEditor.UI.Commands;
@@ -21,14 +20,8 @@ public class PixelEditorCommandTests
 {
     private const uint Red = 0xFFFF0000, Blue = 0xFF0000FF;
 
-    private static PixelEditorWindow Open(Sprite? sprite = null, Action<SKBitmap>? upload = null)
-    {
-        string dir = Directory.CreateTempSubdirectory("pixel-cmd-").FullName;
-        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = Path.Combine(dir, "settings.json"), DefaultFolder = dir, UploadImage = upload });
-        w.Show();
-        if (sprite is not null) w.OpenSprite(sprite);
-        return w;
-    }
+    private static PixelEditorWindow Open(Sprite? sprite = null, Action<SKBitmap>? upload = null) =>
+        PixelEditorWindowTests.Open(Directory.CreateTempSubdirectory("pixel-cmd-").FullName, sprite, upload);
 
     /// <summary>A sprite of one row holding the given pixels.</summary>
     private static Sprite Row(params uint[] pixels)

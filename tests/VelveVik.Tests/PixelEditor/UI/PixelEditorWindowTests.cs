@@ -24,9 +24,10 @@ public class PixelEditorWindowTests
 {
     private const uint Red = 0xFFFF0000;
 
-    private static PixelEditorWindow Open(string dir, Sprite? sprite = null)
+    /// <summary>The window as the host opens it, with its settings and files in the folder.</summary>
+    internal static PixelEditorWindow Open(string dir, Sprite? sprite = null, Action<SKBitmap>? upload = null)
     {
-        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = Path.Combine(dir, "settings.json"), DefaultFolder = dir });
+        PixelEditorWindow w = new(new PixelEditorServices { SettingsFilePath = Path.Combine(dir, "settings.json"), DefaultFolder = dir, UploadImage = upload });
         w.Show();
         if (sprite is not null) w.OpenSprite(sprite);
         return w;
