@@ -121,7 +121,8 @@ public class OCRAndNetworkTests
         };
         NetworkMonitorWindow window = new(services);
         NetworkMonitorViewModel viewModel = (NetworkMonitorViewModel)window.DataContext!;
-        viewModel.SelectedInterval = new NetworkMonitorIntervalItem("fast", TimeSpan.FromMilliseconds(10));
+        // The shortest interval the window offers (1 s): an item of the test's own would not be found by the interval box.
+        viewModel.SelectedInterval = NetworkMonitorViewModel.Intervals[0];
         window.Show();
 
         await ToolFiles.Until(() => viewModel.Samples.Count >= 4);
