@@ -86,6 +86,8 @@ namespace VelveVik.PhotoEditor.Core
             foreach (Layer child in Children.Where(c => c.Visible && c is not AdjustmentLayer))
             {
                 SKRect childBounds = child.GetContentBounds();
+                if (childBounds.IsEmpty)
+                    continue;
                 // An empty rect is replaced rather than unioned, so the origin is not pulled into
                 // the bounds.
                 bounds = bounds.IsEmpty ? childBounds : SKRect.Union(bounds, childBounds);
