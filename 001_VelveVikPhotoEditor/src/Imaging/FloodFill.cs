@@ -244,7 +244,7 @@ public static class FloodFill
         {
             for (int x = 0; x < width; x++)
             {
-                ColorMath.Unpack(pixels[y * stride + x], out float r, out float g, out float b, out _);
+                ColorMath.Unpack(Unpremul(pixels[y * stride + x]), out float r, out float g, out float b, out _);
                 // Truncating leaves full coverage only at an exact match; anything less drops
                 // below 255.
                 m[y * maskStride + x] = (byte)(ColorCoverage(r, g, b, samples, range) * 255f);
