@@ -178,11 +178,12 @@ public sealed class CropTool : ToolBase
             var rect = DragRect(_startCenter, input.Doc, false, input.Alt);
             if (ratio > 0)
             {
-                // Grow to the ratio, keeping the corner at the drag start in place.
+                // Grow to the ratio, keeping the corner at the drag start in place, or the center
+                // while Alt is held.
                 var height = Math.Max(rect.Height, rect.Width / ratio);
                 rect = SKRect.Create(
-                    input.Doc.X < _startCenter.X && !input.Alt ? rect.Right - height * ratio : rect.Left,
-                    input.Doc.Y < _startCenter.Y && !input.Alt ? rect.Bottom - height : rect.Top,
+                    input.Alt ? _startCenter.X - height * ratio / 2 : input.Doc.X < _startCenter.X ? rect.Right - height * ratio : rect.Left,
+                    input.Alt ? _startCenter.Y - height / 2 : input.Doc.Y < _startCenter.Y ? rect.Bottom - height : rect.Top,
                     height * ratio,
                     height);
             }
