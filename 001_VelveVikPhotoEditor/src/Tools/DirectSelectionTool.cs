@@ -182,7 +182,10 @@ public sealed class DirectSelectionTool : PathToolBase
             {
                 foreach (var anchor in path.AllAnchors.Where(a => rect.Contains(a.Point)))
                 {
-                    _selected.Add((anchor, 0));
+                    if (!_selected.Any(s => ReferenceEquals(s.Anchor, anchor) && s.Part == 0))
+                    {
+                        _selected.Add((anchor, 0));
+                    }
                 }
             }
             _marqueeStart = null;
