@@ -50,12 +50,6 @@ public sealed class MarqueeTool : SelectionToolBase
         _mode = ResolveMode(input);
         _start = _current = input.Doc;
         _dragging = true;
-        if (Style == MarqueeStyle.FixedSize)
-        {
-            // In fixed-size mode the rectangle's size comes from the options rather than from the
-            // drag, so the end point starts one full size away.
-            _current = _start + new SKPoint(FixedWidth, FixedHeight);
-        }
     }
 
     public override void PointerMove(ToolInput input)
