@@ -74,8 +74,8 @@ public sealed class MoveTool : ToolBase
     {
         PhotoDocument? doc = Doc;
         if (doc is null || !input.LeftButton) return;
-        _guideIndex = HitGuide(input.Doc);
-        if (_guideIndex >= 0 && !Host.Settings.LockGuides) { _moving = true; return; }
+        _guideIndex = Host.Settings.LockGuides ? -1 : HitGuide(input.Doc);
+        if (_guideIndex >= 0) { _moving = true; return; }
 
         // Persistent transform box handle → hand off to free transform (PS behavior).
         {
