@@ -169,7 +169,8 @@ public sealed class TransformTool : ToolBase
     public void ApplyImmediate(System.Func<SKRect, SKMatrix> matrixForBounds, string historyName)
     {
         if (!Begin(TransformMode.Free, historyName)) return;
-        _quad = matrixForBounds(_source).MapPoints(Corners(_source));
+        var bounds = new SKRect(_quad.Min(p => p.X), _quad.Min(p => p.Y), _quad.Max(p => p.X), _quad.Max(p => p.Y));
+        _quad = matrixForBounds(bounds).MapPoints(_quad);
         Commit();
     }
 
@@ -488,13 +489,20 @@ public sealed class TransformTool : ToolBase
                 new SKPoint(-1, -1), new SKPoint(1, -1), new SKPoint(1, 1), new SKPoint(-1, 1)]);
             UpdatePreview();
         }
-        options.Number("X:", -100000, 100000, () => center.X, v => Rebuild((float)v, center.Y, width, height, angle), "0.0", "px", 1, 80);
-        options.Number("Y:", -100000, 100000, () => center.Y, v => Rebuild(center.X, (float)v, width, height, angle), "0.0", "px", 1, 80);
+        void Sync()
+        {
+            center = Center(_quad);
+            width = SKPoint.Distance(_quad[0], _quad[1]);
+            height = SKPoint.Distance(_quad[0], _quad[3]);
+            angle = MathF.Atan2(_quad[1].Y - _quad[0].Y, _quad[1].X - _quad[0].X) * 180 / MathF.PI;
+        }
+        options.Number("X:", -100000, 100000, () => center.X, v => { Sync(); Rebuild((float)v, center.Y, width, height, angle); }, "0.0", "px", 1, 80);
+        options.Number("Y:", -100000, 100000, () => center.Y, v => { Sync(); Rebuild(center.X, (float)v, width, height, angle); }, "0.0", "px", 1, 80);
         // Width and height are shown as a percentage of the source size. With a 200 px source, a
         // 300 px edge shows 150 %.
-        options.Number(Strings.CropTools_WColon, -10000, 10000, () => width / _source.Width * 100, v => Rebuild(center.X, center.Y, (float)v / 100 * _source.Width, height, angle), "0.00", "%", 1, 72);
-        options.Number(Strings.CropTools_HColon, -10000, 10000, () => height / _source.Height * 100, v => Rebuild(center.X, center.Y, width, (float)v / 100 * _source.Height, angle), "0.00", "%", 1, 72);
-        options.Number(Strings.LayerStyleDialog_AngleColon, -180, 180, () => angle, v => Rebuild(center.X, center.Y, width, height, (float)v), "0.00", "°", 1, 72);
+        options.Number(Strings.CropTools_WColon, -10000, 10000, () => width / _source.Width * 100, v => { Sync(); Rebuild(center.X, center.Y, (float)v / 100 * _source.Width, height, angle); }, "0.00", "%", 1, 72);
+        options.Number(Strings.CropTools_HColon, -10000, 10000, () => height / _source.Height * 100, v => { Sync(); Rebuild(center.X, center.Y, width, (float)v / 100 * _source.Height, angle); }, "0.00", "%", 1, 72);
+        options.Number(Strings.LayerStyleDialog_AngleColon, -180, 180, () => angle, v => { Sync(); Rebuild(center.X, center.Y, width, height, (float)v); }, "0.00", "°", 1, 72);
         options.EnumCombo(Strings.TransformTools_InterpolationColon, () => Interpolation, v => Interpolation = v, 140);
         options.Separator();
         options.Button(Strings.DialogBuilder_Cancel, Cancel, Strings.TransformTools_CancelTip);
