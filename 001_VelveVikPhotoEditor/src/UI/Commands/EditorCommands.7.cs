@@ -26,7 +26,7 @@ public static partial class EditorCommands
         // moved layers, otherwise the canvas. For example, one layer with no selection aligns to
         // the document.
         var target = doc.Selection is not null ? doc.SelectionBounds
-            : layers.Count > 1 ? layers.Select(Bounds).Aggregate(SKRect.Union) : doc.Bounds;
+            : layers.Count > 1 ? layers.Select(Bounds).Where(b => !b.IsEmpty).DefaultIfEmpty().Aggregate(SKRect.Union) : doc.Bounds;
         foreach (var layer in layers)
         {
             var bounds = Bounds(layer);
