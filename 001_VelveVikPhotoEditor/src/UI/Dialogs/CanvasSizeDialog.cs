@@ -113,10 +113,9 @@ public static class CanvasSizeDialog
             (Strings.NewDocumentDialog_Black, 3), (Strings.CanvasSizeDialog_Gray, 4), (Strings.NewDocumentDialog_Transparent, 5)
         }, extensionMode, value => extensionMode = value));
         if (!await DialogBuilder.ShowAsync(owner, Strings.EditorCommands_CanvasSize, grid)) return null;
-        // An empty box falls back to the current size; in relative mode that fallback is then
-        // added to the current size, doubling it.
-        int newWidth = (int)(w.Value ?? width);
-        int newHeight = (int)(h.Value ?? height);
+        // An empty box falls back to the current size, or to an offset of 0 in relative mode.
+        int newWidth = (int)(w.Value ?? (relative.IsChecked == true ? 0 : width));
+        int newHeight = (int)(h.Value ?? (relative.IsChecked == true ? 0 : height));
         // Relative sizes are offsets from the current size (negative shrinks)
         if (relative.IsChecked == true)
         {
