@@ -140,11 +140,12 @@ public sealed class CurveControl : Avalonia.Controls.Control
         else
         {
             var c = ToCurve(p);
-            // Keeps the dragged point at least one unit from its neighbours so the points stay
-            // sorted by X; an end point can still move inward.
+            // Keeps the dragged point at least one unit from its neighbours where there is room,
+            // otherwise at its current X, so the points stay sorted by X; an end point can still
+            // move inward.
             float min = _dragIndex > 0 ? Points[_dragIndex - 1].X + 1 : 0;
             float max = _dragIndex < Points.Count - 1 ? Points[_dragIndex + 1].X - 1 : 255;
-            Points[_dragIndex] = new(Math.Clamp(c.X, min, max), c.Y);
+            Points[_dragIndex] = new(min <= max ? Math.Clamp(c.X, min, max) : Points[_dragIndex].X, c.Y);
         }
         InvalidateVisual();
         _changed();
