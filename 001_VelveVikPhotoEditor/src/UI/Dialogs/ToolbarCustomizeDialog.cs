@@ -159,7 +159,7 @@ public static class ToolbarCustomizeDialog
             // The split-off tool goes right below its old group. If it was the only tool there,
             // that group is removed and the tool ends up back in place.
             groups.Insert(g + 1, new List<ToolId> { id });
-            selected = (g + 1, 0);
+            selected = (groups[g].Count == 0 ? g : g + 1, 0);
         });
 
         var btnMergeAbove = new Button { Content = Strings.ToolbarCustomizeDialog_MergeWithGroupAbove };
