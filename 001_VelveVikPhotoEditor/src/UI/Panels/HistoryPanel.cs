@@ -188,6 +188,10 @@ public sealed class HistoryPanel : EditorPanel
         };
         row.PointerPressed += (_, e) =>
         {
+            if (!e.GetCurrentPoint(row).Properties.IsLeftButtonPressed)
+            {
+                return;
+            }
             if (snapshot)
             {
                 history.RestoreSnapshot(entry);
