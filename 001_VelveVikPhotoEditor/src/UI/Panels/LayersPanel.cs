@@ -757,6 +757,10 @@ public sealed class LayersPanel : EditorPanel
         {
             List<Layer> order = doc.GetLayerListTopDown().Select(x => x.Layer).ToList();
             int from = order.IndexOf(doc.ActiveLayer), to = order.IndexOf(layer);
+            if (from < 0)
+            {
+                from = to;
+            }
             // The range is inclusive in both directions. For example, going from index 5 to index
             // 2 selects indices 2, 3, 4 and 5.
             for (int i = System.Math.Min(from, to); i <= System.Math.Max(from, to); i++)
