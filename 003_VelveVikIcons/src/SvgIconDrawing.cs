@@ -406,7 +406,7 @@ internal sealed class SvgIconDrawing
                 {
                     // Light paint adds to the visible area and dark paint cuts it away, in
                     // document order. This roughly models luminance masking with a hard threshold.
-                    area = CombineMaskArea(area, geometry, transform, IsLight(style.Fill));
+                    area = CombineMaskArea(area, geometry.Clone(), transform, IsLight(style.Fill));
                 }
 
                 if (IsPainted(style.Stroke, style.StrokeOpacity) && style.StrokeWidth > 0)
