@@ -48,6 +48,14 @@ namespace VelveVik.HistoryLib
             AffectsMeasure<HistoryColumnsPanel>(LayoutProperty, SpacingProperty);
             // Changing a child's column changes its width, so the panel must measure again.
             AffectsParentMeasure<HistoryColumnsPanel>(ColumnProperty);
+            // A cell's visibility depends on its column, so it is recomputed when the column changes.
+            ColumnProperty.Changed.AddClassHandler<Control, HistoryColumn>((control, e) =>
+            {
+                if (control.Parent is HistoryColumnsPanel panel)
+                {
+                    panel.UpdateChildVisibility();
+                }
+            });
             // Clipping is on by default because cells can extend past the panel when the fill
             // column is held at its minimum.
             ClipToBoundsProperty.OverrideDefaultValue<HistoryColumnsPanel>(true);
