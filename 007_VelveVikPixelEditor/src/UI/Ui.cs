@@ -311,12 +311,17 @@ public sealed class OptionsBuilder
         swatch.Cursor = new Cursor(StandardCursorType.Hand);
         swatch.PointerPressed += async (_, _) =>
         {
-            // The dialog always opens at the color given when this button was built, not at the
-            // last picked color, because color is captured once.
+            // The dialog opens at the last picked color, which is kept in color and shown by the
+            // swatch.
             uint? picked = await Ui.PickColorAsync(_editor, color, label).ConfigureAwait(true);
             // A null result means the dialog was cancelled, so nothing changes.
             if (picked is uint value)
             {
+                color = value;
+                if (swatch.Child is Border inner)
+                {
+                    inner.Background = Ui.Brush(value);
+                }
                 changed(value);
             }
         };
