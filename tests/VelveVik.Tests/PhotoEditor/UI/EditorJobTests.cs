@@ -12,6 +12,7 @@ using VelveVik.PhotoEditor.Integration;
 using VelveVik.PhotoEditor.Tools;
 using VelveVik.PhotoEditor.UI;
 using VelveVik.PhotoEditor.UI.Commands;
+using VelveVik.PhotoEditor.UI.Dialogs;
 using Xunit;
 
 namespace VelveVik.Tests.PhotoEditor.UI;
@@ -414,6 +415,8 @@ public class EditorJobTests
         w.Execute("edit.toolbar");
         Window dialog = await e.Dialog();
         Editor.Click(dialog, "Frame");
+        // Frame is alone in its group, so Own Group leaves it in place and still selected.
+        Editor.Click(dialog, "Own Group");
         Editor.Click(dialog, "Hide Tool");
         await e.Answer(Key.Enter);
         w.KeyPress(Key.K, RawInputModifiers.None, PhysicalKey.K, null);
@@ -447,6 +450,27 @@ public class EditorJobTests
         await Editor.Until(() => w.Document.History.Current.Name == "Threshold");
 
         Assert.Equal((SKColors.White, SKColors.Black), (Editor.Pixel(w.Document, 0, 0), Editor.Pixel(w.Document, 19, 0)));
+    }
+
+    [AvaloniaFact]
+    public async Task CurvesDialog_DraggingAPointSqueezedBetweenItsNeighbours_KeepsItInPlace()
+    {
+        using Editor e = new();
+        PhotoEditorWindow w = e.Open(e.Png("in.png", 20, 10, Red, Blue));
+
+        w.Execute("image.adjust.Curves");
+        Window dialog = await e.Dialog();
+        CurveControl curve = dialog.GetLogicalDescendants().OfType<CurveControl>().Single();
+        Point At(double x, double y) => curve.TranslatePoint(new Point(x, y), dialog)!.Value;
+        foreach (double y in new[] { 50.0, 150.0 })
+        {
+            dialog.MouseDown(At(100 + (y - 50) / 100, y), MouseButton.Left);
+            dialog.MouseUp(At(100 + (y - 50) / 100, y), MouseButton.Left);
+        }
+        dialog.MouseDown(At(100.5, 100), MouseButton.Left);
+        dialog.MouseMove(At(100.5, 120));
+        dialog.MouseUp(At(100.5, 120), MouseButton.Left);
+        await e.Answer(Key.Escape);
     }
 
     [AvaloniaFact]

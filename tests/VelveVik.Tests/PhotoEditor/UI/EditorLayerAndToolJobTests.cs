@@ -97,7 +97,19 @@ public class EditorLayerAndToolJobTests
         w.Execute("layer.group");
 
         Assert.Equal(["Background", "Group 1", "Layer 2"], w.Document.Root.Children.Select(l => l.Name));
-        Assert.Equal("Layer 3", Assert.Single(((GroupLayer)w.Document.Root.Children[1]).Children).Name);
+        GroupLayer group = (GroupLayer)w.Document.Root.Children[1];
+        Assert.Equal("Layer 3", Assert.Single(group.Children).Name);
+
+        // Shift-clicking a row while the active layer sits in a collapsed group selects from the clicked row.
+        w.Document.ActiveLayer = group.Children[0];
+        group.Expanded = false;
+        w.RefreshPanels();
+        w.UpdateLayout();
+        Border row = w.GetVisualDescendants().OfType<Border>().Single(b => b.Tag == w.Document.Root.Children[2]);
+        Point centre = row.TranslatePoint(new Point(row.Bounds.Width / 2, row.Bounds.Height / 2), w)!.Value;
+        w.MouseDown(centre, MouseButton.Left, RawInputModifiers.Shift);
+        w.MouseUp(centre, MouseButton.Left, RawInputModifiers.Shift);
+        Assert.Equal("Layer 2", w.Document.ActiveLayer.Name);
     }
 
     [AvaloniaFact]
@@ -151,6 +163,13 @@ public class EditorLayerAndToolJobTests
         Editor.Click(w, 60.5f, 20.5f);
 
         Assert.Equal(new SKRectI(40, 0, 80, 40), w.Document.SelectionBounds);
+
+        // A fixed-size marquee click puts the shape's corner at the click.
+        w.Tools.Select(ToolId.RectangularMarquee);
+        MarqueeTool marquee = (MarqueeTool)w.Tools.Active;
+        (marquee.Style, marquee.FixedWidth, marquee.FixedHeight) = (MarqueeStyle.FixedSize, 10, 6);
+        Editor.Click(w, 10, 8);
+        Assert.Equal(new SKRectI(10, 8, 20, 14), w.Document.SelectionBounds);
     }
 
     [AvaloniaFact]
@@ -205,9 +224,13 @@ public class EditorLayerAndToolJobTests
         PhotoEditorWindow w = e.Open(e.Png("in.png", 40, 20, Red, Blue));
         w.Execute("layer.newViaCopy");
         w.Tools.Select(ToolId.Move);
+        // A locked guide under the press is left alone and the layer moves.
+        w.Document.Guides.Add(new Guide(false, 15));
+        w.Execute("view.lockGuides");
 
         Editor.Drag(w, (15, 10), (20, 10), (25, 10));
 
+        Assert.Equal(new Guide(false, 15), Assert.Single(w.Document.Guides));
         Assert.Equal(new SKPointI(10, 0), ((RasterLayer)w.Document.ActiveLayer).Offset);
         Assert.Equal(Red, Editor.Pixel(w.Document, 25, 10));
     }
