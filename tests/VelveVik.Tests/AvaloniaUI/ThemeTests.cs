@@ -23,7 +23,7 @@ public partial class ThemeTests
             root = root.Parent!;
         }
 
-        return root.EnumerateDirectories("0*").SelectMany(part => part.EnumerateFiles("*.*", SearchOption.AllDirectories))
+        return root.EnumerateDirectories("VelveVik.*").SelectMany(part => part.EnumerateFiles("*.*", SearchOption.AllDirectories))
             .Where(file => file.Extension is ".cs" or ".axaml")
             .SelectMany(file => ThemeKey().Matches(File.ReadAllText(file.FullName)).Select(match => match.Value))
             .Distinct();
