@@ -407,9 +407,9 @@ namespace VelveVik.PhotoEditor.Core
                 }
 
                 RenderChildren(group.Children, temp, childContext);
-                using SKCanvas target2 = new(target);
-                target2.ClipRect(SKRect.Create(artboard.Left - renderArea.Left, artboard.Top - renderArea.Top, artboard.Width, artboard.Height), SKClipOperation.Intersect, false);
-                target2.DrawBitmap(temp, 0, 0);
+                using SKCanvas targetCanvas = new(target);
+                targetCanvas.ClipRect(SKRect.Create(artboard.Left - renderArea.Left, artboard.Top - renderArea.Top, artboard.Width, artboard.Height), SKClipOperation.Intersect, false);
+                targetCanvas.DrawBitmap(temp, 0, 0);
                 return;
             }
 

@@ -475,9 +475,9 @@ public static class DocumentTransforms
     /// </summary>
     public static SKPointI AnchorOffset(CanvasAnchor anchor, int oldWidth, int oldHeight, int newWidth, int newHeight)
     {
-        int placement = (int)anchor % 3;
+        int column = (int)anchor % 3;
         int row = (int)anchor / 3;
-        int x = placement switch
+        int x = column switch
         {
             0 => 0,
             1 => (newWidth - oldWidth) / 2,

@@ -57,9 +57,9 @@ namespace VelveVik.PhotoEditor.Core
         {
             base.DetachSurfaces();
             // The list is copied before clearing because Add changes Children while the loop runs.
-            List<Layer> duplicates = Children.ToList();
+            List<Layer> children = Children.ToList();
             Children.Clear();
-            foreach (Layer child in duplicates)
+            foreach (Layer child in children)
                 Add(child.Duplicate());
         }
 

@@ -200,11 +200,11 @@ namespace VelveVik.PhotoEditor.Imaging
                         float sector = h / 60f;
                         // The hue position between two of six 60° sectors blends their slider
                         // weights. A hue of 90 gives an even mix of yellows and greens.
-                        int sa0 = (int)MathF.Floor(sector) % 6, sa1 = (sa0 + 1) % 6;
+                        int sector0 = (int)MathF.Floor(sector) % 6, sector1 = (sector0 + 1) % 6;
                         float t = sector - MathF.Floor(sector);
-                        float w = (weights[sa0] * (1 - t) + weights[sa1] * t) / 100f;
+                        float w = (weights[sector0] * (1 - t) + weights[sector1] * t) / 100f;
                         float delta = MathF.Max(r, MathF.Max(g, b)) - min;
-                        float gray = Math.Clamp(min + delta * w * 1f + (lum - min) * 0f, 0, 1);
+                        float gray = Math.Clamp(min + delta * w, 0, 1);
                         // Near-grey pixels have no meaningful hue, so their own luminance is used
                         // directly.
                         if (sa < 0.001f) gray = lum;

@@ -272,15 +272,15 @@ public sealed class BrushStroke : IDisposable
                     float localAlpha = alpha[(y - rect.Top) * rect.Width + (x - rect.Left)];
                     if (localAlpha <= 0) continue;
                     int index = y * width + x;
-                    float stroke = _coverage[index] / 65535f;
+                    float coverage = _coverage[index] / 65535f;
                     // Coverage is combined as a union, so overlapping dabs approach 1 but never
                     // exceed it. For example, 0.5 followed by 0.5 gives 0.75. Because every write
                     // starts from the pre-stroke baseline, repeated dabs within one stroke cannot
                     // build up past coverage × Opacity.
-                    stroke += (1 - stroke) * localAlpha;
+                    coverage += (1 - coverage) * localAlpha;
                     // Coverage is stored in 16 bits. Truncation can lose up to one step (1/65535)
                     // per write.
-                    _coverage[index] = (ushort)(stroke * 65535);
+                    _coverage[index] = (ushort)(coverage * 65535);
                     // _baseMask is a raw copy of the whole span, padding included, so it is
                     // indexed by stride, unlike _coverage.
                     float baseline = _baseMask[y * stride + x];
@@ -292,13 +292,13 @@ public sealed class BrushStroke : IDisposable
                         // alpha.
                         target = ColorMath.Luminance(sr, sg, sb) * sa * 255f;
                     }
-                    pixels[y * stride + x] = (byte)Math.Clamp(baseline + (target - baseline) * stroke * Opacity * srcA, 0f, 255f);
+                    pixels[y * stride + x] = (byte)Math.Clamp(baseline + (target - baseline) * coverage * Opacity * srcA, 0f, 255f);
                 }
             }
             return;
         }
 
-        uint* basePie = (uint*)Target.Bitmap.GetPixels();
+        uint* targetPixels = (uint*)Target.Bitmap.GetPixels();
         int stridePixels = Target.RowBytes / 4;
         for (int y = rect.Top; y < rect.Bottom; y++)
         {
@@ -316,7 +316,7 @@ public sealed class BrushStroke : IDisposable
                 float r = srcR, g = srcG, b = srcB, a = srcA;
                 if (Source is not null)
                     ColorMath.Unpack(Source(x + Offset.X, y + Offset.Y), out r, out g, out b, out a);
-                basePie[y * stridePixels + x] = BlendModes.CompositePixel(baseline, r, g, b, coverage * Opacity * a, BlendMode, LockTransparency);
+                targetPixels[y * stridePixels + x] = BlendModes.CompositePixel(baseline, r, g, b, coverage * Opacity * a, BlendMode, LockTransparency);
             }
         }
     }
@@ -368,10 +368,10 @@ public sealed class BrushStroke : IDisposable
         var bitmap = ImageOps.CreateBitmap(Target.Width, Target.Height);
         if (_baseColor is null) return bitmap;
         uint* destination = (uint*)bitmap.GetPixels();
-        int pixels = bitmap.RowBytes / 4;
+        int stride = bitmap.RowBytes / 4;
         for (int y = 0; y < Target.Height; y++)
             for (int x = 0; x < Target.Width; x++)
-                destination[y * pixels + x] = _baseColor[y * Target.Width + x];
+                destination[y * stride + x] = _baseColor[y * Target.Width + x];
         return bitmap;
     }
 
@@ -380,11 +380,11 @@ public sealed class BrushStroke : IDisposable
     {
         if (_baseColor is null) return;
         area.Intersect(new SKRectI(0, 0, Target.Width, Target.Height));
-        uint* pixelsPie = (uint*)Target.Bitmap.GetPixels();
+        uint* pixels = (uint*)Target.Bitmap.GetPixels();
         int stridePixels = Target.RowBytes / 4;
         for (int y = area.Top; y < area.Bottom; y++)
             for (int x = area.Left; x < area.Right; x++)
-                pixelsPie[y * stridePixels + x] = _baseColor[y * Target.Width + x];
+                pixels[y * stridePixels + x] = _baseColor[y * Target.Width + x];
     }
 
     /// <summary>The colour this surface showed before the stroke.</summary>

@@ -261,14 +261,13 @@ public static class HdrToning
             // The blurred second moment, from which the local variance follows.
             var square = new float[data.Length];
             for (int i = 0; i < data.Length; i++) square[i] = data[i] * data[i];
-            float[] mean = Box(square, r);
+            float[] meanOfSquares = Box(square, r);
             var scale = new float[data.Length];
             var offset = new float[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                // `mean` holds blur(data^2); the local variance is that minus
-                // the squared blur
-                float variance = MathF.Max(0, mean[i] - blur[i] * blur[i]);
+                // The local variance is the mean of squares minus the squared blur
+                float variance = MathF.Max(0, meanOfSquares[i] - blur[i] * blur[i]);
                 // w = sigma^2 / (sigma^2 + epsilon), in 0..1. Where the variance
                 // is well below epsilon the result is the local mean; where it is
                 // well above, the pixel keeps its own value

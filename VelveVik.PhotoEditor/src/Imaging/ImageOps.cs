@@ -392,7 +392,7 @@ public static class ImageOps
 
     public static SKBitmap Rotate(SKBitmap source, float degrees, out SKPoint offset, SKColor? background = null)
     {
-        float radians = degrees * 3.1415927f / 180f;
+        float radians = degrees * MathF.PI / 180f;
         float cos = MathF.Abs(MathF.Cos(radians));
         float sin = MathF.Abs(MathF.Sin(radians));
         // The rotated bounding box is |w cos| + |h sin| by |w sin| + |h cos|. Subtracting 0.001
