@@ -1,4 +1,3 @@
-using Avalonia.Input;
 using VelveVik.PhotoEditor.Core;
 using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.Localization;
@@ -77,10 +76,6 @@ public sealed class CountTool : ToolBase
         options.Number(Strings.AnnotationTools_LabelSizeColon, 8, 72, () => group.LabelSize, v => { group.LabelSize = (float)v; Host.InvalidateOverlay(); }, "0", "pt");
         // Clears only markers of the active group; other groups keep theirs.
         options.Button(Strings.EditorCommands_Clear, () => { Doc.Counts.RemoveAll(c => c.Group == Doc.ActiveCountGroup); PushHistory(Strings.AnnotationTools_ClearCount); Host.RefreshOptions(); Host.InvalidateOverlay(); });
-    }
-
-    public override bool KeyDown(Key key, KeyModifiers modifiers) {
-        return base.KeyDown(key, modifiers);
     }
 }
 

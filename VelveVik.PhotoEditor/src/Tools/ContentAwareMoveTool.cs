@@ -41,8 +41,8 @@ namespace VelveVik.PhotoEditor.Tools
                 {
                     // The hole is grown by 2 before filling so the fill also covers the soft edge
                     // around the old selection.
-                    using var background = MaskOps.Morph(originalMask, 2f);
-                    Inpainting.Fill(bitmap, background, patch,
+                    using var hole = MaskOps.Morph(originalMask, 2f);
+                    Inpainting.Fill(bitmap, hole, patch,
                         (x, y) => MaskOps.Get(movedMask, x, y) == 0,
                         progress);
                 }

@@ -85,9 +85,7 @@ public sealed class CropTool : ToolBase
 
     private SKPoint ToLocal(SKPoint doc)
     {
-        var matrix = BoxMatrix;
-        matrix = matrix.Invert();
-        return matrix.MapPoint(doc);
+        return BoxMatrix.Invert().MapPoint(doc);
     }
 
     private int HitHandle(ToolInput input)
@@ -206,10 +204,8 @@ public sealed class CropTool : ToolBase
         {
             // Edge and corner drags work in the box's own frame as it was at press, so a rotated
             // box resizes along its own axes.
-            var startMatrix = SKMatrix.CreateRotationDegrees(_startAngle);
-            var matrix = startMatrix.PostConcat(SKMatrix.CreateTranslation(_startCenter.X, _startCenter.Y));
-            startMatrix = matrix.Invert();
-            var localNow = startMatrix.MapPoint(input.Doc);
+            var matrix = SKMatrix.CreateRotationDegrees(_startAngle).PostConcat(SKMatrix.CreateTranslation(_startCenter.X, _startCenter.Y));
+            var localNow = matrix.Invert().MapPoint(input.Doc);
             var left = -_startSize.Width / 2;
             var right = _startSize.Width / 2;
             var top = -_startSize.Height / 2;

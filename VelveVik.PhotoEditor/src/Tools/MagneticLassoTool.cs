@@ -108,12 +108,10 @@ public sealed class MagneticLassoTool : SelectionToolBase
         }
 
         SKPointI pt = input.DocPixel;
-        int w = Width;
-        SKPointI snapped = _wire.Snap(pt, w);
+        SKPointI snapped = _wire.Snap(pt, Width);
 
         SKPointI from = _anchors[^1];
-        List<SKPointI> path = _wire.FindPath(from, snapped);
-        _live = path;
+        _live = _wire.FindPath(from, snapped);
 
         // Frequency: auto-drop anchors along long strokes.
         float interval = 20f + (100 - Frequency) * 1.5f;

@@ -69,7 +69,7 @@ public sealed class MarqueeTool : SelectionToolBase
         // Subtract mode, because there those keys select the mode itself.
         _square = input.Shift && _mode != SelectionMode.Add || Style == MarqueeStyle.FixedRatio;
         _fromCenter = input.Alt && _mode != SelectionMode.Subtract;
-        _current = Style == MarqueeStyle.FixedSize ? input.Doc : input.Doc;
+        _current = input.Doc;
         Host.InvalidateOverlay();
         SKRect rect = GetRect();
         Host.SetStatus(string.Format(Strings.Tools_SizeInfo, rect.Width, rect.Height));

@@ -121,14 +121,14 @@ namespace VelveVik.PhotoEditor.Tools
         {
             var geom = ToGeometry(path);
             pen ??= AccentPen;
-            var haloPen = AccentPalette.GetHaloColor(pen.Brush);
+            var haloColor = AccentPalette.GetHaloColor(pen.Brush);
             if (fill != null)
             {
                 Drawing.DrawGeometry(fill, null, geom);
             }
 
             // The halo is a 2-pixel stroke at alpha 160 beneath the path's own pen.
-            Drawing.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(160, haloPen.R, haloPen.G, haloPen.B)), 2), geom);
+            Drawing.DrawGeometry(null, new Pen(new SolidColorBrush(Color.FromArgb(160, haloColor.R, haloColor.G, haloColor.B)), 2), geom);
             Drawing.DrawGeometry(null, pen, geom);
         }
 

@@ -26,7 +26,7 @@ public abstract class SelectionDragToolBase : ToolBase
             return;
 
         // Drag inside an existing selection; otherwise draw a new lasso selection.
-        if (Doc.Selection != null && Doc.SelectionAt((int)input.DocPixel.X, (int)input.DocPixel.Y) > 0.5f && !input.Shift && !input.Alt)
+        if (Doc.Selection != null && Doc.SelectionAt(input.DocPixel.X, input.DocPixel.Y) > 0.5f && !input.Shift && !input.Alt)
         {
             _dragging = true;
             _dragStart = input.Doc;

@@ -121,8 +121,8 @@ public sealed class ObjectSelectionTool : SelectionToolBase
         if (lassoPath != null) {
             // The lasso mask is intersected with the result so the selection never extends past
             // the drawn outline.
-            using var factor = MaskOps.FromPath(lassoPath, Doc.Width, Doc.Height, antiAlias: true);
-            var constrained = MaskOps.Combine(mask, factor, SelectionMode.Intersect);
+            using var lassoMask = MaskOps.FromPath(lassoPath, Doc.Width, Doc.Height, antiAlias: true);
+            var constrained = MaskOps.Combine(mask, lassoMask, SelectionMode.Intersect);
             mask.Dispose(); mask = constrained; lassoPath.Dispose();
         }
         ApplySelection(mask, _mode, Strings.AutoSelectionTools_ObjectSelection);

@@ -217,7 +217,6 @@ public sealed class ShapeTool : ToolBase
             StrokeWidth = StrokeWidth,
             StrokeAlignment = StrokeAlign
         };
-        if (Fill is null && Stroke is null) shape.FillColor = Host.Foreground;
         doc.ActivePath = null; // a finished shape switches back to layer editing (not path mode)
         doc.AddLayer(shape);
         PushHistory(EnumNames.Get(_kind));

@@ -152,7 +152,7 @@ public sealed class SliceSelectTool : ToolBase
         }
         // LastOrDefault picks the most recently added slice when several overlap at the click
         // point.
-        _selected = Doc.Slices.LastOrDefault(s => s.Bounds.Contains((int)input.DocPixel.X, (int)input.DocPixel.Y));
+        _selected = Doc.Slices.LastOrDefault(s => s.Bounds.Contains(input.DocPixel.X, input.DocPixel.Y));
         Host.RefreshOptions();
         Host.InvalidateOverlay();
         if (_selected == null) return;

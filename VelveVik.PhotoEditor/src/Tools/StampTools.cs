@@ -90,11 +90,9 @@ public sealed class CloneStampTool : SourceBrushToolBase
         SKPoint? hover = Hover;
         if (hover != null && (_offset != null || _source != null))
         {
-            SKPoint valueOrDefault = hover.GetValueOrDefault();
-            SKPoint? offset = _offset;
             // Before the first stroke the crosshair marks the fixed source point; after that it
             // follows the hover position shifted by the offset.
-            SKPoint p = ((offset == null) ? _source!.Value : (valueOrDefault + offset.GetValueOrDefault()));
+            SKPoint p = _offset == null ? _source!.Value : hover.Value + _offset.Value;
             context.Line(p - new SKPoint(context.DocLength(6.0), 0f), p + new SKPoint(context.DocLength(6.0), 0f));
             context.Line(p - new SKPoint(0f, context.DocLength(6.0)), p + new SKPoint(0f, context.DocLength(6.0)));
         }
@@ -244,9 +242,7 @@ public sealed class HealingBrushTool : SourceBrushToolBase
         SKPoint? hover = Hover;
         if (hover != null && (_offset != null || _source != null))
         {
-            SKPoint valueOrDefault = hover.GetValueOrDefault();
-            SKPoint? offset = _offset;
-            SKPoint p = ((offset == null) ? _source!.Value : (valueOrDefault + offset.GetValueOrDefault()));
+            SKPoint p = _offset == null ? _source!.Value : hover.Value + _offset.Value;
             context.Circle(p, 3.0, null);
         }
     }

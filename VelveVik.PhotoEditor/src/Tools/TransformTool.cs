@@ -147,13 +147,12 @@ public sealed class TransformTool : ToolBase
         // Each preview resamples a fresh clone of the untouched original, so repeated previews
         // never compound resampling loss.
         var replacement = _original.CloneShared();
-        var transformed = replacement;
         DocumentTransforms.TransformLayerInPlace(
-            transformed,
+            replacement,
             CurrentMatrix,
             document.Width,
             document.Height,
-            final ? (ResampleMethod)Interpolation : ResampleMethod.NearestNeighbor,
+            final ? Interpolation : ResampleMethod.NearestNeighbor,
             _original is RasterLayer ? SKRectI.Round(_source) : null);
         var parent = _current.Parent ?? document.Root;
         var index = parent.Children.IndexOf(_current);
