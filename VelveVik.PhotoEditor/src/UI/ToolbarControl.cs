@@ -500,7 +500,6 @@ namespace VelveVik.PhotoEditor.UI
             Rect(3, 3, 9, white);
             // Later rectangles cover earlier ones, so this drawing order decides which square
             // appears in front.
-            Rect(1, 1, 7, Brushes.Black);
             Rect(4, 4, 7, Brushes.Black);
             Rect(5, 5, 5, Brushes.White);
             Rect(1, 1, 7, Brushes.Black);

@@ -177,16 +177,16 @@ public static partial class EditorCommands
         PhotoDocument doc = w.Document;
         // The entry before the current one holds the state from before the last action, which is
         // what the fade blends toward.
-        HistoryEntry canceled = doc?.History.Previous;
+        HistoryEntry previous = doc?.History.Previous;
 
-        if (doc == null || canceled == null || doc.ActiveLayer is not RasterLayer layer)
+        if (doc == null || previous == null || doc.ActiveLayer is not RasterLayer layer)
         {
             return;
         }
 
         // The fade needs this layer's pixels as they were one history step back; a layer created
         // or removed by that step has no earlier state to blend against.
-        RasterLayer before = canceled.State.FindRasterLayer(layer.Id);
+        RasterLayer before = previous.State.FindRasterLayer(layer.Id);
 
         if (before == null)
         {
@@ -231,8 +231,7 @@ public static partial class EditorCommands
             }
 
             // Revert the layer
-            PixelSurface restored = before.Surface.Clone();
-            layer.Surface = restored;
+            layer.Surface = before.Surface.Clone();
             layer.Offset = before.Offset;
             // Growing the restored layer to the document bounds lets the full-canvas snapshot in
             // `after` be composited without clipping at the old layer edges.

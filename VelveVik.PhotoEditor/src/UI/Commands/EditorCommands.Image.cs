@@ -64,7 +64,7 @@ public static partial class EditorCommands
                 // An enum parameter's default is the option at DefaultIndex, which must be a valid
                 // index into Options.
                 values.TryAdd(choice.Key, choice.Options[choice.DefaultIndex].Value);
-                return DialogBuilder.Combo<object>(choice.Options.Select(o => (o.Label, (object)o.Value)), values[choice.Key], v => { values[choice.Key] = v; changed(); });
+                return DialogBuilder.Combo<object>(choice.Options.Select(o => (o.Label, o.Value)), values[choice.Key], v => { values[choice.Key] = v; changed(); });
             case ColorEffectParameter color:
                 values.TryAdd(color.Key, color.DefaultValue);
                 var current = (SKColor)values[color.Key];

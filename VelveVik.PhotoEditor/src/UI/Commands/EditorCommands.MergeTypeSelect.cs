@@ -207,7 +207,7 @@ public static partial class EditorCommands
     }
 
     /// <summary>
-    /// Makes a selection from a layer's opaque pixels (§2.9) — a channel load. <c>Replace</c> is
+    /// Makes a selection from a layer's opaque pixels — a channel load. <c>Replace</c> is
     /// Photoshop's "Selection" target; the other modes are the Add/Subtract/Intersect modifiers.
     /// </summary>
     public static void LoadLayerTransparency(PhotoEditorWindow w, Layer layer, SelectionMode mode)

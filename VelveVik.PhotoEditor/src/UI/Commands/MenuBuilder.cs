@@ -54,8 +54,7 @@ public static class MenuBuilder
         // Placeholder keeps the dynamic submenu openable until SubmenuOpened repopulates it.
         if (node.Dynamic != null)
         {
-            var items = parent.Items;
-            items.Add(new MenuItem { Header = Strings.MenuBuilder_Empty, IsEnabled = false });
+            parent.Items.Add(new MenuItem { Header = Strings.MenuBuilder_Empty, IsEnabled = false });
         }
 
         // staticCount is captured once here, so each refresh removes only the items added after

@@ -99,7 +99,6 @@ public static class CanvasSizeDialog
         relative.IsCheckedChanged += (_, _) => UpdateArrows();
         // Sets the initial arrows for the centre anchor before the dialog opens.
         UpdateArrows();
-        var extensionColor = background;
         var extensionMode = 0;
         var grid = DialogBuilder.Form();
         DialogBuilder.AddFull(grid, new TextBlock { Text = string.Format(Strings.CanvasSizeDialog_CurrentSize, width, height), Opacity = 0.8 });
@@ -122,7 +121,7 @@ public static class CanvasSizeDialog
             newWidth += width;
             newHeight += height;
         }
-        extensionColor = extensionMode switch
+        var extensionColor = extensionMode switch
         {
             1 => owner.Foreground,
             2 => SKColors.White,

@@ -203,7 +203,7 @@ public static class ToolbarCustomizeDialog
             Children = { btnUpGroup, btnDownGroup, btnLeftInGroup, btnOwnGroup, btnMergeAbove, btnHide, btnDefault }
         };
         foreach (var child in buttons.Children)
-            ((Layoutable)child).Margin = new Thickness(2);
+            child.Margin = new Thickness(2);
 
         var panel = new StackPanel
         {

@@ -273,10 +273,10 @@ public sealed class ColorPanel : EditorPanel
         _fg.Background = DialogBuilder.ToBrush(Editor.Foreground.WithAlpha(255));
         _bg.Background = DialogBuilder.ToBrush(Editor.Background.WithAlpha(255));
 
-        var normalBorder = new SolidColorBrush(Color.FromRgb(224, 224, 224));
-        var activeBorder = new SolidColorBrush(Color.FromRgb(112, 112, 112));
-        _fg.BorderBrush = _editBackground ? activeBorder : normalBorder;
-        _bg.BorderBrush = _editBackground ? normalBorder : activeBorder;
+        var activeBorder = new SolidColorBrush(Color.FromRgb(224, 224, 224));
+        var inactiveBorder = new SolidColorBrush(Color.FromRgb(112, 112, 112));
+        _fg.BorderBrush = _editBackground ? inactiveBorder : activeBorder;
+        _bg.BorderBrush = _editBackground ? activeBorder : inactiveBorder;
         // Raise the background swatch only while it is the one being edited. Otherwise the
         // foreground, added later, is drawn over it.
         _bg.ZIndex = _editBackground ? 1 : 0;

@@ -15,12 +15,12 @@ public sealed class InfoPanel : EditorPanel
 {
     private readonly Dictionary<string, TextBlock> _values = new();
     private readonly StackPanel _samplers = new() { Spacing = 2 };
-    private readonly TextBlock _doc;
+    private readonly TextBlock _docInfo;
 
     public InfoPanel(PhotoEditorWindow editor) : base(editor)
     {
         // Document summary line, cleared whenever there is no composite to read.
-        _doc = new TextBlock { Classes = { "dim" }, FontSize = 11, TextWrapping = TextWrapping.Wrap };
+        _docInfo = new TextBlock { Classes = { "dim" }, FontSize = 11, TextWrapping = TextWrapping.Wrap };
 
         // Columns and rows of width 1 in the middle hold the divider lines; value cells sit at
         // rows and columns 0 and 2.
@@ -45,7 +45,7 @@ public sealed class InfoPanel : EditorPanel
         panel.Children.Add(grid);
         panel.Children.Add(_samplers);
         panel.Children.Add(new Border { Height = 1, Background = DividerBrush });
-        panel.Children.Add(_doc);
+        panel.Children.Add(_docInfo);
         Content = new ScrollViewer { Content = panel, HorizontalScrollBarVisibility = global::Avalonia.Controls.Primitives.ScrollBarVisibility.Disabled };
     }
 
@@ -104,7 +104,7 @@ public sealed class InfoPanel : EditorPanel
             {
                 block.Text = string.Empty;
             }
-            _doc.Text = string.Empty;
+            _docInfo.Text = string.Empty;
             return;
         }
 
@@ -160,7 +160,7 @@ public sealed class InfoPanel : EditorPanel
         // gap.
         _samplers.IsVisible = _samplers.Children.Count > 0;
 
-        _doc.Text = $"Doc: {doc.Width} × {doc.Height} px @ {doc.Resolution:0} ppi\nLayers: {doc.AllLayers.Count()}   History states: {doc.History.Entries.Count}";
+        _docInfo.Text = $"Doc: {doc.Width} × {doc.Height} px @ {doc.Resolution:0} ppi\nLayers: {doc.AllLayers.Count()}   History states: {doc.History.Entries.Count}";
     }
 
     private static readonly IBrush DividerBrush = new SolidColorBrush(Color.FromRgb(71, 71, 71));

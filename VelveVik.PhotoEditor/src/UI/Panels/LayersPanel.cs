@@ -43,7 +43,7 @@ public sealed class LayersPanel : EditorPanel
     /// <summary>
     /// The value box shows whole-number percentages from 0 to 100, without spinner buttons.
     /// </summary>
-    private static NumericUpDown DialogsNumber() => new()
+    private static NumericUpDown PercentBox() => new()
     {
         Minimum = 0,
         Maximum = 100,
@@ -84,7 +84,7 @@ public sealed class LayersPanel : EditorPanel
             Editor.Commit(Localization.Strings.LayersPanel_BlendingChange);
         };
 
-        _opacity = DialogsNumber();
+        _opacity = PercentBox();
         _opacity.ValueChanged += (_, e) =>
         {
             if (_updating || Doc?.ActiveLayer is not Layer layer || !e.NewValue.HasValue)
@@ -96,7 +96,7 @@ public sealed class LayersPanel : EditorPanel
             Editor.Commit(Localization.Strings.LayersPanel_OpacityChange);
         };
 
-        _fill = DialogsNumber();
+        _fill = PercentBox();
         _fill.ValueChanged += (_, e) =>
         {
             if (_updating || Doc?.ActiveLayer is not Layer layer || !e.NewValue.HasValue)
@@ -382,12 +382,12 @@ public sealed class LayersPanel : EditorPanel
 
         // Groups, text and adjustment layers show an icon rather than pixels, so they get a
         // smaller frame with no border.
-        bool fullyOpaque = layer is GroupLayer or TextLayer or AdjustmentLayer;
+        bool showsIcon = layer is GroupLayer or TextLayer or AdjustmentLayer;
         Border contentBorder = new()
         {
-            Width = fullyOpaque ? 26 : 32,
-            Height = fullyOpaque ? 26 : 32,
-            BorderThickness = new Thickness(fullyOpaque ? 0 : 1),
+            Width = showsIcon ? 26 : 32,
+            Height = showsIcon ? 26 : 32,
+            BorderThickness = new Thickness(showsIcon ? 0 : 1),
             BorderBrush = selected && !editingMask ? Brushes.White : ThumbFrame,
             Child = content,
             Cursor = new Cursor(StandardCursorType.Hand),
@@ -569,7 +569,7 @@ public sealed class LayersPanel : EditorPanel
             // nothing.
             Layer? dragged = _dragging ? _dragLayer : null;
             bool trash = _overTrash;
-            (Layer Target, int Zone)? target = _drop;
+            (Layer Target, int Zone)? drop = _drop;
             EndDrag();
             // Releasing capture can raise PointerCaptureLost, which calls EndDrag again. That is
             // harmless because EndDrag only resets state.
@@ -586,9 +586,9 @@ public sealed class LayersPanel : EditorPanel
                 // when it was pressed, so it is included.
                 EditorCommands.DeleteLayers(Editor);
             }
-            else if (target is { Target: { } target2, Zone: var zone })
+            else if (drop is { Target: { } target, Zone: var zone })
             {
-                EditorCommands.MoveLayer(Editor, dragged, target2, zone);
+                EditorCommands.MoveLayer(Editor, dragged, target, zone);
             }
         };
         row.PointerCaptureLost += (_, _) => EndDrag();

@@ -6,7 +6,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using VelveVik.PhotoEditor.Imaging;
 using SkiaSharp;
-using Localize = VelveVik.PhotoEditor.Localization.Strings;
+using VelveVik.PhotoEditor.Localization;
 namespace VelveVik.PhotoEditor.UI.Panels;
 /// <summary>
 /// Side panel with a downscaled copy of the composite and a frame showing the part of the document
@@ -51,7 +51,7 @@ public sealed class NavigatorPanel : EditorPanel
             _host, Row(_zoomText, _zoom) } };
     }
     public override string Id => "navigator";
-    public override string Title => Localize.EditorCommands_Navigator;
+    public override string Title => Strings.EditorCommands_Navigator;
     void PanTo(Avalonia.Point p)
     {
         var view = Editor.View;

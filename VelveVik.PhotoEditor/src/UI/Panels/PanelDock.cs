@@ -69,9 +69,8 @@ public sealed class PanelDock : UserControl
             // A panel that isn't shown is added as a tab to the last group. A group is created
             // first when every group has been closed.
             if (_layout.Count == 0) _layout.Add(new PanelGroupLayout());
-            var tabbed = _layout[^1];
-            tabbed.Panels.Add(id);
-            group = tabbed;
+            group = _layout[^1];
+            group.Panels.Add(id);
         }
 
         group.Selected = id;

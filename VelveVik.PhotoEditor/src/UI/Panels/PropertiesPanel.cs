@@ -8,9 +8,6 @@ using VelveVik.PhotoEditor.Imaging;
 using VelveVik.PhotoEditor.UI.Commands;
 using VelveVik.PhotoEditor.UI.Dialogs;
 
-using NumUD = Avalonia.Controls.NumericUpDown;
-using NumUDArgs = Avalonia.Controls.NumericUpDownValueChangedEventArgs;
-
 namespace VelveVik.PhotoEditor.UI.Panels
 {
     public sealed class PropertiesPanel : EditorPanel
@@ -141,11 +138,9 @@ namespace VelveVik.PhotoEditor.UI.Panels
             _root.Children.Add(Text(string.Format(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_DocumentSize, doc.Width, doc.Height), 12, false));
             _root.Children.Add(Text(string.Format(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Resolution, doc.Resolution), 12, false));
             Button size = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ImageSizeEllipsis };
-            var size_ = size;
-            size_.Click += (_, _) => Editor.Execute("image.imageSize");
+            size.Click += (_, _) => Editor.Execute("image.imageSize");
             Button canvas = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_CanvasSizeEllipsis };
-            var canvas_ = canvas;
-            canvas_.Click += (_, _) => Editor.Execute("image.canvasSize");
+            canvas.Click += (_, _) => Editor.Execute("image.canvasSize");
             _root.Children.Add(Row(size, canvas));
         }
 
@@ -160,21 +155,18 @@ namespace VelveVik.PhotoEditor.UI.Panels
             if (raster.IsBackground)
             {
                 Button promote = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ConvertToLayer };
-                var promote_ = promote;
-                promote_.Click += (_, _) => Editor.Execute("layer.fromBackground");
+                promote.Click += (_, _) => Editor.Execute("layer.fromBackground");
                 _root.Children.Add(promote);
             }
             Button smart = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ConvertToSmartObject };
-            var smart_ = smart;
-            smart_.Click += (_, _) => Editor.Execute("layer.smart.convert");
+            smart.Click += (_, _) => Editor.Execute("layer.smart.convert");
             _root.Children.Add(smart);
             // The add-mask button appears only when the layer has no mask. A new mask reveals the
             // whole layer.
             if (raster.Mask is null)
             {
                 Button addMask = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_AddMask };
-                var addMask_ = addMask;
-                addMask_.Click += (_, _) => EditorCommands.AddMask(Editor, MaskMode.RevealAll);
+                addMask.Click += (_, _) => EditorCommands.AddMask(Editor, MaskMode.RevealAll);
                 _root.Children.Add(addMask);
             }
         }
@@ -184,12 +176,11 @@ namespace VelveVik.PhotoEditor.UI.Panels
             Header(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Character);
             var grid = DialogBuilder.Form();
             TextBox textBox = new TextBox { Text = text.Text, AcceptsReturn = true, MinHeight = 60, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-            var textBox_ = textBox;
             // Every keystroke updates the layer and redraws it. Through Changed, a typing burst
             // becomes one undo step. A null Text from the box is stored as an empty string.
-            textBox_.TextChanged += (_, _) =>
+            textBox.TextChanged += (_, _) =>
             {
-                text.Text = textBox_.Text ?? string.Empty;
+                text.Text = textBox.Text ?? string.Empty;
                 text.Invalidate();
                 Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_EditTypeLayer);
             };
@@ -206,11 +197,10 @@ namespace VelveVik.PhotoEditor.UI.Panels
             DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_TrackingColon, DialogBuilder.SliderNumber(-1000, 10000, text.Tracking, v => { text.Tracking = (float)v; text.Invalidate(); Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetTracking); }, 10, "0"));
 
             Button textColor = new Button { Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = DialogBuilder.ToBrush(text.Color) } };
-            var textColor_ = textColor;
             // A colour from the picker is a single deliberate choice, so it commits its own undo
             // step at once instead of going through the timer. Cancelling the picker returns null
             // and leaves the layer unchanged.
-            textColor_.Click += async (_, _) =>
+            textColor.Click += async (_, _) =>
             {
                 SKColor? color = await ColorPickerDialog.ShowAsync(Editor, text.Color, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_TextColor, Editor);
                 if (color is { } value)
@@ -220,28 +210,25 @@ namespace VelveVik.PhotoEditor.UI.Panels
                     Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetTextColor);
                 }
             };
-            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ColorColon, textColor_);
+            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ColorColon, textColor);
             CheckBox bold = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Bold, IsChecked = text.Bold };
-            var bold_ = bold;
-            bold_.IsCheckedChanged += (_, _) =>
+            bold.IsCheckedChanged += (_, _) =>
             {
-                text.Bold = bold_.IsChecked == true;
+                text.Bold = bold.IsChecked == true;
                 text.Invalidate();
                 Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Bold);
             };
             CheckBox italic = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Italic, IsChecked = text.Italic };
-            var italic_ = italic;
-            italic_.IsCheckedChanged += (_, _) =>
+            italic.IsCheckedChanged += (_, _) =>
             {
-                text.Italic = italic_.IsChecked == true;
+                text.Italic = italic.IsChecked == true;
                 text.Invalidate();
                 Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Italic);
             };
             CheckBox underline = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Underline, IsChecked = text.Underline };
-            var underline_ = underline;
-            underline_.IsCheckedChanged += (_, _) =>
+            underline.IsCheckedChanged += (_, _) =>
             {
-                text.Underline = underline_.IsChecked == true;
+                text.Underline = underline.IsChecked == true;
                 text.Invalidate();
                 Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Underline);
             };
@@ -260,13 +247,11 @@ namespace VelveVik.PhotoEditor.UI.Panels
                     Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_AlignText);
                 });
             _root.Children.Add(alignCombo);
-            Button toShape = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_RasterizeType };
-            var toShape_ = toShape;
-            toShape_.Click += (_, _) => Editor.Execute("layer.rasterize");
-            Button toPath = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ConvertToShape };
-            var toPath_ = toPath;
-            toPath_.Click += (_, _) => Editor.Execute("type.convertToShape");
-            _root.Children.Add(Row(toShape_, toPath_));
+            Button rasterize = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_RasterizeType };
+            rasterize.Click += (_, _) => Editor.Execute("layer.rasterize");
+            Button toShape = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_ConvertToShape };
+            toShape.Click += (_, _) => Editor.Execute("type.convertToShape");
+            _root.Children.Add(Row(rasterize, toShape));
         }
 
         private void BuildShape(ShapeLayer shape)
@@ -279,8 +264,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             // With no fill colour, the swatch shows as transparent. The picker then opens on gray
             // as its starting colour.
             Button fillPick = new Button { Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = shape.FillColor is { } c ? DialogBuilder.ToBrush(c) : Avalonia.Media.Brushes.Transparent } };
-            var fillPick_ = fillPick;
-            fillPick_.Click += async (_, _) =>
+            fillPick.Click += async (_, _) =>
             {
                 SKColor? color = await ColorPickerDialog.ShowAsync(Editor, shape.FillColor ?? SKColors.Gray, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_Fill, Editor);
                 if (color is { } value)
@@ -290,19 +274,17 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 }
             };
             CheckBox noFill = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_None, IsChecked = shape.FillColor is null };
-            var noFill_ = noFill;
             // Unchecking None restores gray, not the colour that was set before None was ticked.
             // Checking it clears the fill.
-            noFill_.IsCheckedChanged += (_, _) =>
+            noFill.IsCheckedChanged += (_, _) =>
             {
-                shape.FillColor = noFill_.IsChecked == true ? null : SKColors.Gray;
+                shape.FillColor = noFill.IsChecked == true ? null : SKColors.Gray;
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetFill);
             };
-            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_FillColon, Row(fillPick_, noFill_));
+            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_FillColon, Row(fillPick, noFill));
 
             Button strokePick = new Button { Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = shape.StrokeColor is { } s ? DialogBuilder.ToBrush(s) : Avalonia.Media.Brushes.Transparent } };
-            var strokePick_ = strokePick;
-            strokePick_.Click += async (_, _) =>
+            strokePick.Click += async (_, _) =>
             {
                 SKColor? color = await ColorPickerDialog.ShowAsync(Editor, shape.StrokeColor ?? SKColors.Black, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_Stroke, Editor);
                 if (color is { } value)
@@ -312,14 +294,13 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 }
             };
             CheckBox noStroke = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_None, IsChecked = shape.StrokeColor is null };
-            var noStroke_ = noStroke;
             // Unchecking None for the stroke restores black, not the earlier stroke colour.
-            noStroke_.IsCheckedChanged += (_, _) =>
+            noStroke.IsCheckedChanged += (_, _) =>
             {
-                shape.StrokeColor = noStroke_.IsChecked == true ? null : SKColors.Black;
+                shape.StrokeColor = noStroke.IsChecked == true ? null : SKColors.Black;
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetStroke);
             };
-            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_StrokeColon, Row(strokePick_, noStroke_));
+            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_StrokeColon, Row(strokePick, noStroke));
             // Stroke width runs 0–200 px in 0.5 steps. It goes through Changed, so a drag becomes
             // one undo step. The combo and checkboxes below commit immediately.
             DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_WidthColon, DialogBuilder.SliderNumber(0, 200, shape.StrokeWidth, v => { shape.StrokeWidth = (float)v; Changed(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetStrokeWidth); }, 0.5, "0.#"));
@@ -332,10 +313,9 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 });
             DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_AlignColon, alignCombo);
             CheckBox dashed = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Dashed, IsChecked = shape.Dashed };
-            var dashed_ = dashed;
-            dashed_.IsCheckedChanged += (_, _) =>
+            dashed.IsCheckedChanged += (_, _) =>
             {
-                shape.Dashed = dashed_.IsChecked == true;
+                shape.Dashed = dashed.IsChecked == true;
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_SetStrokeType);
             };
             DialogBuilder.AddFull(grid, dashed);
@@ -352,10 +332,9 @@ namespace VelveVik.PhotoEditor.UI.Panels
             // labelled with the adjustment's name.
             _root.Children.Add(AdjustmentEditor.Build(adjustment.Settings, () => Changed(string.Format(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ModifyAdjustment, AdjustmentSettings.GetName(adjustment.Settings.Kind))), under, Editor));
             CheckBox clip = new CheckBox { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ClipToLayerBelow, IsChecked = adjustment.IsClipped };
-            var clip_ = clip;
-            clip_.IsCheckedChanged += (_, _) =>
+            clip.IsCheckedChanged += (_, _) =>
             {
-                adjustment.IsClipped = clip_.IsChecked == true;
+                adjustment.IsClipped = clip.IsChecked == true;
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ClippingMask);
             };
             _root.Children.Add(clip);
@@ -377,8 +356,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             {
                 case FillKind.SolidColor:
                     Button pick = new Button { Content = new Avalonia.Controls.Border { Width = 60, Height = 20, Background = DialogBuilder.ToBrush(fill.Color) } };
-                    var pick_ = pick;
-                    pick_.Click += async (_, _) =>
+                    pick.Click += async (_, _) =>
                     {
                         SKColor? color = await ColorPickerDialog.ShowAsync(Editor, fill.Color, VelveVik.PhotoEditor.Localization.Strings.EditorCommands_SolidColor, Editor);
                         if (color is { } value)
@@ -394,8 +372,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
                     break;
                 case FillKind.Gradient:
                     Button grad = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.AdjustmentEditor_EditGradientEllipsis };
-                    var grad_ = grad;
-                    grad_.Click += async (_, _) =>
+                    grad.Click += async (_, _) =>
                     {
                         GradientDefinition definition = await GradientEditorDialog.ShowAsync(Editor, fill.Gradient, Editor);
                         if (definition is not null)
@@ -441,33 +418,30 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 foreach (SmartFilter filter in smart.Filters)
                 {
                     CheckBox enabled = new CheckBox { Content = filter.Name, IsChecked = filter.Enabled };
-                    var enabled_ = enabled;
                     // Toggling a filter keeps it in the list and only enables or disables it. Each
                     // toggle is its own undo step.
-                    enabled_.IsCheckedChanged += (_, _) =>
+                    enabled.IsCheckedChanged += (_, _) =>
                     {
-                        filter.Enabled = enabled_.IsChecked == true;
+                        filter.Enabled = enabled.IsChecked == true;
                         Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ToggleSmartFilter);
                     };
                     // X deletes the filter.
                     Button remove = new Button { Classes = { "icon" }, Content = new IconView("photo-editor/close", 10), Padding = new Avalonia.Thickness(5), VerticalAlignment = VerticalAlignment.Center };
-                    var remove_ = remove;
-                    ToolTip.SetTip(remove_, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_DeleteSmartFilterTip);
+                    ToolTip.SetTip(remove, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_DeleteSmartFilterTip);
                     // Removal runs on click, after the loop that built these rows has finished.
                     // Changing the list here does not disturb that enumeration. The rebuild then
                     // drops the removed filter's row.
-                    remove_.Click += (_, _) =>
+                    remove.Click += (_, _) =>
                     {
                         smart.Filters.Remove(filter);
                         Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_DeleteSmartFilter);
                         Refresh();
                     };
-                    _root.Children.Add(Row(enabled, remove_));
+                    _root.Children.Add(Row(enabled, remove));
                 }
             }
             Button reset = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ResetTransform };
-            var reset_ = reset;
-            reset_.Click += (_, _) =>
+            reset.Click += (_, _) =>
             {
                 // Resetting sets the identity matrix, which shows the source at its original size
                 // and position.
@@ -475,9 +449,8 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ResetTransform);
             };
             Button raster = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_Rasterize };
-            var raster_ = raster;
-            raster_.Click += (_, _) => Editor.Execute("layer.rasterize");
-            _root.Children.Add(Row(reset_, raster_));
+            raster.Click += (_, _) => Editor.Execute("layer.rasterize");
+            _root.Children.Add(Row(reset, raster));
         }
 
         private void BuildFrame(FrameLayer frame)
@@ -485,8 +458,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             Header(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Frame);
             _root.Children.Add(Text($"W: {frame.Frame.Width:0} px   H: {frame.Frame.Height:0} px\n{(frame.Content is not null ? VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ContainsImage : VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_EmptyFrame)}", 12, false));
             Button place = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_PlaceImageEllipsis };
-            var place_ = place;
-            place_.Click += (_, _) => EditorCommands.PlaceIntoFrame(Editor);
+            place.Click += (_, _) => EditorCommands.PlaceIntoFrame(Editor);
             _root.Children.Add(place);
             var grid = DialogBuilder.Form();
             DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_StrokeColon, DialogBuilder.SliderNumber(0, 100, frame.StrokeWidth, v =>
@@ -511,10 +483,10 @@ namespace VelveVik.PhotoEditor.UI.Panels
             // are read here as always present.
             SKRectI bounds = artboard.ArtboardBounds.Value;
             var grid = DialogBuilder.Form();
-            NumUD x = DialogBuilder.Number(-30000, 30000, bounds.Left, 1, "0");
-            NumUD y = DialogBuilder.Number(-30000, 30000, bounds.Top, 1, "0");
-            NumUD w = DialogBuilder.Number(1, 30000, bounds.Width, 1, "0");
-            NumUD h = DialogBuilder.Number(1, 30000, bounds.Height, 1, "0");
+            NumericUpDown x = DialogBuilder.Number(-30000, 30000, bounds.Left, 1, "0");
+            NumericUpDown y = DialogBuilder.Number(-30000, 30000, bounds.Top, 1, "0");
+            NumericUpDown w = DialogBuilder.Number(1, 30000, bounds.Width, 1, "0");
+            NumericUpDown h = DialogBuilder.Number(1, 30000, bounds.Height, 1, "0");
             // All four boxes share one handler that rebuilds the whole rectangle from the current
             // values. Editing any one box keeps the other three. An emptied box counts as 0 for
             // position and 1 for size, so the width and height stay at least 1.
@@ -534,8 +506,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             DialogBuilder.AddRow(grid, "X:", x);
             DialogBuilder.AddRow(grid, "Y:", y);
             Button back = new Button { Content = new Avalonia.Controls.Border { Width = 40, Height = 16, Background = DialogBuilder.ToBrush(artboard.ArtboardBackground) } };
-            var back_ = back;
-            back_.Click += async (_, _) =>
+            back.Click += async (_, _) =>
             {
                 SKColor? color = await ColorPickerDialog.ShowAsync(Editor, artboard.ArtboardBackground,
                     VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ArtboardBackground, Editor);
@@ -547,7 +518,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
                     Refresh();
                 }
             };
-            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_BackgroundColon, back_);
+            DialogBuilder.AddRow(grid, VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_BackgroundColon, back);
             _root.Children.Add(grid);
         }
 
@@ -556,8 +527,7 @@ namespace VelveVik.PhotoEditor.UI.Panels
             Header(VelveVik.PhotoEditor.Localization.Strings.EditorCommands_LayerMask);
             _root.Children.Add(Text(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_MaskEditHint, 12, false));
             Button feather = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.EditorCommands_FeatherEllipsis };
-            var feather_ = feather;
-            feather_.Click += async (_, _) =>
+            feather.Click += async (_, _) =>
             {
                 // A cancelled prompt, text that is not a number, or a radius of zero or below does
                 // nothing. The mask is checked again because it may have been deleted while the
@@ -571,15 +541,13 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 }
             };
             Button invert = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Invert };
-            var invert_ = invert;
-            invert_.Click += (_, _) =>
+            invert.Click += (_, _) =>
             {
                 MaskOps.Invert(layer.GetWritableMask(doc.Width, doc.Height));
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_InvertMask);
             };
             Button select = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_LoadAsSelection };
-            var select_ = select;
-            select_.Click += (_, _) =>
+            select.Click += (_, _) =>
             {
                 // The selection receives a copy, so later edits to the selection do not change the
                 // mask.
@@ -587,23 +555,20 @@ namespace VelveVik.PhotoEditor.UI.Panels
                 Editor.Commit(VelveVik.PhotoEditor.Localization.Strings.EditorCommands_LoadSelection);
             };
             Button apply = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_ApplyMask };
-            var apply_ = apply;
-            apply_.Click += (_, _) => Editor.Execute("layer.mask.apply");
+            apply.Click += (_, _) => Editor.Execute("layer.mask.apply");
             Button enable = new Button { Content = layer.MaskEnabled ? VelveVik.PhotoEditor.Localization.Strings.EditorCommands_Disable : VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_Enable };
-            var enable_ = enable;
             // Toggling keeps the mask data and only turns its effect on or off. The undo label
             // names the new state. The button text itself updates only on the next rebuild.
-            enable_.Click += (_, _) =>
+            enable.Click += (_, _) =>
             {
                 layer.MaskEnabled = !layer.MaskEnabled;
                 Editor.Commit(layer.MaskEnabled ? VelveVik.PhotoEditor.Localization.Strings.EditorCommands_EnableLayerMask : VelveVik.PhotoEditor.Localization.Strings.EditorCommands_DisableLayerMask);
             };
             Button delete = new Button { Content = VelveVik.PhotoEditor.Localization.Strings.PropertiesPanel_DeleteMask };
-            var delete_ = delete;
-            delete_.Click += (_, _) => Editor.Execute("layer.mask.delete");
-            _root.Children.Add(Row(feather_, invert_));
-            _root.Children.Add(Row(select_, apply_));
-            _root.Children.Add(Row(enable_, delete_));
+            delete.Click += (_, _) => Editor.Execute("layer.mask.delete");
+            _root.Children.Add(Row(feather, invert));
+            _root.Children.Add(Row(select, apply));
+            _root.Children.Add(Row(enable, delete));
         }
     }
 }
