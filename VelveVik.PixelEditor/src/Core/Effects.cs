@@ -199,15 +199,15 @@ public static class Effects
                     continue;
                 }
 
-                uint siblingColor = source.GetOrDefault(x - dx, y - dy);
-                if (siblingColor >> 24 == 0)
+                uint casterColor = source.GetOrDefault(x - dx, y - dy);
+                if (casterColor >> 24 == 0)
                 {
                     continue;
                 }
 
                 // The shadow alpha is scaled by the alpha of the casting pixel. For example, 255 *
                 // 128 / 255 gives 128.
-                uint shadowColor = Argb.WithAlpha(color, Argb.A(color) * Argb.A(siblingColor) / 255);
+                uint shadowColor = Argb.WithAlpha(color, Argb.A(color) * Argb.A(casterColor) / 255);
                 // The shadow goes behind the existing pixel, which is composited on top of it.
                 result.Pixels[index] = Argb.Over(shadowColor, source.Pixels[index]);
             }
@@ -229,17 +229,17 @@ public static class Effects
                 // Each source pixel becomes a 2x2 block. A corner takes a neighbour's colour only
                 // when the two adjacent neighbours agree and the opposite ones differ, so
                 // diagonals are smoothed without blurring.
-                uint edge = source.Pixels[y * width + x];
+                uint center = source.Pixels[y * width + x];
                 // Pixels outside the buffer are treated as equal to the centre, which suppresses
                 // smoothing at the borders.
-                uint up = y > 0 ? source.Pixels[(y - 1) * width + x] : edge;
-                uint down = y < height - 1 ? source.Pixels[(y + 1) * width + x] : edge;
-                uint left = x > 0 ? source.Pixels[y * width + x - 1] : edge;
-                uint right = x < width - 1 ? source.Pixels[y * width + x + 1] : edge;
-                uint topLeft = edge;
-                uint topRight = edge;
-                uint bottomLeft = edge;
-                uint bottomRight = edge;
+                uint up = y > 0 ? source.Pixels[(y - 1) * width + x] : center;
+                uint down = y < height - 1 ? source.Pixels[(y + 1) * width + x] : center;
+                uint left = x > 0 ? source.Pixels[y * width + x - 1] : center;
+                uint right = x < width - 1 ? source.Pixels[y * width + x + 1] : center;
+                uint topLeft = center;
+                uint topRight = center;
+                uint bottomLeft = center;
+                uint bottomRight = center;
 
                 if (left == up && left != down && up != right)
                 {
@@ -283,11 +283,11 @@ public static class Effects
         {
             case ResizeMethod.Smooth:
                 {
-                    using SKBitmap src0 = source.ToBitmap();
+                    using SKBitmap straight = source.ToBitmap();
                     using SKBitmap src = new(new SKImageInfo(source.Width, source.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
                     // Converts the bitmap to premultiplied RGBA so the cubic filter does not bleed
                     // colour from transparent pixels.
-                    src0.CopyTo(src);
+                    straight.CopyTo(src);
                     using SKBitmap? resized = src.Resize(new SKImageInfo(width, height, SKColorType.Rgba8888, SKAlphaType.Premul), new SKSamplingOptions(SKCubicResampler.Mitchell));
                     if (resized is not null)
                     {
@@ -363,9 +363,7 @@ public static class Effects
         {
             for (int px = left; px < right; px++)
             {
-                int tx = px;
-                int ty = py;
-                if ((uint)tx >= (uint)target.Width || (uint)ty >= (uint)target.Height)
+                if ((uint)px >= (uint)target.Width || (uint)py >= (uint)target.Height)
                 {
                     continue;
                 }
@@ -400,7 +398,7 @@ public static class Effects
                     continue;
                 }
 
-                int tIndex = ty * target.Width + tx;
+                int tIndex = py * target.Width + px;
                 if (covered is not null)
                 {
                     // Coverage is set before the alpha test, so transparent source texels still

@@ -22,7 +22,7 @@ public sealed class Painter(PixelBuffer target, PixelBuffer original)
     /// </summary>
     private readonly Dictionary<uint, uint> _snapped = [];
 
-    public uint Color { get; set; } = 0xFF000000;
+    public uint Color { get; set; } = Argb.Black;
 
     public uint SecondaryColor { get; set; }
 
@@ -462,8 +462,7 @@ public sealed class Painter(PixelBuffer target, PixelBuffer original)
             return;
         }
 
-        SKRectI area = _total;
-        Restore(area);
+        Restore(_total);
         // After a full restore there is nothing left to undo for this stroke.
         _total = SKRectI.Empty;
     }

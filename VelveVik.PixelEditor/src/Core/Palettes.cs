@@ -9,7 +9,7 @@ namespace VelveVik.PixelEditor.Core
         /// <summary>
         /// Every entry is forced fully opaque, so preset strings list only the RGB digits.
         /// </summary>
-        private static uint[] Parse(string hex) => [.. hex.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(h => 0xFF000000u | uint.Parse(h, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture))];
+        private static uint[] Parse(string hex) => [.. hex.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(h => Argb.Black | uint.Parse(h, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture))];
 
         /// <summary>
         /// Whatever preset sits first in Presets becomes the default, so reordering that list

@@ -36,7 +36,7 @@ public static class SpriteOps
         }
 
         // Narrower scopes need a pixel layer to be active; otherwise they yield nothing.
-        if (sprite.ActiveLayer is not PixelLayer layer0)
+        if (sprite.ActiveLayer is not PixelLayer active)
             yield break;
 
         int from, to;
@@ -58,7 +58,7 @@ public static class SpriteOps
         // When the range runs backwards, or the sprite has no frames in the Layer scope, this loop
         // yields nothing.
         for (int frame = from; frame <= to; frame++)
-            yield return (layer0, frame);
+            yield return (active, frame);
     }
 
     /// <summary>Applies a pixel transformation, respecting selection. Does one undo step.</summary>

@@ -50,8 +50,8 @@ public static class Tilemaps
         // overhanging tiles compare and deduplicate consistently.
         int w = Math.Min(set.TileWidth, image.Width - x);
         int h = Math.Min(set.TileHeight, image.Height - y);
-        for (int row2 = 0; row2 < h; row2++)
-            Array.Copy(image.Pixels, (y + row2) * image.Width + x, tile.Pixels, row2 * set.TileWidth, w);
+        for (int dy = 0; dy < h; dy++)
+            Array.Copy(image.Pixels, (y + dy) * image.Width + x, tile.Pixels, dy * set.TileWidth, w);
         return tile;
     }
 

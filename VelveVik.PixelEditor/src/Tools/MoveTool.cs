@@ -407,8 +407,8 @@ public sealed class MoveTool(PixelEditorWindow editor) : ToolBase(editor, ToolId
 
         foreach (var (sx, sy) in Handles)
         {
-            var (hxx, hyy) = corner(sx * halfW, sy * halfH);
-            overlay.Handle(hxx, hyy, false);
+            var (px, py) = corner(sx * halfW, sy * halfH);
+            overlay.Handle(px, py, false);
         }
     }
 

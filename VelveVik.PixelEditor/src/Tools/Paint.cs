@@ -337,7 +337,6 @@ namespace VelveVik.PixelEditor.Tools
         {
             base.Configure(painter, p);
             painter.Ink = p.Right ? Ink.Lighten : Ink.Darken;
-            painter.Pattern = Settings.Pattern;
         }
 
         public override void Down(ToolPointer p)
@@ -481,7 +480,7 @@ namespace VelveVik.PixelEditor.Tools
             // Right drag swaps the colours; with "to transparent" the second colour is fully
             // transparent.
             uint first = _right ? Editor.BackgroundColor : Editor.ForegroundColor;
-            uint second = Settings.GradientToTransparent ? (uint)0x00000000 : (_right ? Editor.ForegroundColor : Editor.BackgroundColor);
+            uint second = Settings.GradientToTransparent ? Argb.Transparent : (_right ? Editor.ForegroundColor : Editor.BackgroundColor);
             Painter.Gradient(_start.X, _start.Y, _end.X, _end.Y, first, second, Settings.GradientRadial, Settings.GradientDither);
             Flush();
         }

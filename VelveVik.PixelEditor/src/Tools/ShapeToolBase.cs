@@ -21,7 +21,7 @@ public abstract class ShapeToolBase : PaintToolBase
     /// Raw snapped drag end before Constrain; Redraw constrains a copy, so shift or control can be
     /// released mid-drag and the shape springs back.
     /// </summary>
-    protected SkiaSharp.SKPointI End_ { get; set; }
+    protected SkiaSharp.SKPointI EndPoint { get; set; }
 
     /// <summary>True between mouse-down and mouse-up.</summary>
     protected bool Dragging { get; private set; }
@@ -42,7 +42,7 @@ public abstract class ShapeToolBase : PaintToolBase
             return;
         }
 
-        Start = End_ = SnapToGrid(p.Pixel);
+        Start = EndPoint = SnapToGrid(p.Pixel);
         Dragging = true;
         Redraw(p);
     }
@@ -54,13 +54,13 @@ public abstract class ShapeToolBase : PaintToolBase
             return;
         }
 
-        End_ = SnapToGrid(p.Pixel);
+        EndPoint = SnapToGrid(p.Pixel);
         Redraw(p);
     }
 
     private void Redraw(ToolPointer p)
     {
-        (SkiaSharp.SKPointI from, SkiaSharp.SKPointI to) = Constrain(Start, End_, p);
+        (SkiaSharp.SKPointI from, SkiaSharp.SKPointI to) = Constrain(Start, EndPoint, p);
         // Each redraw restores the pixels under the shape first, so only the latest preview stays
         // rather than a smear of every drag position.
         Painter!.RestoreAll();

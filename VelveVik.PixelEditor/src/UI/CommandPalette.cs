@@ -59,7 +59,7 @@ namespace VelveVik.PixelEditor.UI
             _scroll = new ScrollViewer { Content = _list, MaxHeight = 400, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled, Margin = new Thickness(0, 6, 0, 0) };
             _empty = new TextBlock { Text = Strings.CommandPalette_NoResults, Classes = { "dim" }, Margin = new Thickness(8, 10), IsVisible = false };
 
-            var language = new StackPanel { Children = { _query, _empty, _scroll } };
+            var content = new StackPanel { Children = { _query, _empty, _scroll } };
             Child = new Border
             {
                 Width = 580,
@@ -72,7 +72,7 @@ namespace VelveVik.PixelEditor.UI
                 CornerRadius = new CornerRadius(6),
                 Padding = new Thickness(6),
                 BoxShadow = BoxShadows.Parse("0 10 28 0 #90000000"),
-                Child = language
+                Child = content
             };
             // Only clicks on the dimmed backdrop itself close it. Clicks inside the card have a
             // different source.

@@ -84,8 +84,8 @@ namespace VelveVik.PixelEditor.UI
             // Opacity here never drops below 5, so onion frames stay at least faintly visible.
             OnionOpacity = Math.Clamp(OnionOpacity, 5, 100);
             HistoryStates = Math.Clamp(HistoryStates, 10, 1000);
-            NewWidth = Math.Clamp(NewWidth, 1, 8192);
-            NewHeight = Math.Clamp(NewHeight, 1, 8192);
+            NewWidth = Math.Clamp(NewWidth, 1, Sprite.MaxSize);
+            NewHeight = Math.Clamp(NewHeight, 1, Sprite.MaxSize);
             ExportScale = Math.Clamp(ExportScale, 1, 64);
             TimelineCellSize = Math.Clamp(TimelineCellSize, 16, 48);
             TextSize = Math.Clamp(TextSize, 4, 256);
@@ -238,7 +238,8 @@ namespace VelveVik.PixelEditor.UI
         public string Background { get; set; } = "#FFFFFF";
 
         /// <summary>
-        /// Only declared here; RecentColors is not trimmed to this length on load.
+        /// PixelEditorWindow.AddRecentColor trims the list to this length; RecentColors is not
+        /// trimmed to it on load.
         /// </summary>
         public const int MaxRecentColors = 16;
 

@@ -102,11 +102,10 @@ public sealed class OverlayContext
 
 		if (slice.Center is SKRectI c)
 		{
-			SKRectI cb = slice.Bounds;
 			// Centre and pivot are offsets from the slice's top-left corner, not canvas
 			// coordinates.
-			Point ctl = Snap(cb.Left + c.Left, cb.Top + c.Top);
-			Point cbr = Snap(cb.Left + c.Right, cb.Top + c.Bottom);
+			Point ctl = Snap(b.Left + c.Left, b.Top + c.Top);
+			Point cbr = Snap(b.Left + c.Right, b.Top + c.Bottom);
 			// lines run to the slice edge, not the centre rect
 			foreach ((Point a, Point bpt) in new[]
 			{
@@ -123,8 +122,7 @@ public sealed class OverlayContext
 
 		if (slice.Pivot is SKPointI p)
 		{
-			SKRectI pb = slice.Bounds;
-			Point pp = Snap(pb.Left + p.X, pb.Top + p.Y);
+			Point pp = Snap(b.Left + p.X, b.Top + p.Y);
 			var white = new Pen(Brushes.White, 1);
 			Drawing.DrawEllipse(new SolidColorBrush(colour), Dark, pp, 3.5, 3.5);
 			// The crosshair arms reach 7 px each way, past the 3.5 px dot.

@@ -53,8 +53,8 @@ namespace VelveVik.PixelEditor.UI
             Services = services;
             Settings = EditorSettings.Load(services.SettingsFilePath);
             _recovery = new Recovery(services.SettingsFilePath);
-            _foreground = EditorSettings.ParseColor(Settings.Foreground, 0xFF000000u);
-            _background = EditorSettings.ParseColor(Settings.Background, 0xFFFFFFFFu);
+            _foreground = EditorSettings.ParseColor(Settings.Foreground, Argb.Black);
+            _background = EditorSettings.ParseColor(Settings.Background, Argb.White);
 
             Title = Strings.Window_Title;
             Width = 1400;
@@ -89,7 +89,7 @@ namespace VelveVik.PixelEditor.UI
             _startScreen = new StartScreen(this) { IsVisible = false };
             _rulerTop = new Ruler(this, false);
             _rulerLeft = new Ruler(this, true);
-            _rulerCorner = new Border { Width = 18, Height = 18, Background = Ui.Gutter };
+            _rulerCorner = new Border { Width = Ruler.Thickness, Height = Ruler.Thickness, Background = Ui.Gutter };
             var canvasArea = new Grid
             {
                 ColumnDefinitions = new ColumnDefinitions("Auto,*"),
@@ -507,7 +507,7 @@ namespace VelveVik.PixelEditor.UI
             recent.Remove(color);
             recent.Insert(0, color);
 
-            if (recent.Count > 16) recent.RemoveRange(16, recent.Count - 16);
+            if (recent.Count > EditorSettings.MaxRecentColors) recent.RemoveRange(EditorSettings.MaxRecentColors, recent.Count - EditorSettings.MaxRecentColors);
 
             _dock.Get("color")?.Refresh();
         }
@@ -516,17 +516,7 @@ namespace VelveVik.PixelEditor.UI
 
         public void InvalidateCanvas(SKRectI? area = null)
         {
-            if (_view != null)
-            {
-                if (area is { } a)
-                {
-                    _view.MarkDirty(a);
-                }
-                else
-                {
-                    _view.MarkDirty(null);
-                }
-            }
+            _view?.MarkDirty(area);
 
             Canvas.InvalidateVisual();
         }
@@ -894,7 +884,7 @@ namespace VelveVik.PixelEditor.UI
             base.OnPropertyChanged(change);
             // The last state that isn't minimized is remembered, so bringing the window to the
             // front restores it to maximized or normal as it was.
-            if (change.Property == WindowStateProperty && ((WindowState?)change.GetNewValue<WindowState>()) is { } state && state != WindowState.Minimized)
+            if (change.Property == WindowStateProperty && change.GetNewValue<WindowState>() is var state && state != WindowState.Minimized)
             {
                 _restoreWindowState = state;
             }

@@ -15,7 +15,7 @@ public sealed class SpriteView : System.IDisposable
 
     private PixelBuffer _composite;
     private PixelBuffer? _onion;
-    private (int frame, int version, object state, int previous, int next, int opacity, bool tint, (bool loopTag, bool loop)) _onionKey;
+    private (int frame, int version, object state, int previous, int next, int opacity, bool tint, (bool tagOnly, bool loop)) _onionKey;
     private bool _shownOnion;
     private SKRectI _dirty = SKRectI.Empty;
     private bool _dirtyAll = true;

@@ -175,7 +175,6 @@ namespace VelveVik.PixelEditor.UI
                 e.Handled = true;
                 EditorCommands.OpenFile(_editor, path);
             };
-            _ = CardBrush;
             return row;
         }
 
@@ -227,7 +226,6 @@ namespace VelveVik.PixelEditor.UI
             Refresh();
         }
 
-        private static readonly IBrush CardBrush = new SolidColorBrush(Color.FromRgb(50, 50, 50));
         private static readonly IBrush CardHoverBrush = new SolidColorBrush(Color.FromRgb(62, 62, 62));
         private static readonly IBrush ThumbBrush = new SolidColorBrush(Color.FromRgb(38, 38, 38));
         /// <summary>

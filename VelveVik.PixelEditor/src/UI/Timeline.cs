@@ -140,10 +140,10 @@ public sealed class Timeline : UserControl
         int cell = _editor.Settings.TimelineCellSize;
         double width = (sprite?.Frames.Count ?? 0) * cell;
         double height = (sprite?.Root.Rows(includeCollapsed: false).Count() ?? 0) * cell;
-        // The grid reserves 176 px on the left for layer names and 36 px at the top for the frame
-        // header; ScrollToFrame must use the same offset.
-        double viewportWidth = Math.Max(0, _grid.Bounds.Width - 176);
-        double viewportHeight = Math.Max(0, _grid.Bounds.Height - 36);
+        // The grid reserves a column on the left for layer names and a strip at the top for the
+        // frame header; ScrollToFrame must use the same offset.
+        double viewportWidth = Math.Max(0, _grid.Bounds.Width - TimelineGrid.HeaderWidth);
+        double viewportHeight = Math.Max(0, _grid.Bounds.Height - TimelineGrid.TopHeight);
 
         // Maximum is the content size less the viewport, never below zero; with 10 frames of 20 px
         // and a 150 px viewport the bar scrolls 0 to 50.
@@ -171,7 +171,7 @@ public sealed class Timeline : UserControl
         int cell = _editor.Settings.TimelineCellSize;
         // Falls back to one cell of viewport so a grid narrower than the header still yields a
         // positive width.
-        double viewportWidth = Math.Max(cell, _grid.Bounds.Width - 176);
+        double viewportWidth = Math.Max(cell, _grid.Bounds.Width - TimelineGrid.HeaderWidth);
         double x = frame * cell;
         // Scrolls the least distance needed: left edge to the frame when it is before the view,
         // otherwise just enough to bring its right edge in, capped at the scroll maximum.

@@ -281,8 +281,8 @@ namespace VelveVik.PixelEditor.UI
 
             // corner over both panels with its label, then the separators
             context.FillRectangle(HeaderBrush, new Rect(0, 0, HeaderWidth - 1, TopHeight));
-            FormattedText langLabel = Text(Strings.Timeline_Layers, Ui.DimBrush, 11);
-            context.DrawText(langLabel, new Point(10, TagHeight + (NumberHeight - langLabel.Height) / 2));
+            FormattedText layersLabel = Text(Strings.Timeline_Layers, Ui.DimBrush, 11);
+            context.DrawText(layersLabel, new Point(10, TagHeight + (NumberHeight - layersLabel.Height) / 2));
             context.FillRectangle(RowLine, new Rect(HeaderWidth - 1, 0, 1, bounds.Height));
             context.FillRectangle(RowLine, new Rect(0, TopHeight - 1, bounds.Width, 1));
 

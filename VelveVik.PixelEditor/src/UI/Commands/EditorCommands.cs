@@ -382,9 +382,9 @@ public static class EditorCommands
     public static void OpenBitmap(PixelEditorWindow w, SKBitmap bitmap, string title)
     {
         // Either side over 8192 pixels is refused before any pixel data is converted.
-        if (bitmap.Width > 8192 || bitmap.Height > 8192)
+        if (bitmap.Width > Sprite.MaxSize || bitmap.Height > Sprite.MaxSize)
         {
-            w.ShowMessage(string.Format(Strings.Message_TooLarge, 8192));
+            w.ShowMessage(string.Format(Strings.Message_TooLarge, Sprite.MaxSize));
             return;
         }
         var sprite = Sprite.FromBuffer(PixelBuffer.FromBitmap(bitmap), title, Strings.Layer_DefaultName);
@@ -574,7 +574,7 @@ public static class EditorCommands
                 {
                     // Writes go to a clone while reads come from the untouched `b`. Shifting in
                     // place would read pixels this loop has already moved.
-                    var target = (PixelBuffer)b.Clone();
+                    var target = b.Clone();
                     for (var y = area.Top; y < area.Bottom; y++)
                     for (var x = area.Left; x < area.Right; x++)
                     {
@@ -600,8 +600,8 @@ public static class EditorCommands
         R("color.swap", Strings.Toolbar_SwitchColors, "X", w => w.SwapColors(), keepsFloating: true, stopsPlayback: false);
         R("color.default", Strings.Toolbar_DefaultColors, "D", w =>
         {
-            w.ForegroundColor = 0xFF000000;
-            w.BackgroundColor = 0xFFFFFFFF;
+            w.ForegroundColor = Argb.Black;
+            w.BackgroundColor = Argb.White;
         }, keepsFloating: true, stopsPlayback: false);
         R("tool.brushSmaller", Strings.Command_BrushSmaller, "OemOpenBrackets", w => ChangeBrushSize(w, -1), keepsFloating: true, stopsPlayback: false);
         R("tool.brushLarger", Strings.Command_BrushLarger, "OemCloseBrackets", w => ChangeBrushSize(w, 1), keepsFloating: true, stopsPlayback: false);
@@ -715,7 +715,7 @@ public static class EditorCommands
             // image is treated as a newer copy from elsewhere and wins.
             if (clipboard is not null && (external is null || HashCode.Combine(external.Width, external.Height, external.GetPixel(external.Width / 2, external.Height / 2)) == _clipboardHash))
             {
-                pasted = (PixelBuffer)clipboard.Clone();
+                pasted = clipboard.Clone();
                 origin = _clipboardOrigin;
             }
             else if (external is not null)

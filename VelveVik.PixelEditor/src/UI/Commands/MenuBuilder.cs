@@ -29,13 +29,11 @@ public static class MenuBuilder
         {
             EditorCommand? command = CommandRegistry.Get(node.CommandId);
 
-            MenuItem commandItem = new MenuItem
+            MenuItem item = new MenuItem
             {
                 Header = command?.Text ?? node.CommandId,
                 Tag = node.CommandId
             };
-
-            MenuItem item = commandItem;
 
             string? gesture = CommandRegistry.GetGesture(node.CommandId, editor.Settings);
             if (gesture != null)

@@ -24,8 +24,8 @@ public static class NewSpriteDialog
         // Captured through the configure callback so the preset chips can write into the width and
         // height boxes.
         NumericUpDown? widthBox = null, heightBox = null;
-        System.Func<int> width = form.Number(Strings.Options_Width, 1, 8192, s.NewWidth, 1, b => widthBox = b);
-        System.Func<int> height = form.Number(Strings.Options_Height, 1, 8192, s.NewHeight, 1, b => heightBox = b);
+        System.Func<int> width = form.Number(Strings.Options_Width, 1, Sprite.MaxSize, s.NewWidth, 1, b => widthBox = b);
+        System.Func<int> height = form.Number(Strings.Options_Height, 1, Sprite.MaxSize, s.NewHeight, 1, b => heightBox = b);
 
         WrapPanel chips = new() { Orientation = Avalonia.Layout.Orientation.Horizontal };
         foreach ((int pw, int ph) in Sizes)
@@ -60,7 +60,7 @@ public static class NewSpriteDialog
         // views give the third 3.
         int untitled = w.Views.Count(v => v.Sprite.FilePath is null) + 1;
         Sprite created = Sprite.Create(width(), height(), string.Format(Strings.Sprite_Untitled, untitled), DefaultLayerName(),
-            transparent() ? 0u : w.BackgroundColor);
+            transparent() ? Argb.Transparent : w.BackgroundColor);
         created.Palette = Palettes.Presets.First(p => p.Name == palette()).Colors.ToList();
         // The sprite starts with one frame, so only frames minus one extra frames are inserted,
         // without recording undo steps.

@@ -18,8 +18,8 @@ public static class SpriteDialogs
         var form = new Form(w);
         NumericUpDown? widthBox = null, heightBox = null, percentBox = null;
         var syncing = false;
-        var width = form.Number(Loc.Options_Width, 1, 8192, sprite.Width, configure: b => widthBox = b);
-        var height = form.Number(Loc.Options_Height, 1, 8192, sprite.Height, configure: b => heightBox = b);
+        var width = form.Number(Loc.Options_Width, 1, Sprite.MaxSize, sprite.Width, configure: b => widthBox = b);
+        var height = form.Number(Loc.Options_Height, 1, Sprite.MaxSize, sprite.Height, configure: b => heightBox = b);
         var percent = form.Number(Loc.Dialog_Percent, 1, 6400, 100, increment: 100, configure: b => percentBox = b);
         var keep = form.Check(Loc.Dialog_KeepProportions, true);
         var method = form.Combo(Loc.Dialog_Method, EnumNames.ResizeMethods, ResizeMethod.Nearest);
@@ -34,7 +34,7 @@ public static class SpriteDialogs
             // With keep proportions on, height follows width at the sprite's aspect ratio. For a
             // 32x16 sprite, width 64 gives height 32 and percent 200, and each result is clamped
             // to the box ranges.
-            heightBox!.Value = Math.Clamp((int)Math.Round(width() * (double)sprite.Height / sprite.Width), 1, 8192);
+            heightBox!.Value = Math.Clamp((int)Math.Round(width() * (double)sprite.Height / sprite.Width), 1, Sprite.MaxSize);
             percentBox!.Value = Math.Clamp((int)Math.Round(width() * 100.0 / sprite.Width), 1, 6400);
             syncing = false;
         };
@@ -42,7 +42,7 @@ public static class SpriteDialogs
         {
             if (syncing || !keep()) return;
             syncing = true;
-            widthBox!.Value = Math.Clamp((int)Math.Round(height() * (double)sprite.Width / sprite.Height), 1, 8192);
+            widthBox!.Value = Math.Clamp((int)Math.Round(height() * (double)sprite.Width / sprite.Height), 1, Sprite.MaxSize);
             percentBox!.Value = Math.Clamp((int)Math.Round(height() * 100.0 / sprite.Height), 1, 6400);
             syncing = false;
         };
@@ -52,8 +52,8 @@ public static class SpriteDialogs
             // relative to the original size.
             if (syncing) return;
             syncing = true;
-            widthBox!.Value = Math.Clamp((int)Math.Round(sprite.Width * percent() / 100.0), 1, 8192);
-            heightBox!.Value = Math.Clamp((int)Math.Round(sprite.Height * percent() / 100.0), 1, 8192);
+            widthBox!.Value = Math.Clamp((int)Math.Round(sprite.Width * percent() / 100.0), 1, Sprite.MaxSize);
+            heightBox!.Value = Math.Clamp((int)Math.Round(sprite.Height * percent() / 100.0), 1, Sprite.MaxSize);
             syncing = false;
         };
 
@@ -82,8 +82,8 @@ public static class SpriteDialogs
     {
         var sprite = w.Sprite;
         var form = new Form(w);
-        var width = form.Number(Loc.Options_Width, 1, 8192, sprite.Width);
-        var height = form.Number(Loc.Options_Height, 1, 8192, sprite.Height);
+        var width = form.Number(Loc.Options_Width, 1, Sprite.MaxSize, sprite.Width);
+        var height = form.Number(Loc.Options_Height, 1, Sprite.MaxSize, sprite.Height);
 
         var anchorX = 1;
         var anchorY = 1;
@@ -339,7 +339,7 @@ public static class SpriteDialogs
         // Apply is shared by the live preview, the forced display and the cancel restore.
         void Apply((bool, int, int, string) v)
         {
-            (s.ShowGrid, s.GridWidth, s.GridHeight, s.GridColor) = (v.Item1, v.Item2, v.Item3, v.Item4);
+            (s.ShowGrid, s.GridWidth, s.GridHeight, s.GridColor) = v;
             w.Canvas.InvalidateVisual();
         }
         void ApplyAndRefresh()

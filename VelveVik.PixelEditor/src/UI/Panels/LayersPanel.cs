@@ -275,11 +275,11 @@ public sealed class LayersPanel : EditorPanel
 		if (layer is PixelLayer { IsReference: true }) name.FontStyle = FontStyle.Italic;
 
 		StackPanel badges = new() { Orientation = Orientation.Horizontal, Spacing = 2, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 4, 0) };
-		if (layer is PixelLayer tileSource)
+		if (layer is PixelLayer pixelLayer)
 		{
-			if (tileSource.IsReference) badges.Children.Add(Badge("pixel-editor/reference", Strings.Layers_ReferenceBadge));
-			if (tileSource.Tileset is { } tileset) badges.Children.Add(Badge("pixel-editor/grid", string.Format(Strings.Layers_TilemapBadge, tileset.TileWidth, tileset.TileHeight)));
-			if (sprite.IsLinked(tileSource, sprite.ActiveFrame)) badges.Children.Add(Badge("pixel-editor/link", Strings.Layers_LinkedBadge));
+			if (pixelLayer.IsReference) badges.Children.Add(Badge("pixel-editor/reference", Strings.Layers_ReferenceBadge));
+			if (pixelLayer.Tileset is { } tileset) badges.Children.Add(Badge("pixel-editor/grid", string.Format(Strings.Layers_TilemapBadge, tileset.TileWidth, tileset.TileHeight)));
+			if (sprite.IsLinked(pixelLayer, sprite.ActiveFrame)) badges.Children.Add(Badge("pixel-editor/link", Strings.Layers_LinkedBadge));
 		}
 		if (layer.Opacity < 255) badges.Children.Add(new TextBlock { Text = $"{layer.Opacity * 100 / 255}%", FontSize = 10, Classes = { "dim" }, VerticalAlignment = VerticalAlignment.Center });
 

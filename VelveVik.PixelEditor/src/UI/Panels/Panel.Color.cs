@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using VelveVik.PixelEditor.Core;
 using VelveVik.PixelEditor.Localization;
-using AB = Avalonia.Media.Brush;
 
 namespace VelveVik.PixelEditor.UI.Panels;
 

@@ -142,7 +142,8 @@ public sealed class TilesPanel : EditorPanel
             Child = image,
             Cursor = new Cursor(StandardCursorType.Hand),
         };
-        if (image is Avalonia.Controls.Image or not null) { image.HorizontalAlignment = HorizontalAlignment.Center; image.VerticalAlignment = VerticalAlignment.Center; }
+        image.HorizontalAlignment = HorizontalAlignment.Center;
+        image.VerticalAlignment = VerticalAlignment.Center;
         ToolTip.SetTip(box, index == 0 ? VelveVik.PixelEditor.Localization.Strings.Tiles_EmptyTile : string.Format(VelveVik.PixelEditor.Localization.Strings.Tiles_Tile, index));
         box.PointerPressed += (_, e) =>
         {
