@@ -61,7 +61,7 @@ public static class VelveVikIcons
 
     private static Dictionary<string, Shape[]> CreateIcons()
     {
-        var icons = new Dictionary<string, Shape[]>
+        return new Dictionary<string, Shape[]>
         {
             [tool_arrow] =
             [
@@ -144,8 +144,6 @@ public static class VelveVikIcons
             [tool_step] = [Fill(Path("M1.5 12a10.5 10.5 0 1 0 21 0a10.5 10.5 0 1 0-21 0zM13.6 6.6v10.6h-2.2V9.5l-1.2.8-1.1-1.8 2.9-1.9z"))],
             [tool_text] = [Fill(Path("M3.5 3h17v5.5H19l-1-3h-4.5v13.25l2.5.75V21H8v-1.5l2.5-.75V5.5H6l-1 3H3.5z"))]
         };
-
-        return icons;
     }
 
     private static Shape[] Pixels()

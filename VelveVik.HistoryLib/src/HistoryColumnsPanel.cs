@@ -195,7 +195,7 @@ namespace VelveVik.HistoryLib
             // 100, three visible cells with spacing 8: used is 220 + 16 = 236, so the fill gets
             // 64; with available 250 it would get 40 and the row overflows, which ClipToBounds
             // cuts off.
-            return Math.Max(40, availableWidth - usedWidth);
+            return Math.Max(HistoryColumnLayout.MinColumnWidth, availableWidth - usedWidth);
         }
 
         protected override Size MeasureOverride(Size availableSize)

@@ -278,15 +278,14 @@ public sealed class StatsCalendar : StatsChartControl
         // step fits.
         double available = width - labelWidth + Gap;
 
-        // The distance from one cell to the next.
-        double cell;
+        double step;
         var runs = new List<Run>();
 
         if (span == PastYear)
         {
             // As many week-wide columns as fit, ending with this one.
             int columns = Math.Clamp((int)(available / MinStep), 1, 53);
-            cell = Math.Min(MaxStep, available / columns);
+            step = Math.Min(MaxStep, available / columns);
             // The run starts on the week start that lies columns-1 weeks before this week. Its
             // From equals WeekStart, so every column is full except the trailing days after today.
             DateTime weekStart = stats.GetWeekStart(today).AddDays(-7 * (columns - 1));
@@ -296,7 +295,7 @@ public sealed class StatsCalendar : StatsChartControl
         {
             // YearWeeks is 54 because a year that starts late in a week can touch 54 week columns.
             // The step floors at 6, so a narrow control may overflow instead of shrinking further.
-            cell = Math.Clamp(available / YearWeeks, 6, MaxStep);
+            step = Math.Clamp(available / YearWeeks, 6, MaxStep);
             // For every year, the years run newest first, from the first history year to today's
             // year.
             IEnumerable<int> years = span != AllYears ? [span] : Enumerable.Range(first.Year, today.Year - first.Year + 1).Reverse();
@@ -331,7 +330,7 @@ public sealed class StatsCalendar : StatsChartControl
         // and 5. With no busy days all three steps are 0, so any positive count lands on level 4.
         int[] steps = counts.Count == 0 ? [0, 0, 0] : [counts[(counts.Count - 1) / 4], counts[(counts.Count - 1) / 2], counts[(counts.Count - 1) * 3 / 4]];
 
-        return new CalendarLayout(runs, labelWidth, cell, steps);
+        return new CalendarLayout(runs, labelWidth, step, steps);
     }
 
     // The ramp has five colors: blank, then four quartiles.

@@ -216,12 +216,12 @@ namespace VelveVik.HistoryLib
         {
             // This keeps the span value rather than its index, because the list is rebuilt below
             // and the same year may sit at a different index.
-            int selected = SpanComboBox.SelectedIndex >= 0 && SpanComboBox.SelectedIndex < _spans.Count ? _spans[SpanComboBox.SelectedIndex] : 0;
+            int selected = SpanComboBox.SelectedIndex >= 0 && SpanComboBox.SelectedIndex < _spans.Count ? _spans[SpanComboBox.SelectedIndex] : StatsCalendar.PastYear;
 
             int firstYear = stats.FirstDay.HasValue ? stats.FirstDay.Value.Year : stats.Today.Year;
 
             _spans.Clear();
-            _spans.Add(0);
+            _spans.Add(StatsCalendar.PastYear);
 
             List<string> items = [Strings.StatsWindow_PastYear];
 
@@ -230,7 +230,7 @@ namespace VelveVik.HistoryLib
             // year first.
             if (firstYear < stats.Today.Year)
             {
-                _spans.Add(-1);
+                _spans.Add(StatsCalendar.AllYears);
                 items.Add(Strings.StatsWindow_AllYears);
 
                 for (int year = stats.Today.Year; year >= firstYear; year--)
@@ -266,7 +266,7 @@ namespace VelveVik.HistoryLib
         {
             if (_stats == null) return;
 
-            int span = SpanComboBox.SelectedIndex >= 0 && SpanComboBox.SelectedIndex < _spans.Count ? _spans[SpanComboBox.SelectedIndex] : 0;
+            int span = SpanComboBox.SelectedIndex >= 0 && SpanComboBox.SelectedIndex < _spans.Count ? _spans[SpanComboBox.SelectedIndex] : StatsCalendar.PastYear;
 
             Calendar.Span = span;
 
@@ -276,8 +276,7 @@ namespace VelveVik.HistoryLib
                 int totalDays = Math.Max(0, (end - start).Days) + 1;
                 int activeDays = _stats.CountDays(start, end, tally => tally.Total > 0);
 
-                string activity = string.Format(Strings.StatsWindow_ActiveDays, StatsFormat.Number(activeDays), StatsFormat.Days(totalDays));
-                CalendarNoteText.Text = activity;
+                CalendarNoteText.Text = string.Format(Strings.StatsWindow_ActiveDays, StatsFormat.Number(activeDays), StatsFormat.Days(totalDays));
             }
             else
             {

@@ -78,8 +78,8 @@ internal sealed class TextRecognizer : IDisposable
             ImageTensor.Fill(tensor.Buffer.Span, item, inputWidth, _inputHeight, crop, Mean, Std);
         }
 
-        using var session = _session.Run([NamedOnnxValue.CreateFromTensor(_inputName, tensor)]);
-        Tensor<float> output = session.First().AsTensor<float>();
+        using var outputs = _session.Run([NamedOnnxValue.CreateFromTensor(_inputName, tensor)]);
+        Tensor<float> output = outputs.First().AsTensor<float>();
         int steps = output.Dimensions[1];
         int classes = output.Dimensions[2];
         float[] probabilityValues = output is DenseTensor<float> dense ? dense.Buffer.ToArray() : output.ToArray();

@@ -145,15 +145,15 @@ namespace VelveVik.Tools
             set => SetValue(TrackBackgroundProperty, value);
         }
 
-        private double Width0 => Math.Max(1, Bounds.Width - 2 * Inset);
+        private double TrackWidth => Math.Max(1, Bounds.Width - 2 * Inset);
 
-        private double XOf(int ms) => Inset + Width0 * ms / Math.Max(1, ViewModel!.DurationMs);
+        private double XOf(int ms) => Inset + TrackWidth * ms / Math.Max(1, ViewModel!.DurationMs);
 
-        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Inset) / Width0, 0, 1) * ViewModel!.DurationMs);
+        private int MsAt(double x) => (int)Math.Round(Math.Clamp((x - Inset) / TrackWidth, 0, 1) * ViewModel!.DurationMs);
 
         public override void Render(DrawingContext context)
         {
-            Rect track = new(Inset, Bounds.Height / 2 - 12, Width0, 24);
+            Rect track = new(Inset, Bounds.Height / 2 - 12, TrackWidth, 24);
             context.DrawRectangle(TrackBackground, null, track, 4, 4);
             if (ViewModel is not { HasInput: true } viewModel)
             {

@@ -279,8 +279,8 @@ namespace VelveVik.Tools
                     Scale = (float)WatermarkScalePercentage / 100
                 };
 
-                using SKBitmap filter = SKBitmap.Decode(WatermarkImagePath);
-                skBitmap.ApplyImageWatermark(filter, options);
+                using SKBitmap watermark = SKBitmap.Decode(WatermarkImagePath);
+                skBitmap.ApplyImageWatermark(watermark, options);
             }
 
             return skBitmap.ToBitmap();
@@ -333,8 +333,8 @@ namespace VelveVik.Tools
                         Scale = (float)WatermarkScalePercentage / 100
                     };
 
-                    using SKBitmap filter = SKBitmap.Decode(WatermarkImagePath!);
-                    baseImage.ApplyImageWatermark(filter, options);
+                    using SKBitmap watermark = SKBitmap.Decode(WatermarkImagePath!);
+                    baseImage.ApplyImageWatermark(watermark, options);
                 }
 
                 string filenameOnly = Path.GetFileNameWithoutExtension(path);

@@ -106,7 +106,7 @@ public class PinToScreenWindow : Window
     {
         Size before = new(_image.Width, _image.Height);
         _scale = Math.Clamp(percent, 10, 1000);
-        PixelSize size = ((Bitmap)_source.Image).PixelSize;
+        PixelSize size = _source.Image.PixelSize;
         _image.Width = _minimized ? _options.MinimizeSize.Width : Math.Max(1, size.Width * _scale / 100.0);
         _image.Height = _minimized ? _options.MinimizeSize.Height : Math.Max(1, size.Height * _scale / 100.0);
         if (_options.KeepCenterLocation && IsVisible && !double.IsNaN(before.Width))

@@ -417,12 +417,12 @@ namespace VelveVik.Tools.Controls
             double newScale = baseScale * newZoom;
             // The point under the cursor, in image DIPs. The new pan is solved so this same image
             // point stays under the cursor after rescaling, then clamped by TryGetLayout.
-            Point ratio = new Point((point.X - imageRect.X) / scale, (point.Y - imageRect.Y) / scale);
+            Point imagePoint = new Point((point.X - imageRect.X) / scale, (point.Y - imageRect.Y) / scale);
             // Pan is stored relative to the centred position, so the centred top-left for the new
             // size is subtracted.
             Avalonia.Vector unclampedPan = new Point(
-                point.X - ratio.X * newScale,
-                point.Y - ratio.Y * newScale) - GetCenteredTopLeft(source.Size * newScale);
+                point.X - imagePoint.X * newScale,
+                point.Y - imagePoint.Y * newScale) - GetCenteredTopLeft(source.Size * newScale);
 
             if (TryGetLayout(source, newZoom, unclampedPan, out _, out _, out Avalonia.Vector newPan))
             {
