@@ -89,6 +89,9 @@ internal sealed class Editor : IDisposable
     /// <summary>The window point over a document point.</summary>
     public static Point At(PhotoEditorWindow w, float x, float y) => w.Canvas.TranslatePoint(w.View.DocToScreen(new SKPoint(x, y)), w)!.Value;
 
+    /// <summary>The window point at the centre of a control.</summary>
+    public static Point Centre(Control control, Window window) => control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+
     public static void Click(PhotoEditorWindow w, float x, float y, RawInputModifiers modifiers = RawInputModifiers.None)
     {
         w.MouseDown(At(w, x, y), MouseButton.Left, modifiers);

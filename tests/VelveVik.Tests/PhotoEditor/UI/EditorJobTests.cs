@@ -462,10 +462,10 @@ public class EditorJobTests
         Window dialog = await e.Dialog();
         CurveControl curve = dialog.GetLogicalDescendants().OfType<CurveControl>().Single();
         Point At(double x, double y) => curve.TranslatePoint(new Point(x, y), dialog)!.Value;
-        foreach (double y in new[] { 50.0, 150.0 })
+        foreach ((double x, double y) in new[] { (100.0, 50.0), (101.0, 150.0) })
         {
-            dialog.MouseDown(At(100 + (y - 50) / 100, y), MouseButton.Left);
-            dialog.MouseUp(At(100 + (y - 50) / 100, y), MouseButton.Left);
+            dialog.MouseDown(At(x, y), MouseButton.Left);
+            dialog.MouseUp(At(x, y), MouseButton.Left);
         }
         dialog.MouseDown(At(100.5, 100), MouseButton.Left);
         dialog.MouseMove(At(100.5, 120));

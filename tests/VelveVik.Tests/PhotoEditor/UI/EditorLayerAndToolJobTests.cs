@@ -106,7 +106,7 @@ public class EditorLayerAndToolJobTests
         w.RefreshPanels();
         w.UpdateLayout();
         Border row = w.GetVisualDescendants().OfType<Border>().Single(b => b.Tag == w.Document.Root.Children[2]);
-        Point centre = row.TranslatePoint(new Point(row.Bounds.Width / 2, row.Bounds.Height / 2), w)!.Value;
+        Point centre = Editor.Centre(row, w);
         w.MouseDown(centre, MouseButton.Left, RawInputModifiers.Shift);
         w.MouseUp(centre, MouseButton.Left, RawInputModifiers.Shift);
         Assert.Equal("Layer 2", w.Document.ActiveLayer.Name);

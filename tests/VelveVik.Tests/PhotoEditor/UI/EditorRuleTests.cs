@@ -173,12 +173,11 @@ public class EditorRuleTests
         w.UpdateLayout();
         List<Control> items = w.GetVisualDescendants().OfType<VelveVik.PhotoEditor.UI.Panels.SwatchesPanel>().Single()
             .GetVisualDescendants().OfType<WrapPanel>().Single().Children.ToList();
-        Point Centre(Control c) => c.TranslatePoint(new Point(c.Bounds.Width / 2, c.Bounds.Height / 2), w)!.Value;
 
-        w.MouseDown(Centre(items[5]), MouseButton.Left);
-        w.MouseUp(Centre(items[5]), MouseButton.Left);
-        w.MouseDown(Centre(items[13]), MouseButton.Left, RawInputModifiers.Alt);
-        w.MouseUp(Centre(items[13]), MouseButton.Left, RawInputModifiers.Alt);
+        w.MouseDown(Editor.Centre(items[5], w), MouseButton.Left);
+        w.MouseUp(Editor.Centre(items[5], w), MouseButton.Left);
+        w.MouseDown(Editor.Centre(items[13], w), MouseButton.Left, RawInputModifiers.Alt);
+        w.MouseUp(Editor.Centre(items[13], w), MouseButton.Left, RawInputModifiers.Alt);
         ((Button)items[^1]).RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
 
         Assert.Equal((Red, Blue), (w.Foreground, w.Background));
