@@ -350,14 +350,14 @@ public partial class ImageWatermarkWindow : Window
         Grid.SetRow(progressBar, 1);
         progressBar.Bind(Visual.IsVisibleProperty, new Binding("IsLoading"));
 
-        // Only the right image is bound here; the left image must be supplied by
-        // ImageComparisonSlider or its view model. Hit testing is off so clicks reach the border's
-        // file-picker handler.
+        // The left side shows the original and the right side the watermarked result. Hit
+        // testing is off so clicks reach the border's file-picker handler.
         ImageComparisonSlider comparisonSlider = new ImageComparisonSlider
         {
             StretchDirection = StretchDirection.DownOnly,
             IsHitTestVisible = false
         };
+        comparisonSlider.Bind(ImageComparisonSlider.LeftImageProperty, new Binding("LeftBitmap"));
         comparisonSlider.Bind(ImageComparisonSlider.RightImageProperty, new Binding("RightBitmap"));
 
         Border previewBorder = new Border

@@ -276,11 +276,11 @@ public abstract class BrushToolBase : ToolBase
 
         SKRectI before = Stroke.Dirty;
         Stroke.LineTo(target, input.Pressure);
-        _smoothed = target;
         Target?.Apply?.Invoke();
 
         SKRectI paintArea = DabRect(target);
         paintArea.Union(DabRect(_smoothed));
+        _smoothed = target;
 
         Host.InvalidateCanvas(Stroke.Dirty == before ? paintArea : SKRectI.Union(paintArea, DabRect(target)));
         OnStrokeMoved(Stroke);

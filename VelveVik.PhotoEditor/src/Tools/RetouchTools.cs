@@ -75,9 +75,32 @@ public sealed class SpotHealingTool : BrushToolBase
         int patch = Type switch { HealType.CreateTexture => 2, HealType.ProximityMatch => 4, _ => 3 };
         // Repaints once so the restored pixels show while the busy fill runs.
         Host.InvalidateCanvas(stroke.Dirty);
+        // With sample all layers the fill runs on the visible image, laid out like the layer, and
+        // its result then replaces the masked area of the layer.
+        SKBitmap sample = bitmap;
+        if (SampleAllLayers)
+        {
+            using SKBitmap all = Host.GetSampleImage(true);
+            sample = ImageOps.CreateBitmap(bitmap.Width, bitmap.Height);
+            sample.Erase(SKColors.Transparent);
+            using var canvas = new SKCanvas(sample);
+            canvas.DrawBitmap(all, -stroke.Offset.X, -stroke.Offset.Y);
+        }
+
         await Host.RunBusyAsync(
             _remove ? Localization.Strings.StampTools_Removing : Localization.Strings.StampTools_Healing,
-            progress => Task.Run(() => Inpainting.Fill(bitmap, grown, patch, null, progress)));
+            progress => Task.Run(() => Inpainting.Fill(sample, grown, patch, null, progress)));
+        if (sample != bitmap)
+        {
+            SKRectI whole = new(0, 0, bitmap.Width, bitmap.Height);
+            using SKBitmap filled = ImageOps.ExtractMasked(sample, SKPointI.Empty, grown, whole);
+            ImageOps.EraseMasked(bitmap, SKPointI.Empty, grown, whole);
+            using (var canvas = new SKCanvas(bitmap))
+            using (var plus = new SKPaint { BlendMode = SKBlendMode.Plus })
+                canvas.DrawBitmap(filled, 0, 0, plus);
+            sample.Dispose();
+        }
+
         grown.Dispose();
         // Apply runs only after the fill has completed, then the history entry is recorded and the
         // canvas repainted with the result.

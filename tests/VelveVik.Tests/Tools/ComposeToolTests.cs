@@ -2,9 +2,11 @@ using Xunit;
 using Avalonia.Headless.XUnit;
 using Avalonia.Controls;
 using Avalonia.Layout;
+using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using SkiaSharp;
 using VelveVik.Tools;
+using VelveVik.Tools.Controls;
 
 namespace VelveVik.Tests.Tools;
 
@@ -125,6 +127,11 @@ public class ComposeToolTests
         ImageWatermarkWindow window = new();
         CLI.CLIManager.CLICommand.InputFiles = null;
         ImageWatermarkViewModel viewModel = (ImageWatermarkViewModel)window.DataContext!;
+        // The before/after preview shows the original on its left side.
+        viewModel.SelectedImagePath = source;
+        ImageComparisonSlider preview = window.GetLogicalDescendants().OfType<ImageComparisonSlider>().Single();
+        await ToolFiles.Until(() => preview.RightImage != null);
+        Assert.NotNull(preview.LeftImage);
         viewModel.IsTextWatermark = true;
         viewModel.WatermarkText = "WM";
         viewModel.WatermarkOpacityPercentage = 100;

@@ -276,6 +276,15 @@ public class EditorLayerAndToolJobTests
 
         await Editor.Until(() => Editor.Pixel(w.Document, 40, 30).Red > 200, "the dot stays");
         Assert.Equal("Spot Healing Brush", w.Document.History.Current.Name);
+
+        // With sample all layers the fill reads the image under an empty layer and lands on that layer.
+        w.Execute("edit.undo");
+        w.Execute("layer.new");
+        ((SpotHealingTool)w.Tools.Active).SampleAllLayers = true;
+        Editor.Drag(w, (39, 30), (40, 30), (41, 30));
+
+        await Editor.Until(() => Editor.Pixel(w.Document, 40, 30).Red > 200, "sampling all layers, the dot stays");
+        Assert.Equal(255, Assert.IsType<RasterLayer>(w.Document.ActiveLayer).Surface.Bitmap.GetPixel(40, 30).Alpha);
     }
 
     [AvaloniaFact]
