@@ -81,10 +81,7 @@ public sealed class SpotHealingTool : BrushToolBase
         if (SampleAllLayers)
         {
             using SKBitmap all = Host.GetSampleImage(true);
-            sample = ImageOps.CreateBitmap(bitmap.Width, bitmap.Height);
-            sample.Erase(SKColors.Transparent);
-            using var canvas = new SKCanvas(sample);
-            canvas.DrawBitmap(all, -stroke.Offset.X, -stroke.Offset.Y);
+            sample = ImageOps.Crop(all, SKRectI.Create(stroke.Offset.X, stroke.Offset.Y, bitmap.Width, bitmap.Height));
         }
 
         await Host.RunBusyAsync(
